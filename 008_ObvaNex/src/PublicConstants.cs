@@ -1,0 +1,8 @@
+namespace ObvaNex
+{
+    public class PublicConstants
+    {
+        public PublicConstants() { }
+        public static readonly int DEFAULT_TIMEOUT = 300;
+    }
+}
