@@ -96,7 +96,7 @@ namespace CommonLibrary
 
                 if (!isLogsExtended && text.Length > 100000)
                 {
-                    text = text.Substring(1, 100000);
+                    text = text.Substring(0, 100000);
                     text += Environment.NewLine + "log file is too long, trimmed" + Environment.NewLine;
                 }
 
