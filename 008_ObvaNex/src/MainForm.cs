@@ -70,7 +70,7 @@ namespace ObvaNex
                 if (status == -1 && id == ProgressMessageParamId)
                 {
                     client?.CancelAsync(); // Cancel the download.
-                    cancellationTokenSource?.CancelAsync();
+                    cancellationTokenSource?.Cancel();
                 }
             }
 

@@ -13,7 +13,7 @@ namespace ObvaNex
             {
 
                 var val = md5.ComputeHash(data);
-                return Convert.ToHexString(val);
+                return BitConverter.ToString(val).Replace("-", "");
             }
         }
         static int GetKeyShift(string Key)
@@ -31,7 +31,7 @@ namespace ObvaNex
         static byte GetRandomByte()
         {
             byte[] b = [0];
-            RandomNumberGenerator.Fill(b);
+            using (var rng = RandomNumberGenerator.Create()) rng.GetBytes(b);
             return b[0];
         }
         public static byte[] Encrypt(byte[] Input, string Key)
@@ -60,7 +60,7 @@ namespace ObvaNex
                 for(int i=0;i< finalData.Count;i++)
                 {
                     outdata.Add(finalData[i]);
-                    int len = RandomNumberGenerator.GetInt32(1, 9);
+                    int len = GetRandomByte() % 8 + 1;
                     outdata.Add(Convert.ToByte(len));
                     for(int j=0;j<len;j++)
                     {
