@@ -210,6 +210,7 @@ namespace ObvaNex
                                     form.startDownloadNew(urlTemp, tokenTemp, outputFileTemp);
                                 }
 
+                                exitCode = 10; //timed out
                                 var start = DateTime.Now;
                                 var current = DateTime.Now;
 
