@@ -1,4 +1,4 @@
-using CommonLibrary.Logger;
+using static CommonLibrary.Logger;
 
 namespace Updater.Interfaces
 {

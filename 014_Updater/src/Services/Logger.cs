@@ -42,7 +42,7 @@ public class Logger : ILogger
                 return;    
             }
             
-            IncludeLogFile(msiLogFullPath);
+            IncludeLogFile(msiLogFullPath, false);
             File.Delete(msiLogFullPath);
         }
         catch (Exception e)

@@ -46,7 +46,7 @@ public class ModuleService
         _logger.Log("Get remote version");
 
         var manifestPath = await DownloadManifest();
-        var remoteModule = await IniParser.LoadModuleFromManifest(_settings, "main", manifestPath);
+        var remoteModule = await CommonLibrary.Services.IniParser.LoadModuleFromManifest(_settings, "main", manifestPath);
         var remoteVersion = remoteModule.Version;
         
         _logger.Log("Remote version have been gotten: " + remoteVersion);
@@ -62,14 +62,14 @@ public class ModuleService
             
             // Builds a temporary download link from the configured key, API URL, container and
             // manifest location before downloading.
-            var manifestLink = await WebService.GenerateTempLinkAsync(_settings.LinkGeneratorKey, _settings.ApiPublicUrl, _settings.ServerContainer, _settings.ManifestFileLocation);
+            var manifestLink = await CommonLibrary.Services.WebService.GenerateTempLinkAsync(_settings.LinkGeneratorKey, _settings.ApiPublicUrl, _settings.ServerContainer, _settings.ManifestFileLocation);
 
             // The manifest is saved under a fixed name in the temp folder, so each download
             // overwrites the previous one.
             var manifestPath = Path.Combine(_settings.TempFolder, _settings.ManifestFileName);
             _logger.Log("Download main manifest, manifestPath - " + manifestPath);
                 
-            await WebService.DownloadTextFileAsync(manifestLink, manifestPath);
+            await CommonLibrary.Services.WebService.DownloadTextFileAsync(manifestLink, manifestPath);
 
             return manifestPath;
         }

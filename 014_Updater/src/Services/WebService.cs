@@ -1,3 +1,4 @@
+using System.Net.Http;
 using Microsoft.Extensions.Options;
 using Updater.Models;
 using Updater.Interfaces;

@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Extensions.Options;
 using System.IO;
 using System.Windows.Threading;
-using CommonLibrary.Logger;
+using static CommonLibrary.Logger;
 using Updater.Interfaces;
 using Updater.Models;
 using Updater.Services;

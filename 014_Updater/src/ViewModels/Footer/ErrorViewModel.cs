@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using Microsoft.Extensions.Options;
 using Updater.Models;
-using CommonLibrary.Logger;
+using static CommonLibrary.Logger;
 using Updater.Interfaces;
 
 namespace Updater.ViewModels.Footer;

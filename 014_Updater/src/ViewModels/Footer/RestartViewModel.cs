@@ -5,7 +5,7 @@ using System.Diagnostics;
 using Microsoft.Extensions.Options;
 using System.Windows;
 using CommunityToolkit.Mvvm.Input;
-using CommonLibrary.Logger;
+using static CommonLibrary.Logger;
 using Updater.Interfaces;
 using Updater.Models;
 using Updater.Services;
