@@ -76,6 +76,7 @@ public partial class UpdateViewModel : ObservableObject
             });
 
             SetVersionInfo();
+            ExportReleaseNotesFile();
         }
         catch (Exception ex)
         {
