@@ -26,3 +26,12 @@ namespace Geometry.VecMatrLib;
       /// <summary>Синий</summary>
       public const int clBlue  = 0xFF0000;
     }
+
+    /// <summary>
+    /// SetFormat attribute codes under the names that STGeWatch.CoordSys uses: gsfColor is the
+    /// line colour; gsfArea, which GWConsts lacks, takes the one free code below gfLineColor.
+    /// </summary>
+    public enum GwShowFormat { gsfArea = 1, gsfColor = GWConsts.gfLineColor }
+
+    /// <summary>Values of gsfArea: how the following objects are drawn.</summary>
+    public enum GwShowArea { Arrow }

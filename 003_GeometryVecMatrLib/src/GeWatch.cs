@@ -1,8 +1,11 @@
+using System;
 using System.Xml.Serialization;
 using GeneralUtils.STDefLib;
 
 namespace Geometry.VecMatrLib;
 
+// A second copy of the interfaces that STGeWatchAPI.cs declares; that copy is the one built.
+#if false
 public interface ISTGeWatchClient;
 
 /// Интерфейс отслеживаемого объекта
@@ -87,6 +90,7 @@ public interface ISTGeWatch: ISTGeWatchClient {
   bool GetFlag(string name);
 
 }
+#endif
 
 
 /// Заглушка оболочки: ничего не рисует, все запросы игнорирует
@@ -222,9 +226,9 @@ public readonly struct T2DPoint(double X, double Y) {
   /// exactly, with no tolerance.
   /// </summary>
   public static bool Equals(T2DPoint p1, T2DPoint p2, double tolerance) =>
-    p1.X.IsEqD(p2.X, tolerance)
-    && p1.Y.IsEqD(p2.Y, tolerance)
-    && T2DPoint.DistanceSquared(p1, p2) < tolerance.Sqr();
+    STDef.IsEqD(p1.X, p2.X, tolerance)
+    && STDef.IsEqD(p1.Y, p2.Y, tolerance)
+    && T2DPoint.DistanceSquared(p1, p2) < STDef.Sqr(tolerance);
 
   public override int GetHashCode() => (X, Y).GetHashCode();
 
@@ -438,10 +442,10 @@ public readonly struct T3DPoint(double X, double Y, double Z) {
   /// exactly, with no tolerance.
   /// </summary>
   public static bool Equals(T3DPoint p1, T3DPoint p2, double tolerance) =>
-    p1.X.IsEqD(p2.X, tolerance)
-    && p1.Y.IsEqD(p2.Y, tolerance)
-    && p1.Z.IsEqD(p2.Z, tolerance)
-    && T3DPoint.DistanceSquared(p1, p2) < tolerance.Sqr();
+    STDef.IsEqD(p1.X, p2.X, tolerance)
+    && STDef.IsEqD(p1.Y, p2.Y, tolerance)
+    && STDef.IsEqD(p1.Z, p2.Z, tolerance)
+    && T3DPoint.DistanceSquared(p1, p2) < STDef.Sqr(tolerance);
 
   public override int GetHashCode() => (X, Y, Z).GetHashCode();
 
@@ -455,9 +459,9 @@ public readonly struct T3DPoint(double X, double Y, double Z) {
   /// <returns></returns>
   public static T3DPoint Refine(T3DPoint p, double tolerance) =>
     new() {
-            X = p.X.Refine(tolerance),
-            Y = p.Y.Refine(tolerance),
-            Z = p.Z.Refine(tolerance)
+            X = STDef.Refine(p.X, tolerance),
+            Y = STDef.Refine(p.Y, tolerance),
+            Z = STDef.Refine(p.Z, tolerance)
           };
 
   /// <summary>Статическая функция вычисления скалярного произведения двух векторов</summary>
@@ -579,7 +583,7 @@ public readonly struct T3DPoint(double X, double Y, double Z) {
       m = 1.0;
     else if (m < -1.0)
       m = -1.0;
-    var a = m.ArcCos();
+    var a = STDef.ArcCos(m);
     a *= t;
 
     // This is the rotated direction in a local frame where the first axis is n1 and the second is

@@ -1099,6 +1099,14 @@ public readonly struct TLocation {
   }
 
 
+  /// <summary>
+  /// For the conventions with three values (angles, rotation vector, normal); D, which only the
+  /// quaternion's W uses, is 0.
+  /// </summary>
+  public TLocation(double X, double Y, double Z, double A, double B, double C) : this(X, Y, Z, A, B, C, 0) {
+  }
+
+
   public TLocation(T3DPoint P, TRotation N) {
     this.P = P;
     this.N = N;

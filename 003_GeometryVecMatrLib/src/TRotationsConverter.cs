@@ -369,13 +369,13 @@ namespace Geometry.VecMatrLib
                // At r02 = ±1 the first and third rotations turn about the same line, so only their
                // combination is determined. Rz is set to 0 and Rx carries the whole angle, with
                // its sign depending on which pole was hit.
-               Ry = -STDef.m_PI_2;
+               Ry = -STDef.HalfPi;
                Rx = -STDef.ArcTan2(m[1, 0], m[1, 1]);
                Rz = 0;
             }
          else
          {         // r02 = +1 -> cos(rot.y) = 0
-            Ry = STDef.m_PI_2;
+            Ry = STDef.HalfPi;
             Rx = +STDef.ArcTan2(m[1, 0], m[1, 1]);
             Rz = 0;
          }
@@ -398,13 +398,13 @@ namespace Geometry.VecMatrLib
             }
             else
             {         // r01 = -1 -> cos(rot.z) = 0
-               Rz = +STDef.m_PI_2;
+               Rz = +STDef.HalfPi;
                Rx = STDef.ArcTan2(-m[2, 0], m[2, 2]);
                Ry = 0;
             }
          else
          {         // r01 = +1 -> cos(rot.z) = 0
-            Rz = -STDef.m_PI_2;
+            Rz = -STDef.HalfPi;
             Rx = STDef.ArcTan2(-m[2, 0], m[2, 2]);
             Ry = 0;
          }
@@ -427,13 +427,13 @@ namespace Geometry.VecMatrLib
             }
             else
             {// r12 = -1 -> cos(rot.x) = 0
-               Rx = +STDef.m_PI_2;
+               Rx = +STDef.HalfPi;
                Ry = -STDef.ArcTan2(-m[0, 1], m[0, 0]);
                Rz = 0;
             }
          else
          {// r12 = +1 -> cos(rot.x) = 0
-            Rx = -STDef.m_PI_2;
+            Rx = -STDef.HalfPi;
             Ry = +STDef.ArcTan2(-m[0, 1], m[0, 0]);
             Rz = 0;
          }
@@ -456,13 +456,13 @@ namespace Geometry.VecMatrLib
             }
             else
             {         // r10 = -1 -> cos(rot.z) = 0
-               Rz = -STDef.m_PI_2;
+               Rz = -STDef.HalfPi;
                Ry = -STDef.ArcTan2(m[2, 1], m[2, 2]);
                Rx = 0;
             }
          else
          {         // r10 = +1 -> cos(rot.z) = 0
-            Rz = +STDef.m_PI_2;
+            Rz = +STDef.HalfPi;
             Ry = +STDef.ArcTan2(m[2, 1], m[2, 2]);
             Rx = 0;
          }
@@ -485,13 +485,13 @@ namespace Geometry.VecMatrLib
             }
             else
             { // r21 = -1 -> cos(rot.x) = 0
-               Rx = -STDef.m_PI_2;
+               Rx = -STDef.HalfPi;
                Rz = -STDef.ArcTan2(m[0, 2], m[0, 0]);
                Ry = 0;
             }
          else
          { // r21 = +1 -> cos(rot.x) = 0
-            Rx = +STDef.m_PI_2;
+            Rx = +STDef.HalfPi;
             Rz = +STDef.ArcTan2(m[0, 2], m[0, 0]);
             Ry = 0;
          }
@@ -514,13 +514,13 @@ namespace Geometry.VecMatrLib
             }
             else
             { // r20 = -1 -> cos(rot.y) = 0
-               Ry = +STDef.m_PI_2;
+               Ry = +STDef.HalfPi;
                Rz = -STDef.ArcTan2(-m[1, 2], m[1, 1]);
                Rx = 0;
             }
          else
          { // r20 = +1 -> cos(rot.y) = 0
-            Ry = -STDef.m_PI_2;
+            Ry = -STDef.HalfPi;
             Rz = +STDef.ArcTan2(-m[1, 2], m[1, 1]);
             Rx = 0;
          }

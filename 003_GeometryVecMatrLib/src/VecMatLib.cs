@@ -77,20 +77,20 @@ namespace Geometry.VecMatrLib
     /// </summary>
     public T3DPoint GetPoint(double t)
     {
-      T3DPoint res = new T3DPoint();
-      res.X = (1.0 - t) * P1.X + t * P2.X;
-      res.Y = (1.0 - t) * P1.Y + t * P2.Y;
-      res.Z = (1.0 - t) * P1.Z + t * P2.Z;
+      T3DPoint res = new T3DPoint(
+        (1.0 - t) * P1.X + t * P2.X,
+        (1.0 - t) * P1.Y + t * P2.Y,
+        (1.0 - t) * P1.Z + t * P2.Z);
 
       return res;
     }
 
     public static T3DPoint GetPoint(T3DPoint p1, T3DPoint p2, double t)
     {
-      T3DPoint res = new T3DPoint();
-      res.X = (1.0 - t) * p1.X + t * p2.X;
-      res.Y = (1.0 - t) * p1.Y + t * p2.Y;
-      res.Z = (1.0 - t) * p1.Z + t * p2.Z;
+      T3DPoint res = new T3DPoint(
+        (1.0 - t) * p1.X + t * p2.X,
+        (1.0 - t) * p1.Y + t * p2.Y,
+        (1.0 - t) * p1.Z + t * p2.Z);
 
       return res;
     }

@@ -16,7 +16,7 @@ namespace Geometry.GeWatchDNClient {
 		/// </summary>
 		static public void Free() {
 			ISTGeWatchClient iface = null;
-			if (VML.IsGeWatchAssigned(ref iface)) {
+			if (VML.IsGeWatchAssigned(out iface)) {
 				STGeWatchClient cliface = iface as STGeWatchClient;
 				if (cliface != null) {
 					iface = null;

@@ -7,7 +7,7 @@ using STInpCLDataCommands;
 using SyleVia.SDK;
 using STCustomPropTypes;
 using IPCUtils.SharedMemIPC;
-using GEWatchDNClient;
+using Geometry.GeWatchDNClient;
 namespace SyleVia.App
     {
     public class CLDViewerClient
