@@ -399,7 +399,7 @@ namespace Geometry.VecMatrLib
             else
             {         // r01 = -1 -> cos(rot.z) = 0
                Rz = +STDef.HalfPi;
-               Rx = STDef.ArcTan2(-m[2, 0], m[2, 2]);
+               Rx = -STDef.ArcTan2(-m[2, 0], m[2, 2]);
                Ry = 0;
             }
          else
@@ -810,7 +810,7 @@ namespace Geometry.VecMatrLib
          T3DMatrix M;
          double ConversionFactor;
          // With degrees, A, B and C are scaled to radians before any Euler or tilt builder sees
-         // them, so those builders receive radians in both cases.
+         // them, and likewise the axis-angle vector, so those builders receive radians in both cases.
          if (convention.AnglesInDegrees)
             ConversionFactor = STDef.DegToRad;
          else ConversionFactor = 1.0;
@@ -867,7 +867,7 @@ namespace Geometry.VecMatrLib
                else M = FixedAxesZYZtoMatrix(ConversionFactor * location.N.A, ConversionFactor * location.N.B, ConversionFactor * location.N.C, location.P);
                break;
             case TRotationConvention.AxisAngle:
-               M = T3DMatrix.FromAxisAngle(location.P, new T3DPoint(location.N.A, location.N.B, location.N.C));
+               M = T3DMatrix.FromAxisAngle(location.P, ConversionFactor * new T3DPoint(location.N.A, location.N.B, location.N.C));
                break;
             // The two-angle tilt conventions reuse the three-angle rotating builders with the
             // third angle forced to 0. A feeds the first named axis and B the second: AC feeds Rx
