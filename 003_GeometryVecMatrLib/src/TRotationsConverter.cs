@@ -369,13 +369,13 @@ namespace Geometry.VecMatrLib
                // At r02 = ±1 the first and third rotations turn about the same line, so only their
                // combination is determined. Rz is set to 0 and Rx carries the whole angle, with
                // its sign depending on which pole was hit.
-               Ry = -STDef.m_PI_2;
+               Ry = -STDef.HalfPi;
                Rx = -STDef.ArcTan2(m[1, 0], m[1, 1]);
                Rz = 0;
             }
          else
          {         // r02 = +1 -> cos(rot.y) = 0
-            Ry = STDef.m_PI_2;
+            Ry = STDef.HalfPi;
             Rx = +STDef.ArcTan2(m[1, 0], m[1, 1]);
             Rz = 0;
          }
@@ -398,13 +398,13 @@ namespace Geometry.VecMatrLib
             }
             else
             {         // r01 = -1 -> cos(rot.z) = 0
-               Rz = +STDef.m_PI_2;
-               Rx = STDef.ArcTan2(-m[2, 0], m[2, 2]);
+               Rz = +STDef.HalfPi;
+               Rx = -STDef.ArcTan2(-m[2, 0], m[2, 2]);
                Ry = 0;
             }
          else
          {         // r01 = +1 -> cos(rot.z) = 0
-            Rz = -STDef.m_PI_2;
+            Rz = -STDef.HalfPi;
             Rx = STDef.ArcTan2(-m[2, 0], m[2, 2]);
             Ry = 0;
          }
@@ -427,13 +427,13 @@ namespace Geometry.VecMatrLib
             }
             else
             {// r12 = -1 -> cos(rot.x) = 0
-               Rx = +STDef.m_PI_2;
+               Rx = +STDef.HalfPi;
                Ry = -STDef.ArcTan2(-m[0, 1], m[0, 0]);
                Rz = 0;
             }
          else
          {// r12 = +1 -> cos(rot.x) = 0
-            Rx = -STDef.m_PI_2;
+            Rx = -STDef.HalfPi;
             Ry = +STDef.ArcTan2(-m[0, 1], m[0, 0]);
             Rz = 0;
          }
@@ -456,13 +456,13 @@ namespace Geometry.VecMatrLib
             }
             else
             {         // r10 = -1 -> cos(rot.z) = 0
-               Rz = -STDef.m_PI_2;
+               Rz = -STDef.HalfPi;
                Ry = -STDef.ArcTan2(m[2, 1], m[2, 2]);
                Rx = 0;
             }
          else
          {         // r10 = +1 -> cos(rot.z) = 0
-            Rz = +STDef.m_PI_2;
+            Rz = +STDef.HalfPi;
             Ry = +STDef.ArcTan2(m[2, 1], m[2, 2]);
             Rx = 0;
          }
@@ -485,13 +485,13 @@ namespace Geometry.VecMatrLib
             }
             else
             { // r21 = -1 -> cos(rot.x) = 0
-               Rx = -STDef.m_PI_2;
+               Rx = -STDef.HalfPi;
                Rz = -STDef.ArcTan2(m[0, 2], m[0, 0]);
                Ry = 0;
             }
          else
          { // r21 = +1 -> cos(rot.x) = 0
-            Rx = +STDef.m_PI_2;
+            Rx = +STDef.HalfPi;
             Rz = +STDef.ArcTan2(m[0, 2], m[0, 0]);
             Ry = 0;
          }
@@ -514,13 +514,13 @@ namespace Geometry.VecMatrLib
             }
             else
             { // r20 = -1 -> cos(rot.y) = 0
-               Ry = +STDef.m_PI_2;
+               Ry = +STDef.HalfPi;
                Rz = -STDef.ArcTan2(-m[1, 2], m[1, 1]);
                Rx = 0;
             }
          else
          { // r20 = +1 -> cos(rot.y) = 0
-            Ry = -STDef.m_PI_2;
+            Ry = -STDef.HalfPi;
             Rz = +STDef.ArcTan2(-m[1, 2], m[1, 1]);
             Rx = 0;
          }
@@ -810,7 +810,7 @@ namespace Geometry.VecMatrLib
          T3DMatrix M;
          double ConversionFactor;
          // With degrees, A, B and C are scaled to radians before any Euler or tilt builder sees
-         // them, so those builders receive radians in both cases.
+         // them, and likewise the axis-angle vector, so those builders receive radians in both cases.
          if (convention.AnglesInDegrees)
             ConversionFactor = STDef.DegToRad;
          else ConversionFactor = 1.0;
@@ -867,7 +867,7 @@ namespace Geometry.VecMatrLib
                else M = FixedAxesZYZtoMatrix(ConversionFactor * location.N.A, ConversionFactor * location.N.B, ConversionFactor * location.N.C, location.P);
                break;
             case TRotationConvention.AxisAngle:
-               M = T3DMatrix.FromAxisAngle(location.P, new T3DPoint(location.N.A, location.N.B, location.N.C));
+               M = T3DMatrix.FromAxisAngle(location.P, ConversionFactor * new T3DPoint(location.N.A, location.N.B, location.N.C));
                break;
             // The two-angle tilt conventions reuse the three-angle rotating builders with the
             // third angle forced to 0. A feeds the first named axis and B the second: AC feeds Rx
