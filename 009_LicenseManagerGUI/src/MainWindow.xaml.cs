@@ -157,7 +157,7 @@ namespace LicenseManagerGUI
                 if (App.StartLicenseManagerFirst && !App.Instance.IsActivatedLicenseForCAMExists())
                 {
                     var activeLic = App.Instance.GetActiveCamLicense();
-                    if (activeLic != null && activeLic.LocalLicense != null && activeLic.LocalLicense.ProtectionType == ProtectionType.NetLock)
+                    if (activeLic != null && activeLic.LocalLicense != null && activeLic.LocalLicense.ProtectionType == ProtectionType.NETLOCK)
                     {
                         Logger.Log("NeedTryReactivateNetlockLic: true");
                         needTryReactivateNetlockLic = true;

@@ -41,7 +41,7 @@ namespace LicenseManagerGUI.Helpers
 				{
 					int currentDevicesCount = UsbBrowser.LookUpUsbDeviceAddresses().Count;
 
-					State = currentDevicesCount > lastDevicesCount ? UsbPortState.Connected : UsbPortState.Disconnected;
+					State = currentDevicesCount > lastDevicesCount ? UsbPortState.NewDeviceConnected : UsbPortState.DeviceRemoved;
 
 					if (lastDevicesCount != 0 && currentDevicesCount != lastDevicesCount)
 					{

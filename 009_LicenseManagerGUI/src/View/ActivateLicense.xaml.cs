@@ -4,6 +4,7 @@ using LicenseManagerLib.Controller.NativeConnector;
 using LicenseManagerLib.Model.Common;
 using LicenseManagerLib.Model.Netlock;
 using LicenseManagerLib.Model.License;
+using License = LicenseManagerLib.Model.License.License;
 using LicenseManagerLib.Model.Settings;
 using LicenseManagerLocalizer.Properties;
 using Microsoft.Win32;
@@ -153,7 +154,7 @@ namespace LicenseManagerGUI.View
             try
             {
                 App.HideMessage();
-                if (ProtectionTypeConverter.FromString(License.ProtectionType) == ProtectionType.Netlock)
+                if (ProtectionTypeConverter.FromString(License.ProtectionType) == ProtectionType.NETLOCK)
                 {
                     ActivateNetlockPtLicense();
                     return;
@@ -193,7 +194,7 @@ namespace LicenseManagerGUI.View
                 {
                     ShowSoftActivationGrid();
                 }
-                else if (ProtectionTypeConverter.FromString(License.ProtectionType) == ProtectionType.Netlock)
+                else if (ProtectionTypeConverter.FromString(License.ProtectionType) == ProtectionType.NETLOCK)
                 {
                     BtnActivateNetlock.IsEnabled = true;
                     ShowAcrivateNetLockBtn();
@@ -497,7 +498,7 @@ namespace LicenseManagerGUI.View
                         // A reloaded licence that is not in normal status after activation is
                         // treated as an unreachable server rather than an activation error, and it
                         // is not added to the list.
-                        if (licenseForActivation.LocalLicense.LocalStatus == LocalStatus.normal)
+                        if (licenseForActivation.LocalLicense.LocalStatus == LocalStatus.LICENSE_AVAILABLE)
                         {
                             App.Instance.AddLicense(licenseForActivation);
                             App.Instance.Navigate(App.Instance.LicensesPage);

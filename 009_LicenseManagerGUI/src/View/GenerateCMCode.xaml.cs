@@ -67,7 +67,7 @@ namespace LicenseManagerGUI.View
 
                 // Floating licenses go to the licenses page and are never handed to the activation
                 // page.
-                if(ProtectionTypeConverter.FromString(license.ProtectionType) == ProtectionType.Floating)
+                if(ProtectionTypeConverter.FromString(license.ProtectionType) == ProtectionType.FLOATING)
                 {
                     App.Instance.Navigate(App.Instance.LicensesPage);
                     return;

@@ -2,13 +2,14 @@ using LicenseManagerGUI.Helpers;
 using LicenseManagerGUI.Helpers.ViewConverters;
 using LicenseManagerGUI.Model.Filter;
 using LicenseManagerGUI.Model.Presenters;
-using LicenseManagerGUI.ViewModel;
 using LicenseManagerLib.Controller.ApiConnector.Client_v2;
 using LicenseManagerLib.Controller.Log;
+using Log = LicenseManagerLib.Controller.Log;
 using LicenseManagerLib.Controller.NativeConnector;
 using LicenseManagerLib.Model.Common;
 using LicenseManagerLib.Model.Dongle;
 using LicenseManagerLib.Model.License;
+using License = LicenseManagerLib.Model.License.License;
 using LicenseManagerLib.Model.User;
 using LicenseManagerLocalizer.Properties;
 using Microsoft.Win32;
@@ -761,10 +762,10 @@ public partial class Licenses : Page
                     bool activated = false;
                     switch (selected.License.LicenseSource)
                     {
-                        case LicenseSource.LOCAL_AND_REMOTE:
+                        case LicenseSource.Both:
                             activated = await App.Instance.ActivateLicense(selected.License);
                             break;
-                        case LicenseSource.ONLY_REMOTE:
+                        case LicenseSource.Remote:
                             try
                             {
                                 // For a remote-only license, any local file is removed and the
@@ -781,7 +782,7 @@ public partial class Licenses : Page
                             break;
                         // A license that exists only locally needs no activation call and is just
                         // made active.
-                        case LicenseSource.LOCAL:
+                        case LicenseSource.Local:
                             activated = true;
                             break;
                         default:
@@ -802,7 +803,7 @@ public partial class Licenses : Page
                     // expired, is sent to the server-change page.
                     if (activated && !selected.IsActive && selected.License.LocalLicense != null &&
                         selected.License.LocalLicense.ProtectionType == ProtectionType.NETLOCK &&
-                        selected.License.LocalLicense.LocalStatus != LocalStatus.EXPIRED)
+                        selected.License.LocalLicense.LocalStatus != LocalStatus.LICENSE_EXPIRED)
                     {
                         ReactivateNetlockLicense(selected.License);
                     }
@@ -918,7 +919,7 @@ public partial class Licenses : Page
                         string mes = Strings.MsgNeedSignToActivateLic;
                         MessageDialogResult res = await App.ShowMetroMessageBox(title, mes, MessageDialogStyle.AffirmativeAndNegative, Strings.BtnOk, Strings.BtnCancel);
                         canDelete = res == MessageDialogResult.Affirmative;
-                    } else if (selected.License.LicenseSource == LicenseSource.LOCAL)
+                    } else if (selected.License.LicenseSource == LicenseSource.Local)
                     {
                         string mes = Strings.MsgLicNotAwailableInThicPC;
                         MessageDialogResult res = await App.ShowMetroMessageBox(title, mes, MessageDialogStyle.AffirmativeAndNegative, Strings.BtnOk, Strings.BtnCancel);
@@ -1083,7 +1084,7 @@ public partial class Licenses : Page
                 {
                     license.RemoteLicense = await App.Instance.GetRemoteLicenseById(license.Id);
                 }
-                if (license.LicenseSource == LicenseSource.INVALID_LICENSE)
+                if (license.LicenseSource == LicenseSource.Invalid)
                 {
                     App.ShowMessageInForm(Strings.MsgNotSupported, true);
                     return;

@@ -2,6 +2,7 @@ using LicenseManagerGUI.Helpers;
 using LicenseManagerLib.Controller.NativeConnector;
 using LicenseManagerLib.Model.Common;
 using LicenseManagerLib.Model.License;
+using License = LicenseManagerLib.Model.License.License;
 using LicenseManagerLib.Model.User;
 using LicenseManagerLocalizer.Properties;
 using System;

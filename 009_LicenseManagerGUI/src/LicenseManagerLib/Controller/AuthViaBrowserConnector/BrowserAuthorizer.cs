@@ -19,7 +19,6 @@ using LicenseManagerLib.Model.Keycloak;
 using LicenseManagerLib.Model.User;
 using LicenseManagerLib.Controller.Log;
 using LicenseManagerLib.Properties;
-using LicenseManagerLib.Model.Common.Statistics;
 using Localizer = LicenseManagerLocalizer.Properties;
 
 namespace LicenseManagerLib.Controller.AuthViaBrowserConnector

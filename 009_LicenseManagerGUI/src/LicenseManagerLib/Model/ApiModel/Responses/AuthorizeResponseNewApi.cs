@@ -1,0 +1,9 @@
+using LicenseManagerLib.Model.Responses;
+
+namespace LicenseManagerLib.Model.ApiModel.Responses
+{
+    public class AuthorizeResponseNewApi : Response
+    {
+        public string Token { get; set; }
+    }
+}
