@@ -770,7 +770,7 @@ public partial class Licenses : Page
                             {
                                 // For a remote-only license, any local file is removed and the
                                 // local part is cleared before activation.
-                                File.Delete(selected.License.LocalLicense.FileName);
+                                if (selected.License.LocalLicense != null) File.Delete(selected.License.LocalLicense.FileName);
                                 selected.License.LocalLicense = null;
                                 activated = await App.Instance.ActivateLicense(selected.License);
                                 activated = true;
