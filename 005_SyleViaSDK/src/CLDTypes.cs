@@ -355,6 +355,7 @@ namespace SyleVia.SDK
         ICLDCommand FindNextCommandOfProject(CLDCmdType commandType);
     }
 
+#if false // second copy of ICLDMotionCommand: the one built is in DataInterfaceBoundsSDK.cs (an ICLDCommand and ISTGeWatchable, as 016 implements it)
     public interface ICLDMotionCommand
     {
         /// <summary>
@@ -364,6 +365,7 @@ namespace SyleVia.SDK
         ICLDMotionCommand NextMotion { get; }
         ICLDMotionCommand PrevMotion { get; }
     }
+#endif
     #endregion
 
     #region ICLDInsertCommand interface

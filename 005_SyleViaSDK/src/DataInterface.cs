@@ -1,5 +1,6 @@
 namespace SyleVia.SDK
 {
+#if false // second copy of ICLDCommand: the one built is in CLDTypes.cs (016 implements it)
     /// <summary>
     /// Most members come in nine numbered copies; Flt, StrParam and the IntN indexers reach the
     /// same parameters by code instead.
@@ -110,7 +111,9 @@ namespace SyleVia.SDK
         ICodeParametersOfCLDCommandBooleanIndexer Bol { get; }
 
     }
+#endif
 
+#if false // second copies: the ones built are in CLDTypes.cs
     public interface IArrayNamedPropertyIndexer
     {
         INamedProperty this [string PName] { get; }
@@ -120,6 +123,7 @@ namespace SyleVia.SDK
     {
         bool this [string PName] { set; get; }
     }
+#endif
 
     /// <summary>
     /// Overloads differ only in the extra setting, so digits, sign and trailing zeros cannot all be
@@ -138,6 +142,7 @@ namespace SyleVia.SDK
         string MachinePointCaption(double P);
     }
 
+#if false // second copy of ICLDMachineAxisInfo: the one built is in CLDMachineInfo.cs (016 implements it)
     /// <summary>
     /// UseShifts and UseSkew govern whether Shifts and the skew values apply; when false those
     /// values should not be used.
@@ -156,6 +161,7 @@ namespace SyleVia.SDK
         double SkewZ { get; }
         bool UseSkew { get; }
     }
+#endif
 
     public interface ICLDTransformation
     {
@@ -214,6 +220,20 @@ namespace SyleVia.SDK
     public interface ICLDCSEntityCS : ICLDCSEntity
     {
         ICLDComplexCS CS { get; }
+    }
+
+    /// <summary>
+    /// Regular axes of a machine entity; no member of it is called yet.
+    /// </summary>
+    public interface ICLDRegularAxes
+    {
+    }
+
+    /// <summary>
+    /// A complex coordinate system of the machine; no member of it is called yet.
+    /// </summary>
+    public interface ICLDComplexCS
+    {
     }
 
 }

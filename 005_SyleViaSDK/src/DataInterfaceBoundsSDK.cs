@@ -686,6 +686,7 @@ namespace SyleVia.SDK
     }
 
 
+#if false // second copies: the ones built are in CLDTypes.cs
     public interface IIntegerNamedPropertyIndexer
     {
         Int32 this[string PName] { set; get; }
@@ -695,16 +696,19 @@ namespace SyleVia.SDK
     {
         double this[string PName] { set; get; }
     }
+#endif
 
     public interface INamedPropertyIndexer
     {
         INamedProperty this[string PName] { get; }
     }
 
+#if false // second copy: the one built is in CLDTypes.cs
     public interface IStringNamedPropertyIndexer
     {
         string this[string PName] { set; get; }
     }
+#endif
 
     public interface IToolGeometry
     {
@@ -722,6 +726,7 @@ namespace SyleVia.SDK
         Left = 0, Right = 1
     }
 
+#if false // second copy of NamedParamType: the one built is in CLDTypes.cs (PostSettingsProperty uses its ptFloat)
     /// <summary>
     /// Numbering starts at 1, so a default-initialized NamedParamType of 0 matches no member.
     /// </summary>
@@ -735,6 +740,7 @@ namespace SyleVia.SDK
         ptComplexType = 6,
         ptArray = 7
     }
+#endif
 
     public enum TNCStorageType
     {

@@ -292,4 +292,31 @@ namespace SyleVia.SDK
             return new TLocation((T3DPoint)lc.P, (TRotation)lc.N);
         }
     }
+
+    /// <summary>
+    /// Same as TComplexRotationConvention
+    /// </summary>
+    public struct TInpComplexRotationConvention
+    {
+        public TInpRotationConvention Convention { get; set; }
+        public bool AnglesInDegrees { get; set; }
+        public bool MovableAxes { get; set; }
+
+        /// <summary>
+        /// Decodes the convention byte of the CLData as TComplexRotationConvention does.
+        /// </summary>
+        public TInpComplexRotationConvention(byte encodingByte)
+        {
+            this = new TComplexRotationConvention(encodingByte);
+        }
+
+        public static implicit operator TInpComplexRotationConvention(TComplexRotationConvention c)
+        {
+            return new TInpComplexRotationConvention { Convention = (TInpRotationConvention)c.Convention, AnglesInDegrees = c.AnglesInDegrees, MovableAxes = c.MovableAxes };
+        }
+        public static implicit operator TComplexRotationConvention(TInpComplexRotationConvention c)
+        {
+            return new TComplexRotationConvention((TRotationConvention)c.Convention, c.AnglesInDegrees, c.MovableAxes);
+        }
+    }
 }
