@@ -131,6 +131,7 @@ namespace SyleVia.SDK
       DigitsBeforePoint = digitsBefore;
       DigitsAfterPoint = digitsAfter;
 
+      this.defaultValue = defaultValue;
       value = defaultValue;
       oldValue = value;
 
