@@ -1,0 +1,295 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using SyleVia.SDK;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// The postprocessor SDK (005) and the example postprocessor. One class, so the SDK's statics
+    /// (decimal separator, files manager, log receiver) are not shared by tests running at once.
+    /// </summary>
+    public class SdkTests
+    {
+        /// <summary>The host side (storages, CLData, log) as DispatchProxy fakes answering by member name.</summary>
+        public class Fake : DispatchProxy
+        {
+            public Func<string, object[], object> Handler;
+            protected override object Invoke(MethodInfo m, object[] a) => Handler(m.Name, a);
+
+            public static T Of<T>(Func<string, object[], object> handler)
+            {
+                T p = Create<T, Fake>();
+                ((Fake)(object)p).Handler = handler;
+                return p;
+            }
+        }
+
+        /// <summary>A CLData array filled as the host's reader fills it: slot 0 unused.</summary>
+        class Cld : CLDArray
+        {
+            public Cld(double[] values, string[] names)
+            {
+                Values = values.Select(v => (InpNumber)v).ToArray();
+                fInitNamesProc = () => Names = names;
+            }
+        }
+
+        static string Word(string format, double v)
+        {
+            var w = new NumericNCWord(format, 0);
+            return w.ToString(v);
+        }
+
+        [Fact]
+        public void NumericWordFormatting()
+        {
+            NumericNCWord.DecimalSeparator = ".";
+            Assert.Equal("X-12.346", Word("X{-####.###}", -12.3456));
+            Assert.Equal("X12.5", Word("X{-####.###}", 12.5));
+            Assert.Equal("X0", Word("X{-####.###}", -0.0004));
+            Assert.Equal("X12", Word("X{####.###}", -12));
+            Assert.Equal("X+5", Word("X{+####.###}", 5));
+            Assert.Equal("N0007", Word("N{0000}", 7));
+            Assert.Equal("X1.500", Word("X{-4.000}", 1.5));
+            Assert.Equal("X10.", Word("X{-4!###}", 10));
+            Assert.Equal("X10.0", Word("X{-4!0##}", 10));
+            Assert.Equal("X1500", Word("X{-4_000}", 1.5));
+            Assert.Equal("X2", Word("X{-4}", 1.6));
+            Assert.Equal("F100MM", Word("F{####}MM", 100));
+            Assert.Equal("M", Word("M", 3));
+            Assert.Throws<EPostprocessorException>(() => new NumericNCWord("", 0));
+            NumericNCWord.DecimalSeparator = ",";
+            Assert.Equal("X1,25", Word("X{-#.##}", 1.25));
+            NumericNCWord.DecimalSeparator = ".";
+        }
+
+        [Fact]
+        public void NumericWordDefaultAndChanges()
+        {
+            var x = new NumericNCWord("X{-4.3}", 5);
+            Assert.Equal(5, (double)x);
+            Assert.Equal("", new NCBlock(null, x).Form());
+            x.v = 5.0004;
+            Assert.True(x.ValuesSame);
+            Assert.Equal(NCWordState.Unchanged, x.State);
+            x.v = 6;
+            Assert.True(x.ValuesDiffer);
+            Assert.Equal(NCWordState.Changed, x.State);
+            x.RestoreDefaultValue(true);
+            Assert.Equal(5, x.v);
+            Assert.Equal(NCWordState.Changed, x.State);
+            x.Reset();
+            Assert.True(x.Unstable);
+            Assert.Equal(NCWordState.Unchanged, x.State);
+            x.v = 5;
+            Assert.Equal(NCWordState.Changed, x.State);
+
+            var manual = new NumericNCWord("G", "", NCWordSign.No, NCWordDecPoint.No, 2, 0, 3, false);
+            manual.v = 1;
+            Assert.Equal(NCWordState.Unchanged, manual.State);
+            var b = new NCBlock(null, manual);
+            manual.Show();
+            Assert.Equal("G1", b.Form());
+            Assert.Equal("G1", b.Form());
+            manual.RestoreDefaultValue(false);
+            Assert.Equal(3, manual.v);
+        }
+
+        [Fact]
+        public void BlockFormSkipsUnchangedWords()
+        {
+            var n = new CountingNCWord("N{0000}", 10, 10, 1);
+            var x = new NumericNCWord("X{-4.3}", 0);
+            var y = new NumericNCWord("Y{-4.3}", 0);
+            var z = new NumericNCWord("Z{-4.3}", 0);
+            var b = new NCBlock(null, n, x, y, z);
+            z.State = NCWordState.Disabled;
+            x.v = 1; y.v = 2; z.v = 3;
+            Assert.Equal("N0010 X1 Y2", b.Form());
+            x.v = 3; y.v = 2;
+            Assert.Equal("N0020 X3", b.Form());
+            Assert.Equal("", b.Form());
+            y.v = 7;
+            Assert.Equal("N0030 Y7", b.Form());
+
+            var tail = new NCBlock(null, "", x, n);
+            x.v = 4;
+            Assert.Equal("X4N0040", tail.Form());
+        }
+
+        [Fact]
+        public void CountingWord()
+        {
+            var n = new CountingNCWord("N{00}", 90, 5, 1);
+            var x = new NumericNCWord("X{-4.3}", 0);
+            var b = new NCBlock(null, n, x);
+            var lines = new List<string>();
+            for (int i = 1; i <= 3; i++) { x.v = i; lines.Add(b.Form()); }
+            Assert.Equal(new[] { "N90 X1", "N95 X2", "N90 X3" }, lines);
+
+            var every2 = new CountingNCWord("N{####}", 1, 1, 2, true);
+            b = new NCBlock(null, every2, x);
+            lines.Clear();
+            for (int i = 4; i <= 7; i++) { x.v = i; lines.Add(b.Form()); }
+            Assert.Equal(new[] { "N1 X4", "   X5", "N2 X6", "   X7" }, lines);
+
+            var never = new CountingNCWord("N{####}", 1, 1, 0);
+            b = new NCBlock(null, never, x);
+            x.v = 8;
+            Assert.Equal("X8", b.Form());
+            Assert.Equal(1, never.v);
+        }
+
+        static string ExampleSettingsXml()
+        {
+            var asm = typeof(SyleVia.Post.Postprocessor).Assembly;
+            string name = asm.GetManifestResourceNames().Single(n => n.EndsWith(".Settings.xml"));
+            using var r = new StreamReader(asm.GetManifestResourceStream(name));
+            return r.ReadToEnd();
+        }
+
+        [Fact]
+        public void SettingsOfTheExample()
+        {
+            var s = new PostprocessorSettings();
+            Assert.True(s.Parse(ExampleSettingsXml()));
+            Assert.Equal(ArcBreakMode.Quaters, s.Arcs.BreakMode);
+            Assert.True(s.Arcs.BreakHelix);
+            Assert.Equal(0.005, s.Arcs.Tolerance);
+            Assert.Equal(1000, s.Arcs.MaxRadius);
+            Assert.Equal(".", s.DecimalSeperator);
+            Assert.Equal("ISO", s.CNCSystem);
+            Assert.Equal(1001, s.Params.Int["Program.Number"]);
+            Assert.Equal(30, s.Params.Int["Program.EndCode"]);
+            Assert.Equal("30", s.Params.Ptr["Program.EndCode"].ValueAsString);
+            Assert.Equal(0, s.Params.Int["Program.Missing"]);
+            Assert.Null(s.Params.Ptr["Nothing.Number"]);
+
+            // Absent elements keep the earlier values; bad values are ignored; bad XML fails.
+            Assert.True(s.Parse("<Settings><Common><DecimalSeparator>,</DecimalSeparator><BreakArcs>Spirals</BreakArcs>" +
+                                "<ArcTolerance>x</ArcTolerance></Common><UserDefinedParameters><Parameter ID='K' Type='Double'>1,5</Parameter>" +
+                                "<Parameter ID='On' Type='Boolean'>true</Parameter></UserDefinedParameters></Settings>"));
+            Assert.Equal(",", s.DecimalSeperator);
+            Assert.Equal(ArcBreakMode.Quaters, s.Arcs.BreakMode);
+            Assert.Equal(0.005, s.Arcs.Tolerance);
+            Assert.Equal(1.5, s.Params.Flt["K"]);
+            Assert.Equal(2, s.Params.Int["K"]);
+            Assert.True(s.Params.Bol["On"]);
+            Assert.Null(s.Params.Ptr["Program.Number"]);
+            Assert.False(s.Parse("<Settings>"));
+        }
+
+        [Fact]
+        public void NamedPropertyPaths()
+        {
+            INamedProperty Leaf(string v) => Fake.Of<INamedProperty>((m, a) => m == "get_ValueAsString" ? v : null);
+            INamedProperty Item(string id) => Fake.Of<INamedProperty>((m, a) => m == "FindChild" && (string)a[0] == "ID" ? Leaf(id) : null);
+            var items = new[] { Item("Roughing"), Item("Finishing") };
+            var ops = Fake.Of<INamedPropertiesCollection>((m, a) => m switch
+            {
+                "get_Item" => items[(int)a[0]],
+                "get_TopItem" => 1,
+                "get_CollectionKeyField" => "ID",
+                _ => null
+            });
+            var root = Fake.Of<INamedProperty>((m, a) => m == "FindChild" && (string)a[0] == "Operation" ? ops : null);
+            Assert.Same(items[1], NamedPropIterator.FindNode("Operation(finishing)", root));
+            Assert.Same(items[0], NamedPropIterator.FindNode("Operation(0)", root));
+            Assert.Null(NamedPropIterator.FindNode("Operation(2)", root));
+            Assert.Equal("Finishing", NamedPropIterator.FindNode("Operation(1).ID", root).ValueAsString);
+            Assert.Null(NamedPropIterator.FindNode("Tool.ID", root));
+        }
+
+        [Fact]
+        public void CLDArrayIndexing()
+        {
+            var log = new List<string>();
+            Log.Receiver = Fake.Of<IPostprocessingLogReceiver>((m, a) => { log.Add((string)a[1]); return null; });
+            try
+            {
+                var cld = new Cld(new double[] { 99, 71, 2.5, 58 }, new[] { "Zero", "Mode", "Radius", "Sub" });
+                Assert.Equal(3, cld.Count);
+                Assert.Equal(71, (int)cld[1]);
+                Assert.Equal(2.5, (double)cld["radius"]);
+                Assert.True(cld["Sub"] == 58);
+                Assert.Equal(0, (double)cld[0]);
+                Assert.Equal(0, (double)cld[4]);
+                Assert.Equal(0, (double)cld["Zero"]);
+                Assert.Equal(0, (double)cld["None"]);
+                Assert.Equal(4, log.Count);
+                Assert.Equal(0, new CLDArray().Count);
+                Assert.Equal(5.5, (double)CommonFuncs.Num("5,5"));
+                Assert.Equal(0, (double)CommonFuncs.Num("abc"));
+            }
+            finally { Log.Receiver = null; }
+        }
+
+        [Fact]
+        public void Transliteration()
+        {
+            Assert.Equal("Privet, mir", Transliterator.Convert("Привет, мир"));
+            Assert.Equal("obyom SHHI", Transliterator.Convert("объём ЩИ"));
+            Assert.Equal("Привет", Transliterator.Convert("Привет", null));
+            var t = new TransliterationTable();
+            t.AddPair("ä", "ae");
+            t.AddPair("ae", "x");
+            Assert.Equal("x", Transliterator.Convert("ä", t));
+            Assert.Equal(1, t.IndexOfOriginal("AE"));
+        }
+
+        [Fact]
+        public void ExamplePostprocessorWritesTheProgram()
+        {
+            var text = new StringBuilder();
+            var names = new Dictionary<int, string>();
+            var saved = new Dictionary<string, string>();
+            var storage = Fake.Of<ITextNCStorage>((m, a) =>
+            {
+                switch (m)
+                {
+                    case "get_ID": return 7;
+                    case "AppendString": text.Append((string)a[0]); break;
+                    case "SaveToFile": saved[(string)a[0]] = text.ToString(); break;
+                }
+                return null;
+            });
+            var storages = Fake.Of<INCStorageManager>((m, a) =>
+            {
+                if (m == "CreateNewTextStorage") return storage;
+                if (m == "SetNCFileOutputName") names[(int)a[0]] = (string)a[1];
+                return null;
+            });
+            var prj = Fake.Of<ICLDProject>((m, a) => m == "get_ProjectName" ? "Деталь" : null);
+            ICLDGotoCommand Goto(double x, double y, double z) =>
+                Fake.Of<ICLDGotoCommand>((m, a) => m == "get_EP" ? new TInp3DPoint(x, y, z) : null);
+
+            try
+            {
+                var files = TNCFilesManager.Singletone = new TNCFilesManager(storages);
+                var post = new SyleVia.Post.Postprocessor();
+                Assert.True(post.Settings.Parse(ExampleSettingsXml()));
+                files.DefaultNCFilesOwner = post;
+                post.OnStartProject(prj);
+                post.OnRapid(null, null);
+                post.OnGoto(Goto(1, 2, 3), null);
+                post.OnGoto(Goto(1, 5.25, 3), null);
+                post.OnFinishProject(prj);
+                files.SaveOuputFiles();
+
+                Assert.Equal("Деталь.nc", names[7]);
+                string nl = Environment.NewLine;
+                Assert.Equal($"%{nl}O1001 (Detal){nl}N0010 G90{nl}N0020 G00 X1 Y2 Z3{nl}N0030 G01 Y5.25{nl}N0040 M30{nl}%{nl}",
+                             saved["Деталь.nc"]);
+            }
+            finally
+            {
+                TNCFilesManager.Singletone = null;
+            }
+        }
+    }
+}
