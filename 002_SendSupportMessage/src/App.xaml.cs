@@ -293,7 +293,7 @@ namespace SendSupportMessage
             AppCultureInfo = changedCI ?? currentCI;
             Thread.CurrentThread.CurrentCulture = AppCultureInfo;
             Thread.CurrentThread.CurrentUICulture = AppCultureInfo;
-            Localization.SetLocalizationCulture(AppCultureInfo);
+            SendSupportMessageLocalization.Localization.SetLocalizationCulture(AppCultureInfo);
         }
 
         /// <summary>
@@ -353,7 +353,7 @@ namespace SendSupportMessage
             Exception exc = null;
             try
             {
-                await TaskEx.Run(() => proc.Invoke());
+                await Task.Run(() => proc.Invoke());
             }
             catch (Exception e)
             {

@@ -138,11 +138,13 @@ namespace SendSupportMessage
                 {
                     Title = SendSupportMessageLocalization.Properties.Strings.WindowTittleCrashReport;
                     FrameMain.Navigate(ReportCrashPage);
+                    ReportCrashPage.SupportRequestPresener.SupportRequest.Type = val;
                     this.DataContext = ReportCrashPage.SupportRequestPresener;
                 }
                 else
                 {
                     FrameMain.Navigate(DefaultRequestPage);
+                    DefaultRequestPage.SupportRequestPresener.SupportRequest.Type = val;
                     this.DataContext = DefaultRequestPage.SupportRequestPresener;
                 }
             }

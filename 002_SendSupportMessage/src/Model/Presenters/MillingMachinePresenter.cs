@@ -1,5 +1,5 @@
 using SendSupportMessage.Model.Presenters.EnumPresenters;
-using SendSupportMessage.View.ChildPages.MillingMachine;
+using static SendSupportMessage.View.ChildPages.MillingMachine;
 using SendSupportMessageLocalization.Properties;
 using System.ComponentModel;
 

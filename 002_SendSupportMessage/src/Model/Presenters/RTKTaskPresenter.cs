@@ -1,4 +1,4 @@
-using SendSupportMessage.View.ChildPages.RobotMachine;
+using static SendSupportMessage.View.ChildPages.RobotMachine;
 using SendSupportMessageLocalization.Properties;
 using System;
 using System.Collections.Generic;

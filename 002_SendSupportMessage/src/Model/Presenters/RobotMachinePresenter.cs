@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using SendSupportMessage.Model.Presenters.EnumPresenters;
-using SendSupportMessage.View.ChildPages.RobotMachine;
+using static SendSupportMessage.View.ChildPages.RobotMachine;
 using RTKTask = SendSupportMessage.View.ChildPages.RobotMachine.RTKTask;
 
 namespace SendSupportMessage.Model.Presenters

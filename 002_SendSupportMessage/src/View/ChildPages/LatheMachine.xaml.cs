@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using SendSupportMessage.Model.Machine;
+using static SendSupportMessage.Model.Machine;
 using SendSupportMessage.Model.Presenters;
-using SendSupportMessage.View.PageTemplates;
+using EnumPresenters = SendSupportMessage.Model.Presenters.EnumPresenters;
 
 namespace SendSupportMessage.View.ChildPages
 {

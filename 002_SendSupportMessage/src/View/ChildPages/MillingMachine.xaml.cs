@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using SendSupportMessage.Model.Presenters;
+using EnumPresenters = SendSupportMessage.Model.Presenters.EnumPresenters;
 
 namespace SendSupportMessage.View.ChildPages
 {

@@ -59,7 +59,7 @@ namespace SendSupportMessage.View.ParentPages
                 {
                     App.ExceptError(() =>
                     {
-                        TaskEx.Run(() =>
+                        System.Threading.Tasks.Task.Run(() =>
                         {
                             GetUserEmail(inputParameters.UserEmailFileName);
                         });
@@ -71,7 +71,7 @@ namespace SendSupportMessage.View.ParentPages
             {
                 App.ExceptError(() =>
                 {
-                    TaskEx.Run(() =>
+                    System.Threading.Tasks.Task.Run(() =>
                     {
                         GetZipAndAttachFileList(inputParameters.ZipAndAttachFileListFileName);
                     });

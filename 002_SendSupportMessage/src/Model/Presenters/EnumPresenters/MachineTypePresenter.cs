@@ -3,7 +3,7 @@ using SendSupportMessageLocalization.Properties;
 
 namespace SendSupportMessage.Model.Presenters.EnumPresenters
 {
-    using Machine;
+    using static Machine;
     /// <summary>
     /// List item for the machine type selector; ToString supplies the text the UI shows.
     /// </summary>

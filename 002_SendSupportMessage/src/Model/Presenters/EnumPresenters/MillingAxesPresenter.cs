@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace SendSupportMessage.Model.Presenters.EnumPresenters
 {
-    using View.ChildPages.MillingMachine;
+    using static View.ChildPages.MillingMachine;
     /// <summary>
     /// List item for the milling axes selector; the labels are fixed and not localised.
     /// </summary>

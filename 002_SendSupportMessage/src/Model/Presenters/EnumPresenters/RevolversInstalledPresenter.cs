@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace SendSupportMessage.Model.Presenters.EnumPresenters
 {
-    using View.ChildPages.LatheMachine;
+    using static View.ChildPages.LatheMachine;
     /// <summary>
     /// List item for the revolver count selector; the labels are fixed and not localised.
     /// </summary>

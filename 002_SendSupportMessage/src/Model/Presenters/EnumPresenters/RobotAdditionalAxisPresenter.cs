@@ -3,7 +3,7 @@ using SendSupportMessageLocalization.Properties;
 
 namespace SendSupportMessage.Model.Presenters.EnumPresenters
 {
-    using View.ChildPages.RobotMachine;
+    using static View.ChildPages.RobotMachine;
     /// <summary>
     /// List item for the robot additional axis selectors; the same class serves both axis fields.
     /// </summary>

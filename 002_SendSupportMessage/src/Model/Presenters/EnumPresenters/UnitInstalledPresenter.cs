@@ -3,7 +3,7 @@ using SendSupportMessageLocalization.Properties;
 
 namespace SendSupportMessage.Model.Presenters.EnumPresenters
 {
-    using Machine;
+    using static Machine;
     /// <summary>
     /// List item for the installed/not installed selectors, such as the linear axis choice.
     /// </summary>
