@@ -1,4 +1,4 @@
-using SCFileUploader.Utils;
+using ValvoNia.Utils;
 using System;
 using System.Globalization;
 using System.IO;
