@@ -1,6 +1,4 @@
 using SyleVia.SDK;
-using PostprocessData;
-using PostprocessData.DataCommands;
 using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Text;
