@@ -12,7 +12,7 @@ namespace SyleVia.App
         {
             uint nt = 0;
             if ((ACLDFile is not null) && (ANodeIndex >= 0))
-                nt = ACLDFile.InpCLDFile.NodeRec[ANodeIndex].NodeType;
+                nt = ACLDFile.InpCLDFile.get_NodeRec(ANodeIndex).NodeType;
             return CreateCmd(nt, ACLDFile, ANodeIndex);
         }
 
@@ -31,85 +31,85 @@ namespace SyleVia.App
             // a case here, or it becomes a plain CLDCommand.
             switch (cmdType)
             {
-                case CLDCmdType.icClampBrakeAxes:
+                case CLDCmdType.AxesBrake:
                     return new CLDAxesBrakeCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icCircle:
+                case CLDCmdType.Circle:
                     return new CLDCircleCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icClamp:
+                case CLDCmdType.Clamp:
                     return new CLDClampCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icComment:
+                case CLDCmdType.Comment:
                     return new CLDCommentCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icCoolant:
+                case CLDCmdType.Coolnt:
                     return new CLDCoolantCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icCutCom:
+                case CLDCmdType.CutCom:
                     return new CLDCutComCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icCycle:
+                case CLDCmdType.Cycle:
                     return new CLDCycleCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icDelay:
+                case CLDCmdType.Delay:
                     return new CLDDelayCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icEDMMove:
+                case CLDCmdType.EDMMove:
                     return new CLDEDMMoveCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icExtCycle:
+                case CLDCmdType.ExtCycle:
                     return new CLDExtCycleCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icFeedrate:
+                case CLDCmdType.Fedrat:
                     return new CLDFeedrateCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icFini:
+                case CLDCmdType.Fini:
                     return new CLDFiniCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icFrom:
+                case CLDCmdType.From:
                     return new CLDFromCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icGoHome:
+                case CLDCmdType.GoHome:
                     return new CLDGoHomeCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icGoto:
+                case CLDCmdType.Goto:
                     return new CLDGotoCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icInsert:
+                case CLDCmdType.Insert:
                     return new CLDInsertCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icInterpolation:
+                case CLDCmdType.Interpolation:
                     return new CLDInterpolationCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icLoadTool:
+                case CLDCmdType.LoadTl:
                     return new CLDLoadToolCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icMultiArc:
+                case CLDCmdType.MultiArc:
                     return new CLDMultiArcCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icMultiGoto:
+                case CLDCmdType.MultiGoto:
                     return new CLDMultiGotoCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icOpStop:
+                case CLDCmdType.OpStop:
                     return new CLDOpStopCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icOrigin:
+                case CLDCmdType.Origin:
                     return new CLDOriginCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icPPFun:
+                case CLDCmdType.PPFun:
                     return new CLDPPFunCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icPrint:
+                case CLDCmdType.PPrint:
                     return new CLDPrintCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icPartNo:
+                case CLDCmdType.PartNo:
                     return new CLDPartNoCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icPhysicGoto:
+                case CLDCmdType.PhysicGoto:
                     return new CLDPhysicGotoCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icPlane:
+                case CLDCmdType.Plane:
                     return new CLDPlaneCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icPower:
+                case CLDCmdType.Power:
                     return new CLDPowerCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icRapid:
+                case CLDCmdType.Rapid:
                     return new CLDRapidCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icSelWorkpiece:
+                case CLDCmdType.SelWorkpiece:
                     return new CLDSelWorkpieceCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icSinglePassThread:
+                case CLDCmdType.SingleThread:
                     return new CLDSinglePassThreadCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icSpindle:
+                case CLDCmdType.Spindl:
                     return new CLDSpindleCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icStop:
+                case CLDCmdType.Stop:
                     return new CLDStopCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icStructure:
+                case CLDCmdType.Structure:
                     return new CLDStructureCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icTLContact:
+                case CLDCmdType.TLContact:
                     return new CLDTLContactCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icTakeover:
+                case CLDCmdType.Takeover:
                     return new CLDTakeoverCommand(ACLDFile, NodeType, ANodeIndex);
                 // The wait type builds CLDSyncWaitCommand and the sync type builds
                 // CLDSyncAxesCommand; the names do not match one to one.
-                case CLDCmdType.icWait:
+                case CLDCmdType.WaitSyncPoint:
                     return new CLDSyncWaitCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icSync:
+                case CLDCmdType.SyncAxes:
                     return new CLDSyncAxesCommand(ACLDFile, NodeType, ANodeIndex);
-                case CLDCmdType.icEffector:
+                case CLDCmdType.Effector:
                     return new CLDEffectorCommand(ACLDFile, NodeType, ANodeIndex);
             }
 

@@ -19,7 +19,7 @@ namespace SyleVia.App
         {
             // fCodePrmEntity stays null when the node entity lacks code parameters, and every
             // parameter member then dereferences it.
-            if (ACLDFile.InpCLDFile.NodeEntity[ANodeIndex] is IInpCLDCommandWithCodeParams codeprmentity)
+            if (ACLDFile.InpCLDFile.get_NodeEntity(ANodeIndex) is IInpCLDCommandWithCodeParams codeprmentity)
                 fCodePrmEntity = codeprmentity;
         }
 

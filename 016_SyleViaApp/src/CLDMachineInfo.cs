@@ -101,7 +101,7 @@ namespace SyleVia.App
             INamedProperty Result = null;
             if (fProject.InpCLDProject.FileCount > 0)
             {
-                IInpCLDFile File = fProject.InpCLDProject.Files[0];
+                IInpCLDFile File = fProject.InpCLDProject.get_Files(0);
                 if (File is not null && File.FileType == TST_InpCLDFileType.inpclFTMachine)
                 {
                     TInpCLDParamPointer ParamPtr;
@@ -112,13 +112,13 @@ namespace SyleVia.App
                     
                     while (ParamPtr.NodeIndex >= 0)
                     {
-                        IInpCLDParameterEntity Param = File.NodeEntity[ParamPtr.NodeIndex] as IInpCLDParameterEntity;
+                        IInpCLDParameterEntity Param = File.get_NodeEntity(ParamPtr.NodeIndex) as IInpCLDParameterEntity;
                         if (Param is not null && STDef.SameText(Param.GetParameterName(ParamPtr), "Equipment"))
                         {
                             Result = CLDNodeProperty.Create(File, ParamPtr.NodeIndex, ParamPtr.VirtualNodeIndex, Param);
                             break;
                         }
-                        ParamPtr.NodeIndex = File.NextIndex[ParamPtr.NodeIndex];
+                        ParamPtr.NodeIndex = File.NextIndex(ParamPtr.NodeIndex);
                     }
                 }
             }

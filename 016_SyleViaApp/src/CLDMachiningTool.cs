@@ -41,7 +41,7 @@ public class CLDMachiningTool : ICLDMachiningTool
             for (int i = 0; i < file.CmdCount; i++)
             {
                 var cmd = file.Cmd[i];
-                if (cmd.CmdType == CLDCmdType.cmdComment)
+                if (cmd.CmdType == CLDCmdType.Comment)
                 {
                     if (cmd is ICLDCommentCommand commentCmd)
                     {
@@ -101,7 +101,7 @@ public class CLDMachiningTool : ICLDMachiningTool
             {
                 // Without a load-tool command, a numeric tool ID is used; a non-numeric ID gives a
                 // Number of 0.
-                ID.STTryStrToInt(out number);
+                STDef.TryStrToInt(ID, out number);
             }
 
             return number;
@@ -118,7 +118,7 @@ public class CLDMachiningTool : ICLDMachiningTool
                 for (int i = 0; i < file.CmdCount; i++)
                 {
                     var cmd = file.Cmd[i];
-                    if (cmd.CmdType == CLDCmdType.cmdLoadTool)
+                    if (cmd.CmdType == CLDCmdType.LoadTl)
                     {
                         fToolCmd = cmd as ICLDLoadToolCommand;
                         break;

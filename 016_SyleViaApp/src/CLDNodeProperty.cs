@@ -8,7 +8,8 @@ namespace SyleVia.App;
 /// Named property backed by one parameter node of an input file, held as a parameter pointer;
 /// values are read-only, since every setter ignores its input.
 /// </summary>
-public class CLDNodeProperty : INamedProperty
+public class CLDNodeProperty : INamedProperty, INamedPropertyIndexer, IArrayNamedPropertyIndexer, IFloatNamedPropertyIndexer,
+                               IIntegerNamedPropertyIndexer, IBooleanNamedPropertyIndexer, IStringNamedPropertyIndexer
 {
     protected TInpCLDParamPointer fPP;
 
@@ -20,9 +21,9 @@ public class CLDNodeProperty : INamedProperty
         fPP.Entity = Entity;
         // When no entity is passed, the node itself is used if it is a parameter entity; otherwise
         // Entity stays null and every accessor returns its default.
-        if ((fPP.Entity == null) && ((CLDFile.Nodes[NodeIndex] as IInpCLDParameterEntity) != null))
+        if ((fPP.Entity == null) && ((CLDFile.get_Nodes(NodeIndex) as IInpCLDParameterEntity) != null))
         {
-            var nodeEntity = CLDFile.Nodes[NodeIndex];
+            var nodeEntity = CLDFile.get_Nodes(NodeIndex);
             if (nodeEntity != null)
             {
                 if (nodeEntity is IInpCLDParameterEntity entity)
@@ -48,9 +49,9 @@ public class CLDNodeProperty : INamedProperty
         }
 
         STInpCLDataInterface.IInpCLDParameterEntity? paramEntity = Entity;
-        if ((paramEntity == null) && (CLDFile.Nodes[NodeIndex] as STInpCLDataInterface.IInpCLDParameterEntity != null))
+        if ((paramEntity == null) && (CLDFile.get_Nodes(NodeIndex) as STInpCLDataInterface.IInpCLDParameterEntity != null))
         {
-            var nodeEntity = CLDFile.Nodes[NodeIndex];
+            var nodeEntity = CLDFile.get_Nodes(NodeIndex);
             if (nodeEntity != null)
             {
                 if (nodeEntity is STInpCLDataInterface.IInpCLDParameterEntity entity)
@@ -225,7 +226,7 @@ public class CLDNodeProperty : INamedProperty
                     {
                         double dValue = fPP.Entity.GetValueAsDouble(fPP);
                         // Floats are formatted with STFloatToStr rather than double.ToString.
-                        return dValue.STFloatToStr();
+                        return STDef.STFloatToStr(dValue);
                     }
             }
 
@@ -289,7 +290,7 @@ public class CLDNodeProperty : INamedProperty
             {
                 case NamedParamType.npString:
                     {
-                        if (fPP.Entity.GetValueAsString(fPP).STTryStrToInt(out Result))
+                        if (STDef.TryStrToInt(fPP.Entity.GetValueAsString(fPP), out Result))
                             return Result;
                         else
                             return 0;
@@ -335,10 +336,10 @@ public class CLDNodeProperty : INamedProperty
                         string Str = fPP.Entity.GetValueAsString(fPP);
                         // Numeric text counts as true when it is non-zero, e.g. "0" is false and
                         // "2" is true; other text is true only for a case-insensitive "True".
-                        if (Str.STTryStrToInt(out Res))
+                        if (STDef.TryStrToInt(Str, out Res))
                             return Res != 0;
                         else
-                            return Str.SameText("True");
+                            return STDef.SameText(Str, "True");
                     }
                 case NamedParamType.npInteger:
                 case NamedParamType.npUnsigned:

@@ -8,7 +8,8 @@ namespace SyleVia.App;
 /// Wraps an input project and exposes it both as a list of files and as the root named property
 /// "CAMProject"; files, operations, sub list and machine are built lazily on first access.
 /// </summary>
-public class CLDProject : ICLDProject
+public class CLDProject : ICLDProject, ICLDFileList, INamedPropertyIndexer, IArrayNamedPropertyIndexer, IFloatNamedPropertyIndexer,
+                          IIntegerNamedPropertyIndexer, IBooleanNamedPropertyIndexer, IStringNamedPropertyIndexer
 {
     private IInpCLDProject fInpCLDProject;
     private CLDSubList? fSubList;
@@ -59,7 +60,7 @@ public class CLDProject : ICLDProject
 
         if (fFiles[index] == null)
         {
-            fFiles[index] = new CLDFile(fInpCLDProject.Files[index], this);
+            fFiles[index] = new CLDFile(fInpCLDProject.get_Files(index), this);
         }
 
         return fFiles[index]!;
@@ -171,7 +172,7 @@ public class CLDProject : ICLDProject
         INamedProperty? projProp = null;
         if (fInpCLDProject.FileCount > 0)
         {
-            IInpCLDFile tmpFile = fInpCLDProject.Files[0];
+            IInpCLDFile tmpFile = fInpCLDProject.get_Files(0);
             if (tmpFile != null && tmpFile.FileType == TST_InpCLDFileType.ciCLDFTExtData)
             {
                 var ptr = new TInpCLDParamPointer()
@@ -184,7 +185,7 @@ public class CLDProject : ICLDProject
                 // NextIndex returning a negative index ends the walk.
                 while (ptr.NodeIndex >= 0)
                 {
-                    if (tmpFile.Nodes[ptr.NodeIndex] is IInpCLDParameterEntity paramEntity && (paramEntity.GetParameterName(ptr).SameText("CAMProject")))
+                    if (tmpFile.get_Nodes(ptr.NodeIndex) is IInpCLDParameterEntity paramEntity && STDef.SameText(paramEntity.GetParameterName(ptr), "CAMProject"))
                     {
                         projProp = new CLDNodeProperty(tmpFile, ptr.NodeIndex, ptr.VirtualNodeIndex, paramEntity);
                         break;
@@ -214,7 +215,7 @@ public class CLDProject : ICLDProject
         INamedProperty? tmpProp = projProp.GetNextChild(null);
         while (tmpProp != null)
         {
-            if (tmpProp.Name.SameText(Name))
+            if (STDef.SameText(tmpProp.Name, Name))
             {
                 return tmpProp;
             }

@@ -407,8 +407,8 @@ namespace SyleVia.App
                     var cnt = Math.Min(proj.FileCount, CheckedFiles.Length);
                     for (var i = 0; i < cnt; i++)
                     {
-                        IInpCLDFile file = proj.Files[i];
-                        if (file.FileType == TST_InpCLDFileType.icftCLD)
+                        IInpCLDFile file = proj.get_Files(i);
+                        if (file.FileType == TST_InpCLDFileType.ifCutterFile)
                             file.Enabled = CheckedFiles[i];
                     }
                 }

@@ -206,13 +206,13 @@ namespace SyleVia.App {
             // non-program files, so that progress can be measured against the total. Because the
             // end index is inclusive, a file spanning 10 to 19 adds 9 here.
             for (Int32 i=0; i < IProject.FileCount; ++i) {
-                var file = fProjectContext.Project.Files[i];
+                var file = fProjectContext.Project.get_Files(i);
                 fProgressCounter.Catch(file.EndCommandNodeIndex - file.StartCommandNodeIndex);
             }
             for (Int32 i=0; i < IProject.FileCount; ++i) {
                 // Only enabled program files are translated. The loop stops after the first file
                 // during which the postprocessor was interrupted.
-                if (IProject.Files[i].Enabled && IProject.Files[i].FileType == TST_InpCLDFileType.ft_Program) {
+                if (IProject.get_Files(i).Enabled && IProject.get_Files(i).FileType == TST_InpCLDFileType.ifCutterFile) {
                     TranslateCLDFile(i);
                 }
                 if (Post.IsBreakedTranslation) break;
@@ -342,21 +342,21 @@ namespace SyleVia.App {
                 if (isMovement) { Post.OnBeforeMovement(fCMD as ICLDMotionCommand, fCLD); }
 
                 switch (cmdType) {
-                    case CLDCmdType.cldctAxesBrake:          Post.OnAxesBrake(fCMD as ICLDAxesBrakeCommand, fCLD);                                                                                                                                              break;
-                    case CLDCmdType.cldctCircle:             Post.OnCircle(fCMD as ICLDCircleCommand, fCLD);                                                                                                                                                    break;
-                    case CLDCmdType.cldctClamp:              Post.OnClamp(fCMD as ICLDClampCommand, fCLD);                                                                                                                                                      break;
-                    case CLDCmdType.cldctComment:            Post.OnComment(fCMD as ICLDCommentCommand, fCLD);                                                                                                                                                  break;
-                    case CLDCmdType.cldctCoolant:            Post.OnCoolant(fCMD as ICLDCoolantCommand, fCLD);                                                                                                                                                  break;
+                    case CLDCmdType.AxesBrake:          Post.OnAxesBrake(fCMD as ICLDAxesBrakeCommand, fCLD);                                                                                                                                              break;
+                    case CLDCmdType.Circle:             Post.OnCircle(fCMD as ICLDCircleCommand, fCLD);                                                                                                                                                    break;
+                    case CLDCmdType.Clamp:              Post.OnClamp(fCMD as ICLDClampCommand, fCLD);                                                                                                                                                      break;
+                    case CLDCmdType.Comment:            Post.OnComment(fCMD as ICLDCommentCommand, fCLD);                                                                                                                                                  break;
+                    case CLDCmdType.Coolnt:            Post.OnCoolant(fCMD as ICLDCoolantCommand, fCLD);                                                                                                                                                  break;
                     // Element 2 of the array chooses the extra handler. The value 9 calls the
                     // length compensation handler, 23 calls the radius compensation handler, and
                     // any other value calls only OnCutCom.
-                    case CLDCmdType.cldctCutCom:             Post.OnCutCom(fCMD as ICLDCutComCommand, fCLD); if ((Int32)fCLD[2] == 9) { Post.OnLengthCompensation(fCMD as ICLDCutComCommand, fCLD); } else if ((Int32)fCLD[2] == 23) { Post.OnRadiusCompensation(fCMD as ICLDCutComCommand, fCLD); }    break;
-                    case CLDCmdType.cldctCycle:              Post.OnCycle(fCMD as ICLDCycleCommand, fCLD);                                                                                                                                                      break;
-                    case CLDCmdType.cldctDelay:              Post.OnDelay(fCMD as ICLDDelayCommand, fCLD);                                                                                                                                                      break;
-                    case CLDCmdType.cldctEDMMove:            Post.OnEDMMove(fCMD as ICLDEDMMoveCommand, fCLD);                                                                                                                                                  break;
-                    case CLDCmdType.cldctEffector:           Post.OnEffector(fCMD as ICLDEffectorCommand, fCLD);                                                                                                                                                break;
+                    case CLDCmdType.CutCom:             Post.OnCutCom(fCMD as ICLDCutComCommand, fCLD); if ((Int32)fCLD[2] == 9) { Post.OnLengthCompensation(fCMD as ICLDCutComCommand, fCLD); } else if ((Int32)fCLD[2] == 23) { Post.OnRadiusCompensation(fCMD as ICLDCutComCommand, fCLD); }    break;
+                    case CLDCmdType.Cycle:              Post.OnCycle(fCMD as ICLDCycleCommand, fCLD);                                                                                                                                                      break;
+                    case CLDCmdType.Delay:              Post.OnDelay(fCMD as ICLDDelayCommand, fCLD);                                                                                                                                                      break;
+                    case CLDCmdType.EDMMove:            Post.OnEDMMove(fCMD as ICLDEDMMoveCommand, fCLD);                                                                                                                                                  break;
+                    case CLDCmdType.Effector:           Post.OnEffector(fCMD as ICLDEffectorCommand, fCLD);                                                                                                                                                break;
 
-                    case CLDCmdType.cldctExtCycle:
+                    case CLDCmdType.ExtCycle:
                         Post.OnExtCycle(fCMD as ICLDExtCycleCommand, fCLD);
                         // The general ext-cycle handler always runs first. Element 2 then picks
                         // one specialised handler by cycle code. Codes not listed get only the
@@ -373,14 +373,14 @@ namespace SyleVia.App {
 
                     // Feedrate and rapid both report the move velocity first, then their own
                     // handler.
-                    case CLDCmdType.cldctFeedrate:           Post.OnMoveVelocity(fCMD as ICLDMoveVelocityCommand, fCLD);  Post.OnFeedrate(fCMD as ICLDFeedrateCommand, fCLD);                                                                                                      break;
-                    case CLDCmdType.cldctFini:               Post.OnFini(fCMD as ICLDFiniCommand, fCLD);                                                                                                                                                        break;
-                    case CLDCmdType.cldctFrom:               Post.OnFrom(fCMD as ICLDFromCommand, fCLD);                                                                                                                                                        break;
-                    case CLDCmdType.cldctGoHome:             Post.OnGoHome(fCMD as ICLDGoHomeCommand, fCLD);                                                                                                                                                    break;
-                    case CLDCmdType.cldctGoto:               Post.OnGoto(fCMD as ICLDGotoCommand, fCLD);                                                                                                                                                        break;
-                    case CLDCmdType.cldctInsert:             Post.OnInsert(fCMD as ICLDInsertCommand, fCLD);                                                                                                                                                    break;
+                    case CLDCmdType.Fedrat:           Post.OnMoveVelocity(fCMD as ICLDMoveVelocityCommand, fCLD);  Post.OnFeedrate(fCMD as ICLDFeedrateCommand, fCLD);                                                                                                      break;
+                    case CLDCmdType.Fini:               Post.OnFini(fCMD as ICLDFiniCommand, fCLD);                                                                                                                                                        break;
+                    case CLDCmdType.From:               Post.OnFrom(fCMD as ICLDFromCommand, fCLD);                                                                                                                                                        break;
+                    case CLDCmdType.GoHome:             Post.OnGoHome(fCMD as ICLDGoHomeCommand, fCLD);                                                                                                                                                    break;
+                    case CLDCmdType.Goto:               Post.OnGoto(fCMD as ICLDGotoCommand, fCLD);                                                                                                                                                        break;
+                    case CLDCmdType.Insert:             Post.OnInsert(fCMD as ICLDInsertCommand, fCLD);                                                                                                                                                    break;
 
-                    case CLDCmdType.cldctInterpolation:
+                    case CLDCmdType.Interpolation:
                         Post.OnInterpolation(fCMD as ICLDInterpolationCommand, fCLD);
                         switch ((uint)fCLD[2]) {
                             case (uint)TST_InpCLDUserInterpolationTypeNC.itPolar:      Post.OnInterpPolar(fCMD as ICLDInterpolationCommand, fCLD); break;
@@ -389,12 +389,12 @@ namespace SyleVia.App {
                         }
                         break;
 
-                    case CLDCmdType.cldctLoadTool:           Post.OnLoadTool(fCMD as ICLDLoadToolCommand, fCLD);                                                                                                                                                break;
-                    case CLDCmdType.cldctMultiArc:           Post.OnMultiArc(fCMD as ICLDMultiArcCommand, fCLD);                                                                                                                                                break;
-                    case CLDCmdType.cldctMultiGoto:          Post.OnMultiGoto(fCMD as ICLDMultiGotoCommand, fCLD);                                                                                                                                              break;
-                    case CLDCmdType.cldctOpStop:             Post.OnOpStop(fCMD as ICLDOpStopCommand, fCLD);                                                                                                                                                    break;
+                    case CLDCmdType.LoadTl:           Post.OnLoadTool(fCMD as ICLDLoadToolCommand, fCLD);                                                                                                                                                break;
+                    case CLDCmdType.MultiArc:           Post.OnMultiArc(fCMD as ICLDMultiArcCommand, fCLD);                                                                                                                                                break;
+                    case CLDCmdType.MultiGoto:          Post.OnMultiGoto(fCMD as ICLDMultiGotoCommand, fCLD);                                                                                                                                              break;
+                    case CLDCmdType.OpStop:             Post.OnOpStop(fCMD as ICLDOpStopCommand, fCLD);                                                                                                                                                    break;
 
-                    case CLDCmdType.cldctOrigin:
+                    case CLDCmdType.Origin:
                         var originCmd = fCMD as CLDOriginCommand;
                         Post.OnOrigin(originCmd, fCLD);
                         // An origin command goes to OnOrigin and then to exactly one of the
@@ -404,7 +404,7 @@ namespace SyleVia.App {
                         break;
 
 
-                    case CLDCmdType.cldctPPFun:
+                    case CLDCmdType.PPFun:
                         Post.OnPPFun(fCMD as ICLDPPFunCommand, fCLD);
                         // Element 1 chooses the postprocessor function. Codes 58 and 59 start and
                         // finish the operation of the current file. Codes 50, 51 and 52 use
@@ -433,21 +433,21 @@ namespace SyleVia.App {
                         }
                         break;
 
-                    case CLDCmdType.cldctPrint:              Post.OnPrint(fCMD as ICLDPrintCommand, fCLD);                                                                                                                                                      break;
-                    case CLDCmdType.cldctProject:            Post.OnPartNo(fCMD as ICLDPartNoCommand, fCLD);                                                                                                                                                    break;
-                    case CLDCmdType.cldctPhysicGoto:         Post.OnPhysicGoto(fCMD as ICLDPhysicGotoCommand, fCLD);                                                                                                                                            break;
-                    case CLDCmdType.cldctPlane:              Post.OnPlane(fCMD as ICLDPlaneCommand, fCLD);                                                                                                                                                      break;
-                    case CLDCmdType.cldctPower:              Post.OnPower(fCMD as ICLDPowerCommand, fCLD);                                                                                                                                                      break;
-                    case CLDCmdType.cldctRapid:              Post.OnMoveVelocity(fCMD as ICLDMoveVelocityCommand, fCLD);  Post.OnRapid(fCMD as ICLDRapidCommand, fCLD);                                                                                                         break;
-                    case CLDCmdType.cldctSelWorkpiece:       Post.OnSelWorkpiece(fCMD as ICLDSelWorkpieceCommand, fCLD);                                                                                                                                        break;
-                    case CLDCmdType.cldctSinglePassThread:   Post.OnSinglePassThread(fCMD as ICLDSinglePassThreadCommand, fCLD);                                                                                                                                        break;
-                    case CLDCmdType.cldctSpindle:            Post.OnSpindle(fCMD as ICLDSpindleCommand, fCLD);                                                                                                                                                  break;
-                    case CLDCmdType.cldctStop:               Post.OnStop(fCMD as ICLDStopCommand, fCLD);                                                                                                                                                        break;
-                    case CLDCmdType.cldctStructure:          Post.OnStructure(fCMD as ICLDStructureCommand, fCLD);                                                                                                                                              break;
-                    case CLDCmdType.cldctTLContact:          Post.OnTLContact(fCMD as ICLDTLContactCommand, fCLD);                                                                                                                                              break;
-                    case CLDCmdType.cldctTakeover:           Post.OnTakeover(fCMD as ICLDTakeoverCommand, fCLD);                                                                                                                                                break;
-                    case CLDCmdType.cldctSyncWait:           Post.OnSyncWait(fCMD as ICLDSyncWaitCommand, fCLD);                                                                                                                                                break;
-                    case CLDCmdType.cldctSyncAxes:           Post.OnSyncAxes(fCMD as ICLDSyncAxesCommand, fCLD);                                                                                                                                                break;
+                    case CLDCmdType.PPrint:              Post.OnPrint(fCMD as ICLDPrintCommand, fCLD);                                                                                                                                                      break;
+                    case CLDCmdType.PartNo:            Post.OnPartNo(fCMD as ICLDPartNoCommand, fCLD);                                                                                                                                                    break;
+                    case CLDCmdType.PhysicGoto:         Post.OnPhysicGoto(fCMD as ICLDPhysicGotoCommand, fCLD);                                                                                                                                            break;
+                    case CLDCmdType.Plane:              Post.OnPlane(fCMD as ICLDPlaneCommand, fCLD);                                                                                                                                                      break;
+                    case CLDCmdType.Power:              Post.OnPower(fCMD as ICLDPowerCommand, fCLD);                                                                                                                                                      break;
+                    case CLDCmdType.Rapid:              Post.OnMoveVelocity(fCMD as ICLDMoveVelocityCommand, fCLD);  Post.OnRapid(fCMD as ICLDRapidCommand, fCLD);                                                                                                         break;
+                    case CLDCmdType.SelWorkpiece:       Post.OnSelWorkpiece(fCMD as ICLDSelWorkpieceCommand, fCLD);                                                                                                                                        break;
+                    case CLDCmdType.SingleThread:   Post.OnSinglePassThread(fCMD as ICLDSinglePassThreadCommand, fCLD);                                                                                                                                        break;
+                    case CLDCmdType.Spindl:            Post.OnSpindle(fCMD as ICLDSpindleCommand, fCLD);                                                                                                                                                  break;
+                    case CLDCmdType.Stop:               Post.OnStop(fCMD as ICLDStopCommand, fCLD);                                                                                                                                                        break;
+                    case CLDCmdType.Structure:          Post.OnStructure(fCMD as ICLDStructureCommand, fCLD);                                                                                                                                              break;
+                    case CLDCmdType.TLContact:          Post.OnTLContact(fCMD as ICLDTLContactCommand, fCLD);                                                                                                                                              break;
+                    case CLDCmdType.Takeover:           Post.OnTakeover(fCMD as ICLDTakeoverCommand, fCLD);                                                                                                                                                break;
+                    case CLDCmdType.WaitSyncPoint:           Post.OnSyncWait(fCMD as ICLDSyncWaitCommand, fCLD);                                                                                                                                                break;
+                    case CLDCmdType.SyncAxes:           Post.OnSyncAxes(fCMD as ICLDSyncAxesCommand, fCLD);                                                                                                                                                break;
 
                     default: Log.Error(String.Format("Unknown CLD command type {0}", CommandType)); break;
                 }
@@ -521,7 +521,7 @@ namespace SyleVia.App {
                 if (fProjectContext.CurrentFile != CLDFileIndex) { 
                     fProjectContext.CurrentFile = CLDFileIndex;
                     info.TranslatingCLDFile = CLDFileIndex;
-                    if ((cldFile != null) && (cldFile.FileType == CLDFileType.fpUnlinkedClFile)) {
+                    if ((cldFile != null) && (cldFile.FileType == CLDFileType.TechOperation)) {
                         fCurrentOperation = (CLDTechOperation)(fProjectContext.DotNetProjectWrapper.Operations.GetOperationByFileIndex(cldFile.Index));
                     }
                 }
@@ -539,7 +539,7 @@ namespace SyleVia.App {
         }
 
         public void TranslateCLDFile(int FileIndex) {
-            IInpCLDFile inpCldFile = fProjectContext.Project.Files[FileIndex];
+            IInpCLDFile inpCldFile = fProjectContext.Project.get_Files(FileIndex);
             // A negative start index means the file holds no commands. Nothing is interpreted and
             // no flush happens.
             if (inpCldFile.StartCommandNodeIndex < 0) {

@@ -1,5 +1,4 @@
 using STLoggingInterface;
-using STLoggingInterface.Events;
 using System.Runtime.InteropServices;
 
 namespace SyleVia.App
@@ -26,7 +25,7 @@ namespace SyleVia.App
                 return;
             }
             // Add does not check the level mask; only LogEventIsEnabled does.
-            InpLog.AddEvent(Event.EventType, Event.Msg, Event.ThreadID, Event.SrcModule, Event.SubModule);
+            InpLog.AddEvent((InpLogEventType)Event.EventType, Event.Msg, Event.ThreadID, Event.SrcModule, Event.SubModule);
         }
 
         public bool IsIgnoreExceptionClass(string ExceptionClass)
