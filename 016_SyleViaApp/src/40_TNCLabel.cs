@@ -70,9 +70,9 @@ namespace SyleVia.App
                 // The start label snaps left and the end label snaps right, so each keeps to the
                 // outer side of text inserted at its position.
                 if (IsStart)
-                    return NCLabelSnapMode.lsmLeft;
+                    return NCLabelSnapMode.Left;
                 else
-                    return NCLabelSnapMode.lsmRight;
+                    return NCLabelSnapMode.Right;
             }
             set { }
         }
@@ -92,7 +92,7 @@ namespace SyleVia.App
         public TFloatingNCLabel(TNCStorage Storage, TNCStoragePos pos) : base(Storage)
         {
             fPosition = pos;
-            SnapMode = NCLabelSnapMode.lsmLeft;
+            SnapMode = NCLabelSnapMode.Left;
         }
         public override TNCStoragePos Position { get { return fPosition; } }
 
@@ -108,12 +108,12 @@ namespace SyleVia.App
         /// </summary>
         public override void SnapToLeft() 
         {
-            SnapMode = NCLabelSnapMode.lsmLeft;
+            SnapMode = NCLabelSnapMode.Left;
             Storage.CheckLabelSnap(this);
         }
         public override void SnapToRight() 
         {
-            SnapMode = NCLabelSnapMode.lsmRight;
+            SnapMode = NCLabelSnapMode.Right;
             Storage.CheckLabelSnap(this);
         }
         /// <summary>

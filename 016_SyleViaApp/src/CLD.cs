@@ -337,7 +337,7 @@ namespace SyleVia.App
             {
                 ICLDTechOperation Result = null;
                 // Only operation files belong to an operation. Any other file type gives null.
-                if (fFile.FileType == CLDFileType.OperationFile)
+                if (fFile.FileType == CLDFileType.TechOperation)
                 {
                     Result = fFile.Project.Operations.GetOperationByFileIndex(fFile.Index);
                 }
@@ -351,7 +351,7 @@ namespace SyleVia.App
             {
                 ICLDSub Result = null;
                 // Only sub files map to a subroutine. Any other file type gives null.
-                if (fFile.FileType == CLDFileType.Sub)
+                if (fFile.FileType == CLDFileType.NCSub)
                 {
                     Result = fFile.Project.CLDSub.GetSubByCLDFileIndex(fFile.Index);
                 }
@@ -853,7 +853,7 @@ namespace SyleVia.App
                 return (CLDCmdType)(int)fInpCLDFile.get_NodeRec(AbsIndex).NodeType;
             }
             else
-                return CLDCmdType.INVALID;
+                return CLDCmdType.Unknown;
 
         }
 
@@ -938,12 +938,12 @@ namespace SyleVia.App
             {
                 switch (fInpCLDFile.FileType)
                 {
-                    case TST_InpCLDFileType.ifMain: return CLDFileType.MainFile;
-                    case TST_InpCLDFileType.ifSub: return CLDFileType.Sub;
-                    case TST_InpCLDFileType.ifCutterFile: return CLDFileType.OperationFile;
+                    case TST_InpCLDFileType.ifMain: return CLDFileType.CAMProject;
+                    case TST_InpCLDFileType.ifSub: return CLDFileType.NCSub;
+                    case TST_InpCLDFileType.ifCutterFile: return CLDFileType.TechOperation;
                 }
                 // Any file type not listed above counts as a common file.
-                return CLDFileType.CommonFile;
+                return CLDFileType.Unknown;
             }
         }
 

@@ -23,10 +23,10 @@ public class CLDInterpolationCommand : CLDCommand, ICLDInterpolationCommand
     public CLDInterpMode InterpMode =>
         (int)CLD[2] switch
         {
-            9021 => CLDInterpMode.Manual,
-            9022 => CLDInterpMode.Planar,
-            9023 => CLDInterpMode.Cylindrical,
-            _ => CLDInterpMode.NonActive,
+            9021 => CLDInterpMode.Polar,
+            9022 => CLDInterpMode.Cylindrical,
+            9023 => CLDInterpMode.MultiAxis,
+            _ => CLDInterpMode.Unknown,
         };
     public int InterpType => (int)CLD[2];
     public double CylRadius => (double)CLD[3];

@@ -29,18 +29,18 @@ public class CLDOriginCommand : CLDMultiMotionCommand, ICLDOriginCommand
     /// <summary>
     /// A zero in CLD[4] means a workpiece origin; any other value means a local one.
     /// </summary>
-    public CLDOriginType OriginType => (int)CLD[4] == 0 ? CLDOriginType.Workpiece : CLDOriginType.Local;
-    public bool IsWorkpieceCS => (OriginType == CLDOriginType.Workpiece) && ((int)CLD[5] != 0);
+    public CLDOriginType OriginType => (int)CLD[4] == 0 ? CLDOriginType.WorkpieceCS : CLDOriginType.LocalCS;
+    public bool IsWorkpieceCS => (OriginType == CLDOriginType.WorkpieceCS) && ((int)CLD[5] != 0);
     /// <summary>
     /// IsLocalCS and IsWorkpieceCS are exact complements: a workpiece origin with CLD[5] zero
     /// counts as local.
     /// </summary>
-    public bool IsLocalCS => (OriginType == CLDOriginType.Local) || ((int)CLD[5] == 0);
-    public bool IsOn => (OriginType == CLDOriginType.Local) || ((int)CLD[5] != 0);
+    public bool IsLocalCS => (OriginType == CLDOriginType.LocalCS) || ((int)CLD[5] == 0);
+    public bool IsOn => (OriginType == CLDOriginType.LocalCS) || ((int)CLD[5] != 0);
     /// <summary>
     /// IsOff is the exact negation of IsOn, so only a workpiece origin with CLD[5] zero is off.
     /// </summary>
-    public bool IsOff => (OriginType != CLDOriginType.Local) && ((int)CLD[5] == 0);
+    public bool IsOff => (OriginType != CLDOriginType.LocalCS) && ((int)CLD[5] == 0);
     public double CSNumber => (double)CLD[5];
     /// <summary>
     /// MCS and WCS pass a trailing zero as the seventh location component.

@@ -16,14 +16,14 @@ namespace SyleVia.App
         /// </summary>
         public CLDThreadOrient Orientation => (CLDThreadOrient)(int)CLD[1];
 
-        public bool IsODThread => Orientation == CLDThreadOrient.cldThreadOrientOD;
-        public bool IsIDThread => Orientation == CLDThreadOrient.cldThreadOrientID;
-        public bool IsFaceThread => Orientation == CLDThreadOrient.cldThreadOrientFace;
+        public bool IsODThread => Orientation == CLDThreadOrient.OD;
+        public bool IsIDThread => Orientation == CLDThreadOrient.ID;
+        public bool IsFaceThread => Orientation == CLDThreadOrient.Face;
 
         public CLDThreadUnits Units => (CLDThreadUnits)(int)CLD[2];
 
-        public bool StepIsDistance => Units == CLDThreadUnits.cldThreadUnitsDist;
-        public bool StepIsTPU => Units == CLDThreadUnits.cldThreadUnitsTPU;
+        public bool StepIsDistance => Units == CLDThreadUnits.Distance;
+        public bool StepIsTPU => Units == CLDThreadUnits.ThreadsPerUnit;
 
         /// <summary>
         /// Step is read as a distance or as threads per unit depending on Units.

@@ -22,17 +22,17 @@ namespace SyleVia.App
             {
                 switch ((int)CLD[1])
                 {
-                    case 71: return CLDSpindleAction.sdaSpindleOn;
-                    case 72: return CLDSpindleAction.sdaSpindleOff;
-                    case 246: return CLDSpindleAction.sdaSpindleOrient;
-                    default: return CLDSpindleAction.sdaSpindleOff;
+                    case 71: return CLDSpindleAction.On;
+                    case 72: return CLDSpindleAction.Off;
+                    case 246: return CLDSpindleAction.Orient;
+                    default: return CLDSpindleAction.Off;
                 }
             }
         }
 
-        public bool IsOn => Action == CLDSpindleAction.sdaSpindleOn;
-        public bool IsOff => Action == CLDSpindleAction.sdaSpindleOff;
-        public bool IsOrient => Action == CLDSpindleAction.sdaSpindleOrient;
+        public bool IsOn => Action == CLDSpindleAction.On;
+        public bool IsOff => Action == CLDSpindleAction.Off;
+        public bool IsOrient => Action == CLDSpindleAction.Orient;
 
         public CLDSpindleSpeedMode SpeedMode
         {
@@ -41,22 +41,22 @@ namespace SyleVia.App
                 // Only the value 2 in CLD[4] selects constant surface speed; every other value
                 // means RPM.
                 return (int)CLD[4] == 2
-                    ? CLDSpindleSpeedMode.ssmCSS
-                    : CLDSpindleSpeedMode.ssmRPM;
+                    ? CLDSpindleSpeedMode.CSS
+                    : CLDSpindleSpeedMode.RPM;
             }
         }
 
-        public bool IsRPM => SpeedMode == CLDSpindleSpeedMode.ssmRPM;
-        public bool IsCSS => SpeedMode == CLDSpindleSpeedMode.ssmCSS;
+        public bool IsRPM => SpeedMode == CLDSpindleSpeedMode.RPM;
+        public bool IsCSS => SpeedMode == CLDSpindleSpeedMode.CSS;
 
         public CLDRotationDir RotationDir
         {
             // Direction comes from the sign of CLD[2], the same slot as RPMValue; zero counts as
             // clockwise.
-            get => (int)CLD[2] >= 0 ? CLDRotationDir.cldRotationDirClockwise : CLDRotationDir.cldRotationDirCounterClockwise;
+            get => (int)CLD[2] >= 0 ? CLDRotationDir.CW : CLDRotationDir.CCW;
         }
 
-        public bool IsClockwiseDir => RotationDir == CLDRotationDir.cldRotationDirClockwise;
+        public bool IsClockwiseDir => RotationDir == CLDRotationDir.CW;
 
         /// <summary>
         /// The raw CLD[2] value is returned, so a counter-clockwise speed comes back negative.

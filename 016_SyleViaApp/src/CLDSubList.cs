@@ -17,7 +17,7 @@ namespace SyleVia.App
             fSubs = [];
             for (var i = 0; i < fProject.FileCount; i++)
             {
-                if (fProject[i].FileType == CLDFileType.cftProcedure)
+                if (fProject[i].FileType == CLDFileType.NCSub)
                 {
                     CLDSub Sub = new CLDSub(this, i);
                     fSubs.Add(Sub);

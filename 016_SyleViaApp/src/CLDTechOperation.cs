@@ -31,7 +31,7 @@ namespace SyleVia.App
                 for (var i = 0; i < File.CmdCount; i++)
                 {
                     ICLDCommand Cmd = File.Cmd[i];
-                    if (Cmd.CmdType == ECLDCommandType.clcmdPPFun)
+                    if (Cmd.CmdType == CLDCmdType.PPFun)
                     {
                         ICLDPPFunCommand PPFunCmd = Cmd as ICLDPPFunCommand;
                         if (PPFunCmd.CLD[1] == 58)
@@ -58,7 +58,7 @@ namespace SyleVia.App
                 for (var i = 0; i < File.CmdCount; i++)
                 {
                     ICLDCommand Cmd = File.Cmd[i];
-                    if (Cmd.CmdType == ECLDCommandType.clcmdComment)
+                    if (Cmd.CmdType == CLDCmdType.Comment)
                     {
                         fCommentCmd = Cmd as ICLDCommentCommand;
                         break;
@@ -181,7 +181,7 @@ namespace SyleVia.App
                     for (var i = 0; i < File.CmdCount; i++)
                     {
                         ICLDCommand Cmd = File.Cmd[i];
-                        if (Cmd.CmdType == ECLDCommandType.clcmdSpindle)
+                        if (Cmd.CmdType == CLDCmdType.Spindl)
                         {
                             ICLDSpindleCommand SpindleCmd = Cmd as ICLDSpindleCommand;
                             if (SpindleCmd.IsOn)
@@ -209,7 +209,7 @@ namespace SyleVia.App
                     for (var i = 0; i < File.CmdCount; i++)
                     {
                         ICLDCommand Cmd = File.Cmd[i];
-                        if (Cmd.CmdType == ECLDCommandType.clcmdOrigin)
+                        if (Cmd.CmdType == CLDCmdType.Origin)
                         {
                             ICLDOriginCommand OriginCmd = Cmd as ICLDOriginCommand;
                             if (OriginCmd.IsWorkpieceCS)
@@ -237,7 +237,7 @@ namespace SyleVia.App
                     for (var i = 0; i < File.CmdCount; i++)
                     {
                         ICLDCommand Cmd = File.Cmd[i];
-                        if (Cmd.CmdType == ECLDCommandType.clcmdOrigin)
+                        if (Cmd.CmdType == CLDCmdType.Origin)
                         {
                             ICLDOriginCommand OriginCmd = Cmd as ICLDOriginCommand;
                             if (OriginCmd.IsLocalCS)
@@ -262,7 +262,7 @@ namespace SyleVia.App
                     for (var i = 0; i < File.CmdCount; i++)
                     {
                         ICLDCommand Cmd = File.Cmd[i];
-                        if (Cmd.CmdType == ECLDCommandType.clcmdOrigin)
+                        if (Cmd.CmdType == CLDCmdType.Plane)
                         {
                             fPlaneCmd = Cmd as ICLDPlaneCommand;
                             break;

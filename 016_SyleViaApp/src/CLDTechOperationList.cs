@@ -16,7 +16,7 @@ namespace SyleVia.App
             fOperations = [];
             for (var i = 0; i < fProject.FileCount; i++)
             {
-                if (fProject[i].FileType == CLDFileType.cftMachiningTechnology)
+                if (fProject[i].FileType == CLDFileType.TechOperation)
                 {
                     CLDTechOperation Op = new CLDTechOperation(this, i);
                     fOperations.Add(Op);

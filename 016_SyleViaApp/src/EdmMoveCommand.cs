@@ -69,11 +69,11 @@ namespace SyleVia.App
         /// </summary>
         public CLDEDMMotionMode MotionMode => (CLDEDMMotionMode)(int)CLD[1];
 
-        public bool IsRapidMove => MotionMode == CLDEDMMotionMode.emmEDMMoveRapid;
-        public bool IsPlain2DMove => MotionMode == CLDEDMMotionMode.emmEDMMovePlain2D;
-        public bool IsTaper2DMove => MotionMode == CLDEDMMotionMode.emmEDMMoveTaper2D;
-        public bool IsMultiProf4DMove => MotionMode == CLDEDMMotionMode.emmEDMMoveMultiProf4D;
-        public bool IsCutsOnly4DMove => MotionMode == CLDEDMMotionMode.emmEDMMoveCutsOnly4D;
+        public bool IsRapidMove => MotionMode == CLDEDMMotionMode.Rapid;
+        public bool IsPlain2DMove => MotionMode == CLDEDMMotionMode.Plain2D;
+        public bool IsTaper2DMove => MotionMode == CLDEDMMotionMode.Taper2D;
+        public bool IsMultiProf4DMove => MotionMode == CLDEDMMotionMode.MultiProf4D;
+        public bool IsCutsOnly4DMove => MotionMode == CLDEDMMotionMode.CutsOnly4D;
 
         public ICLDEDMMoveSpan Lower => fLower;
         public ICLDEDMMoveSpan Upper => fUpper;

@@ -52,7 +52,7 @@ internal class PostLogger : IPostprocessingLogReceiver, IDisposable
 				case LogMessageType.Info:
 					logStr = "Info: " + msg;
 					break;
-				case LogMessageType.Warninig:
+				case LogMessageType.Warning:
 					logStr = "Warning: " + msg;
 					break;
 				case LogMessageType.Error:
@@ -83,65 +83,65 @@ internal class PostLogger : IPostprocessingLogReceiver, IDisposable
 		MsgClickedBtn result;
 		switch (buttons)
 		{
-			case MsgBtnSet.MB_OKCANCEL:
+			case MsgBtnSet.OkCancel:
 			{
 				result = defaultButton switch
 				{
-					MsgDefBtn.MB_DEFBUTTON1 => MsgClickedBtn.IDOK,
-					MsgDefBtn.MB_DEFBUTTON2 => MsgClickedBtn.IDCANCEL,
-					_ => MsgClickedBtn.IDOK
+					MsgDefBtn.Button1 => MsgClickedBtn.OK,
+					MsgDefBtn.Button2 => MsgClickedBtn.Cancel,
+					_ => MsgClickedBtn.OK
 				};
 				break;
 			}
-			case MsgBtnSet.MB_OK:
+			case MsgBtnSet.Ok:
 			{
-				result = MsgClickedBtn.IDOK;
+				result = MsgClickedBtn.OK;
 				break;
 			}
-			case MsgBtnSet.MB_YESNOCANCEL:
+			case MsgBtnSet.YesNoCancel:
 			{
 				result = defaultButton switch
 				{
-					MsgDefBtn.MB_DEFBUTTON1 => MsgClickedBtn.IDYES,
-					MsgDefBtn.MB_DEFBUTTON2 => MsgClickedBtn.IDNO,
-					MsgDefBtn.MB_DEFBUTTON3 => MsgClickedBtn.IDCANCEL,
-					_ => MsgClickedBtn.IDOK
+					MsgDefBtn.Button1 => MsgClickedBtn.Yes,
+					MsgDefBtn.Button2 => MsgClickedBtn.No,
+					MsgDefBtn.Button3 => MsgClickedBtn.Cancel,
+					_ => MsgClickedBtn.OK
 				};
 				break;
 			}
-			case MsgBtnSet.MB_YESNO:
+			case MsgBtnSet.YesNo:
 			{
 				result = defaultButton switch
 				{
-					MsgDefBtn.MB_DEFBUTTON1 => MsgClickedBtn.IDYES,
-					MsgDefBtn.MB_DEFBUTTON2 => MsgClickedBtn.IDNO,
-					_ => MsgClickedBtn.IDOK
+					MsgDefBtn.Button1 => MsgClickedBtn.Yes,
+					MsgDefBtn.Button2 => MsgClickedBtn.No,
+					_ => MsgClickedBtn.OK
 				};
 				break;
 			}
-			case MsgBtnSet.MB_ABORTRETRYIGNORE:
+			case MsgBtnSet.AbortRetryIgnore:
 			{
 				result = defaultButton switch
 				{
-					MsgDefBtn.MB_DEFBUTTON1 => MsgClickedBtn.IDABORT,
-					MsgDefBtn.MB_DEFBUTTON2 => MsgClickedBtn.IDRETRY,
-					MsgDefBtn.MB_DEFBUTTON3 => MsgClickedBtn.IDIGNORE,
-					_ => MsgClickedBtn.IDOK
+					MsgDefBtn.Button1 => MsgClickedBtn.Abort,
+					MsgDefBtn.Button2 => MsgClickedBtn.Retry,
+					MsgDefBtn.Button3 => MsgClickedBtn.Ignore,
+					_ => MsgClickedBtn.OK
 				};
 				break;
 			}
-			case MsgBtnSet.MB_RETRYCANCEL:
+			case MsgBtnSet.RetryCancel:
 			{
 				result = defaultButton switch
 				{
-					MsgDefBtn.MB_DEFBUTTON1 => MsgClickedBtn.IDRETRY,
-					MsgDefBtn.MB_DEFBUTTON2 => MsgClickedBtn.IDCANCEL,
-					_ => MsgClickedBtn.IDOK
+					MsgDefBtn.Button1 => MsgClickedBtn.Retry,
+					MsgDefBtn.Button2 => MsgClickedBtn.Cancel,
+					_ => MsgClickedBtn.OK
 				};
 				break;
 			}
 			default:
-				result = MsgClickedBtn.IDOK;
+				result = MsgClickedBtn.OK;
 				break;
 		}
 

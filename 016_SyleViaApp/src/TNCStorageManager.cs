@@ -66,7 +66,7 @@ namespace SyleVia.App
             // The output name is registered only when the storage created an NCFile.
             if (newStorage.NCFile != null)
                 InpCoreSharedData.Singletone.SetNCFileOutputName(id, newStorage.NCFile.OutputFileName);
-            InpCoreSharedData.Singletone.SetNCFileIsBinary(id, storageType == TNCStorageType.stBinaryStorage);
+            InpCoreSharedData.Singletone.SetNCFileIsBinary(id, storageType == TNCStorageType.Binary);
             InpCoreSharedData.Singletone.SetNCFileDescription(id, ""); //Пусто для того чтобы выбиралось описание по умолчанию.
             InpCoreSharedData.Singletone.NCFileCount = id + 1;
 
@@ -77,14 +77,14 @@ namespace SyleVia.App
         //возвращает его идентификатор
         public IBinaryNCStorage CreateNewBinaryStorage()
         {
-            return CreateStorage(TNCStorageType.stBinaryStorage);
+            return CreateStorage(TNCStorageType.Binary);
         }
 
         //Создаёт новое (пустое) хранилище в текстовом формате и
         //возвращает его идентификатор
         public ITextNCStorage CreateNewTextStorage()
         {
-            return CreateStorage(TNCStorageType.stTextStorage);
+            return CreateStorage(TNCStorageType.Text);
         }
 
         //Добавляет новый файл, для которого не создаётся хранилище.

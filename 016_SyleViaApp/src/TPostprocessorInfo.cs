@@ -19,10 +19,10 @@ namespace SyleVia.App
         public TPostprocessor Post => fPost;
 
         public bool DivideCirclesInHalf
-            => fPost.Settings.Arcs.BreakMode == ArcBreakMode.absBreakHalfCircles;
+            => fPost.Settings.Arcs.BreakMode == ArcBreakMode.Halfs;
 
         public bool DivideCirclesIntoQuarters
-            => fPost.Settings.Arcs.BreakMode == ArcBreakMode.absBreakQuarterCircles;
+            => fPost.Settings.Arcs.BreakMode == ArcBreakMode.Quaters;
 
         public double LinearApproxPrec => fPost.Settings.Arcs.Tolerance;
 
@@ -37,7 +37,7 @@ namespace SyleVia.App
         /// Circles are supported unless the break mode splits every arc.
         /// </summary>
         public bool SupportCircles
-            => fPost.Settings.Arcs.BreakMode != ArcBreakMode.absBreakAll;
+            => fPost.Settings.Arcs.BreakMode != ArcBreakMode.Cuts;
 
         /// <summary>
         /// Helixes are kept unless BreakHelix is set.
