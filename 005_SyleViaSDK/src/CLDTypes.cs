@@ -46,6 +46,9 @@ namespace SyleVia.SDK
         WaitSyncPoint = 2014,
         SyncAxes = 2016,
         Effector = 2019,
+        // The reader reports the start and the end of the project's data as these two codes.
+        FileData = 1,
+        FileFin = 2,
     }
 
     public enum CLDFileType
@@ -188,7 +191,9 @@ namespace SyleVia.SDK
         ptFloatArray,
         ptDoubleArray,
         ptBooleanArray,
-        ptStringArray
+        ptStringArray,
+        ptInt64,
+        ptUnsigned
     }
 
     /// <summary>

@@ -604,7 +604,7 @@ namespace SyleVia.App
         }
         public NamedParamType SimpleType
         {
-            get { return NamedParamType.None; }
+            get { return NamedParamType.ptComplexType; }
         }
 
         /// <summary>

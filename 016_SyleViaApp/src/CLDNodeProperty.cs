@@ -163,8 +163,8 @@ public class CLDNodeProperty : INamedProperty, INamedPropertyIndexer, IArrayName
     }
 
     /// <summary>
-    /// Any parameter type not listed, and a missing entity, is reported as npObject. Handles are
-    /// reported as npInt64, which the value getters do not handle, so those read as defaults.
+    /// Any parameter type not listed, and a missing entity, is reported as ptComplexType. Handles are
+    /// reported as ptInt64, which the value getters do not handle, so those read as defaults.
     /// </summary>
     public NamedParamType SimpleType
     {
@@ -175,27 +175,27 @@ public class CLDNodeProperty : INamedProperty, INamedPropertyIndexer, IArrayName
                 var simpleEntityType = fPP.Entity.GetSimpleType(fPP);
                 if (simpleEntityType == TST_InpCLDParamType.ciCLDPT_String)
                 {
-                    return NamedParamType.npString;
+                    return NamedParamType.ptString;
                 }
                 else if (simpleEntityType == TST_InpCLDParamType.ciCLDPT_Float)
                 {
-                    return NamedParamType.npFloat;
+                    return NamedParamType.ptFloat;
                 }
                 else if (simpleEntityType == TST_InpCLDParamType.ciCLDPT_Integer)
                 {
-                    return NamedParamType.npInteger;
+                    return NamedParamType.ptInteger;
                 }
                 else if (simpleEntityType == TST_InpCLDParamType.ciCLDPT_Boolean)
                 {
-                    return NamedParamType.npBoolean;
+                    return NamedParamType.ptBoolean;
                 }
                 else if (simpleEntityType == TST_InpCLDParamType.ciCLDPT_Handle)
                 {
-                    return NamedParamType.npInt64;
+                    return NamedParamType.ptInt64;
                 }
             }
 
-            return NamedParamType.npObject;
+            return NamedParamType.ptComplexType;
         }
     }
 
@@ -203,26 +203,26 @@ public class CLDNodeProperty : INamedProperty, INamedPropertyIndexer, IArrayName
     {
         get
         {
-            // npUnsigned is never produced by SimpleType here but is mapped together with
-            // npInteger.
+            // ptUnsigned is never produced by SimpleType here but is mapped together with
+            // ptInteger.
             switch (this.SimpleType)
             {
-                case NamedParamType.npString:
+                case NamedParamType.ptString:
                     {
                         return fPP.Entity.GetValueAsString(fPP); ;
                     }
-                case NamedParamType.npInteger:
-                case NamedParamType.npUnsigned:
+                case NamedParamType.ptInteger:
+                case NamedParamType.ptUnsigned:
                     {
                         int iValue = fPP.Entity.GetValueAsInteger(fPP);
                         return iValue.ToString();
                     }
-                case NamedParamType.npBoolean:
+                case NamedParamType.ptBoolean:
                     {
                         bool bValue = fPP.Entity.GetValueAsBoolean(fPP);
                         return bValue.ToString();
                     }
-                case NamedParamType.npFloat:
+                case NamedParamType.ptFloat:
                     {
                         double dValue = fPP.Entity.GetValueAsDouble(fPP);
                         // Floats are formatted with STFloatToStr rather than double.ToString.
@@ -246,7 +246,7 @@ public class CLDNodeProperty : INamedProperty, INamedPropertyIndexer, IArrayName
 
             switch (this.SimpleType)
             {
-                case NamedParamType.npString:
+                case NamedParamType.ptString:
                     {
                         // Text that does not parse as a float reads as 0.
                         if (STDef.STTryStrToFloat(fPP.Entity.GetValueAsString(fPP), out Result))
@@ -254,19 +254,19 @@ public class CLDNodeProperty : INamedProperty, INamedPropertyIndexer, IArrayName
                         else
                             return 0;
                     }
-                case NamedParamType.npInteger:
-                case NamedParamType.npUnsigned:
+                case NamedParamType.ptInteger:
+                case NamedParamType.ptUnsigned:
                     {
                         return (double)fPP.Entity.GetValueAsInteger(fPP);
                     }
-                case NamedParamType.npBoolean:
+                case NamedParamType.ptBoolean:
                     {
                         if (fPP.Entity.GetValueAsBoolean(fPP) == true)
                             return 1.0;
                         else
                             return 0;
                     }
-                case NamedParamType.npFloat:
+                case NamedParamType.ptFloat:
                     {
                         return fPP.Entity.GetValueAsDouble(fPP);
                     }
@@ -288,26 +288,26 @@ public class CLDNodeProperty : INamedProperty, INamedPropertyIndexer, IArrayName
 
             switch (this.SimpleType)
             {
-                case NamedParamType.npString:
+                case NamedParamType.ptString:
                     {
                         if (STDef.TryStrToInt(fPP.Entity.GetValueAsString(fPP), out Result))
                             return Result;
                         else
                             return 0;
                     }
-                case NamedParamType.npInteger:
-                case NamedParamType.npUnsigned:
+                case NamedParamType.ptInteger:
+                case NamedParamType.ptUnsigned:
                     {
                         return fPP.Entity.GetValueAsInteger(fPP);
                     }
-                case NamedParamType.npBoolean:
+                case NamedParamType.ptBoolean:
                     {
                         if (fPP.Entity.GetValueAsBoolean(fPP) == true)
                             return 1;
                         else
                             return 0;
                     }
-                case NamedParamType.npFloat:
+                case NamedParamType.ptFloat:
                     {
                         // Rounds before converting, e.g. 2.5 gives 2 and 3.5 gives 4 under
                         // Math.Round's default banker's rounding; a value outside the int range
@@ -330,7 +330,7 @@ public class CLDNodeProperty : INamedProperty, INamedPropertyIndexer, IArrayName
         {
             switch (this.SimpleType)
             {
-                case NamedParamType.npString:
+                case NamedParamType.ptString:
                     {
                         int Res = 0;
                         string Str = fPP.Entity.GetValueAsString(fPP);
@@ -341,16 +341,16 @@ public class CLDNodeProperty : INamedProperty, INamedPropertyIndexer, IArrayName
                         else
                             return STDef.SameText(Str, "True");
                     }
-                case NamedParamType.npInteger:
-                case NamedParamType.npUnsigned:
+                case NamedParamType.ptInteger:
+                case NamedParamType.ptUnsigned:
                     {
                         return fPP.Entity.GetValueAsInteger(fPP) != 0;
                     }
-                case NamedParamType.npBoolean:
+                case NamedParamType.ptBoolean:
                     {
                         return fPP.Entity.GetValueAsBoolean(fPP);
                     }
-                case NamedParamType.npFloat:
+                case NamedParamType.ptFloat:
                     {
                         return fPP.Entity.GetValueAsDouble(fPP) != 0.0;
                     }

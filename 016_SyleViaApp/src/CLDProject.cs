@@ -258,7 +258,7 @@ public class CLDProject : ICLDProject, ICLDFileList, INamedPropertyIndexer, IArr
     {
         get
         {
-            return NamedParamType.npObject;
+            return NamedParamType.ptComplexType;
         }
     }
 

@@ -335,7 +335,7 @@ namespace SyleVia.App {
             // the file and command index and passed to the postprocessor. It is not passed on to
             // the interpreter.
             try {
-                if (cmdType == CLDCmdType.cldctFileData) { Post.OnStartProject(fProjectContext.DotNetProjectWrapper); }
+                if (cmdType == CLDCmdType.FileData) { Post.OnStartProject(fProjectContext.DotNetProjectWrapper); }
                 Post.OnBeforeCommandHandle(fCMD, fCLD);
 
                 bool isMovement = cmdType.IsMovement();
@@ -454,7 +454,7 @@ namespace SyleVia.App {
 
                 if (isMovement) { Post.OnAfterMovement(fCMD as ICLDMotionCommand, fCLD); }
                 Post.OnAfterCommandHandle(fCMD, fCLD);
-                if (cmdType == CLDCmdType.cldctFileFin) { Post.OnFinishProject(fProjectContext.DotNetProjectWrapper); }
+                if (cmdType == CLDCmdType.FileFin) { Post.OnFinishProject(fProjectContext.DotNetProjectWrapper); }
             }
             catch (Exception E) {
                 Log.Exception(E);
