@@ -13,6 +13,7 @@ namespace Program.Tests
     /// The postprocessor SDK (005) and the example postprocessor. One class, so the SDK's statics
     /// (decimal separator, files manager, log receiver) are not shared by tests running at once.
     /// </summary>
+    [Collection("SyleVia statics")]
     public class SdkTests
     {
         /// <summary>The host side (storages, CLData, log) as DispatchProxy fakes answering by member name.</summary>
