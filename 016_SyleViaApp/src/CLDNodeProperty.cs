@@ -8,7 +8,8 @@ namespace SyleVia.App;
 /// Named property backed by one parameter node of an input file, held as a parameter pointer;
 /// values are read-only, since every setter ignores its input.
 /// </summary>
-public class CLDNodeProperty : INamedProperty
+public class CLDNodeProperty : INamedProperty, INamedPropertyIndexer, IArrayNamedPropertyIndexer, IFloatNamedPropertyIndexer,
+                               IIntegerNamedPropertyIndexer, IBooleanNamedPropertyIndexer, IStringNamedPropertyIndexer
 {
     protected TInpCLDParamPointer fPP;
 
@@ -20,9 +21,9 @@ public class CLDNodeProperty : INamedProperty
         fPP.Entity = Entity;
         // When no entity is passed, the node itself is used if it is a parameter entity; otherwise
         // Entity stays null and every accessor returns its default.
-        if ((fPP.Entity == null) && ((CLDFile.Nodes[NodeIndex] as IInpCLDParameterEntity) != null))
+        if ((fPP.Entity == null) && ((CLDFile.get_Nodes(NodeIndex) as IInpCLDParameterEntity) != null))
         {
-            var nodeEntity = CLDFile.Nodes[NodeIndex];
+            var nodeEntity = CLDFile.get_Nodes(NodeIndex);
             if (nodeEntity != null)
             {
                 if (nodeEntity is IInpCLDParameterEntity entity)
@@ -48,9 +49,9 @@ public class CLDNodeProperty : INamedProperty
         }
 
         STInpCLDataInterface.IInpCLDParameterEntity? paramEntity = Entity;
-        if ((paramEntity == null) && (CLDFile.Nodes[NodeIndex] as STInpCLDataInterface.IInpCLDParameterEntity != null))
+        if ((paramEntity == null) && (CLDFile.get_Nodes(NodeIndex) as STInpCLDataInterface.IInpCLDParameterEntity != null))
         {
-            var nodeEntity = CLDFile.Nodes[NodeIndex];
+            var nodeEntity = CLDFile.get_Nodes(NodeIndex);
             if (nodeEntity != null)
             {
                 if (nodeEntity is STInpCLDataInterface.IInpCLDParameterEntity entity)
@@ -162,8 +163,8 @@ public class CLDNodeProperty : INamedProperty
     }
 
     /// <summary>
-    /// Any parameter type not listed, and a missing entity, is reported as npObject. Handles are
-    /// reported as npInt64, which the value getters do not handle, so those read as defaults.
+    /// Any parameter type not listed, and a missing entity, is reported as ptComplexType. Handles are
+    /// reported as ptInt64, which the value getters do not handle, so those read as defaults.
     /// </summary>
     public NamedParamType SimpleType
     {
@@ -174,27 +175,27 @@ public class CLDNodeProperty : INamedProperty
                 var simpleEntityType = fPP.Entity.GetSimpleType(fPP);
                 if (simpleEntityType == TST_InpCLDParamType.ciCLDPT_String)
                 {
-                    return NamedParamType.npString;
+                    return NamedParamType.ptString;
                 }
                 else if (simpleEntityType == TST_InpCLDParamType.ciCLDPT_Float)
                 {
-                    return NamedParamType.npFloat;
+                    return NamedParamType.ptFloat;
                 }
                 else if (simpleEntityType == TST_InpCLDParamType.ciCLDPT_Integer)
                 {
-                    return NamedParamType.npInteger;
+                    return NamedParamType.ptInteger;
                 }
                 else if (simpleEntityType == TST_InpCLDParamType.ciCLDPT_Boolean)
                 {
-                    return NamedParamType.npBoolean;
+                    return NamedParamType.ptBoolean;
                 }
                 else if (simpleEntityType == TST_InpCLDParamType.ciCLDPT_Handle)
                 {
-                    return NamedParamType.npInt64;
+                    return NamedParamType.ptInt64;
                 }
             }
 
-            return NamedParamType.npObject;
+            return NamedParamType.ptComplexType;
         }
     }
 
@@ -202,30 +203,30 @@ public class CLDNodeProperty : INamedProperty
     {
         get
         {
-            // npUnsigned is never produced by SimpleType here but is mapped together with
-            // npInteger.
+            // ptUnsigned is never produced by SimpleType here but is mapped together with
+            // ptInteger.
             switch (this.SimpleType)
             {
-                case NamedParamType.npString:
+                case NamedParamType.ptString:
                     {
                         return fPP.Entity.GetValueAsString(fPP); ;
                     }
-                case NamedParamType.npInteger:
-                case NamedParamType.npUnsigned:
+                case NamedParamType.ptInteger:
+                case NamedParamType.ptUnsigned:
                     {
                         int iValue = fPP.Entity.GetValueAsInteger(fPP);
                         return iValue.ToString();
                     }
-                case NamedParamType.npBoolean:
+                case NamedParamType.ptBoolean:
                     {
                         bool bValue = fPP.Entity.GetValueAsBoolean(fPP);
                         return bValue.ToString();
                     }
-                case NamedParamType.npFloat:
+                case NamedParamType.ptFloat:
                     {
                         double dValue = fPP.Entity.GetValueAsDouble(fPP);
                         // Floats are formatted with STFloatToStr rather than double.ToString.
-                        return dValue.STFloatToStr();
+                        return STDef.STFloatToStr(dValue);
                     }
             }
 
@@ -245,7 +246,7 @@ public class CLDNodeProperty : INamedProperty
 
             switch (this.SimpleType)
             {
-                case NamedParamType.npString:
+                case NamedParamType.ptString:
                     {
                         // Text that does not parse as a float reads as 0.
                         if (STDef.STTryStrToFloat(fPP.Entity.GetValueAsString(fPP), out Result))
@@ -253,19 +254,19 @@ public class CLDNodeProperty : INamedProperty
                         else
                             return 0;
                     }
-                case NamedParamType.npInteger:
-                case NamedParamType.npUnsigned:
+                case NamedParamType.ptInteger:
+                case NamedParamType.ptUnsigned:
                     {
                         return (double)fPP.Entity.GetValueAsInteger(fPP);
                     }
-                case NamedParamType.npBoolean:
+                case NamedParamType.ptBoolean:
                     {
                         if (fPP.Entity.GetValueAsBoolean(fPP) == true)
                             return 1.0;
                         else
                             return 0;
                     }
-                case NamedParamType.npFloat:
+                case NamedParamType.ptFloat:
                     {
                         return fPP.Entity.GetValueAsDouble(fPP);
                     }
@@ -287,26 +288,26 @@ public class CLDNodeProperty : INamedProperty
 
             switch (this.SimpleType)
             {
-                case NamedParamType.npString:
+                case NamedParamType.ptString:
                     {
-                        if (fPP.Entity.GetValueAsString(fPP).STTryStrToInt(out Result))
+                        if (STDef.TryStrToInt(fPP.Entity.GetValueAsString(fPP), out Result))
                             return Result;
                         else
                             return 0;
                     }
-                case NamedParamType.npInteger:
-                case NamedParamType.npUnsigned:
+                case NamedParamType.ptInteger:
+                case NamedParamType.ptUnsigned:
                     {
                         return fPP.Entity.GetValueAsInteger(fPP);
                     }
-                case NamedParamType.npBoolean:
+                case NamedParamType.ptBoolean:
                     {
                         if (fPP.Entity.GetValueAsBoolean(fPP) == true)
                             return 1;
                         else
                             return 0;
                     }
-                case NamedParamType.npFloat:
+                case NamedParamType.ptFloat:
                     {
                         // Rounds before converting, e.g. 2.5 gives 2 and 3.5 gives 4 under
                         // Math.Round's default banker's rounding; a value outside the int range
@@ -329,27 +330,27 @@ public class CLDNodeProperty : INamedProperty
         {
             switch (this.SimpleType)
             {
-                case NamedParamType.npString:
+                case NamedParamType.ptString:
                     {
                         int Res = 0;
                         string Str = fPP.Entity.GetValueAsString(fPP);
                         // Numeric text counts as true when it is non-zero, e.g. "0" is false and
                         // "2" is true; other text is true only for a case-insensitive "True".
-                        if (Str.STTryStrToInt(out Res))
+                        if (STDef.TryStrToInt(Str, out Res))
                             return Res != 0;
                         else
-                            return Str.SameText("True");
+                            return STDef.SameText(Str, "True");
                     }
-                case NamedParamType.npInteger:
-                case NamedParamType.npUnsigned:
+                case NamedParamType.ptInteger:
+                case NamedParamType.ptUnsigned:
                     {
                         return fPP.Entity.GetValueAsInteger(fPP) != 0;
                     }
-                case NamedParamType.npBoolean:
+                case NamedParamType.ptBoolean:
                     {
                         return fPP.Entity.GetValueAsBoolean(fPP);
                     }
-                case NamedParamType.npFloat:
+                case NamedParamType.ptFloat:
                     {
                         return fPP.Entity.GetValueAsDouble(fPP) != 0.0;
                     }
