@@ -147,9 +147,9 @@ namespace SyleVia.App
             Lock();
             try
             {
-                fAccessor!.Dispose();
+                fAccessor?.Dispose();
                 fAccessor = null;
-                fSharedFile!.Dispose();
+                fSharedFile?.Dispose();
                 fSharedFile = null;
             }
             finally
