@@ -3,7 +3,7 @@ using System.Windows;
 
 namespace MahApps.Metro.Controls
 {
-    public class MetroWindow : Window
+    public partial class MetroWindow : Window
     {
     }
 }

@@ -17,5 +17,7 @@ namespace MahApps.Metro.Controls.Dialogs
     {
         public string AffirmativeButtonText { get; set; } = "OK";
         public string NegativeButtonText { get; set; } = "Cancel";
+        public string FirstAuxiliaryButtonText { get; set; }
+        public MessageDialogResult DefaultButtonFocus { get; set; } = MessageDialogResult.Affirmative;
     }
 }
