@@ -232,6 +232,11 @@ public partial class App : Application
                     Mode = StartupMode.Tuner;
                     Logger.Log($"Startup mode changed to {Mode}", Logger.LogMessageLevel.Info);
                 }
+                else if (str.Contains("/cam"))
+                {
+                    Mode = StartupMode.CAM;
+                    Logger.Log($"Startup mode changed to {Mode}", Logger.LogMessageLevel.Info);
+                }
             }
             catch (Exception e) { Logger.Error(e); }
         }

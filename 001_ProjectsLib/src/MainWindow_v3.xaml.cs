@@ -1256,6 +1256,8 @@ namespace ProjectsLib
         private void ProjectTile_FavoriteChecked(object sender, EventArgs e)
         {
             Presenters.CamProjectPresenter presenter = (Presenters.CamProjectPresenter)((ProjectTile)sender).Data;
+            // The tile of a known favourite checks its star itself when it binds; nothing to save then.
+            if (favoriteProjectIds.Contains(presenter.Id)) return;
             presenter.Favorite = true;
             SaveProjectFavoriteStatusToServer(presenter.Id, true);
             favoriteProjectIds.Add(presenter.Id);

@@ -142,24 +142,6 @@ namespace ProjectLibsUserControls
         public static readonly DependencyProperty ProjectPreviewModelProperty = DependencyProperty.Register("ProjectPreviewModel", typeof(byte[]), typeof(ProjectTile), new PropertyMetadata(ProjectPreviewModelCallBack));
 
         /// <summary>
-        /// Re-encodes a WPF bitmap as BMP so System.Drawing can read pixels. The copy made by new
-        /// Bitmap(bitmap) stays valid after outStream is disposed, whereas a Bitmap read from a
-        /// stream needs that stream kept open.
-        /// </summary>
-        private Bitmap BitmapImage2Bitmap(BitmapImage bitmapImage)
-        {
-            using (MemoryStream outStream = new MemoryStream())
-            {
-                BitmapEncoder enc = new BmpBitmapEncoder();
-                enc.Frames.Add(BitmapFrame.Create(bitmapImage));
-                enc.Save(outStream);
-                System.Drawing.Bitmap bitmap = new Bitmap(outStream);
-
-                return new Bitmap(bitmap);
-            }
-        }
-
-        /// <summary>
         /// An empty or null array clears the picture. Decode errors are swallowed, so a bad image
         /// leaves the previous picture in place.
         /// </summary>
@@ -186,7 +168,7 @@ namespace ProjectLibsUserControls
                         thisCtrl.imgPreviewModel.ImageSource = bitmap;
 
                         System.Drawing.Color col;
-                        col = thisCtrl.BitmapImage2Bitmap(bitmap).GetPixel(0, 0);
+                        col = BitMapHelper.BitmapImage2Bitmap(bitmap).GetPixel(0, 0);
                         thisCtrl.ImageBorder.Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(col.A, col.R, col.G, col.B));
                     });
                 }

@@ -8,5 +8,6 @@ namespace ProjectsLib.Model
     {
         Default,
         Tuner,
+        CAM,
     }
 }

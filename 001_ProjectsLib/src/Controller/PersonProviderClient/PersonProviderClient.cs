@@ -1,5 +1,42 @@
 namespace ProjectsLib.Controller.PersonProviderClient {
     using System = global::System;
+
+    /// <summary>
+    /// Client of the person provider, as far as the program asks it: a company's name by its id,
+    /// under {BaseUrl}/api/v1.
+    /// </summary>
+    public partial class PersonProviderClient
+    {
+        private System.Net.Http.HttpClient _httpClient;
+
+        public PersonProviderClient(System.Net.Http.HttpClient httpClient)
+        {
+            _httpClient = httpClient;
+        }
+
+        public string BaseUrl { get; set; }
+
+        public async System.Threading.Tasks.Task<CompanyReturnDTO> GetCompanyAsync(int id)
+        {
+            string json = await _httpClient.GetStringAsync(BaseUrl.TrimEnd('/') + "/api/v1/companies/" + id).ConfigureAwait(false);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<CompanyReturnDTO>(json);
+        }
+    }
+
+    public class CompanyReturnDTO
+    {
+        private System.Collections.Generic.IDictionary<string, object> _additionalProperties;
+
+        [Newtonsoft.Json.JsonProperty("name", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        public string Name { get; set; }
+
+        [Newtonsoft.Json.JsonExtensionData]
+        public System.Collections.Generic.IDictionary<string, object> AdditionalProperties
+        {
+            get { return _additionalProperties ?? (_additionalProperties = new System.Collections.Generic.Dictionary<string, object>()); }
+            set { _additionalProperties = value; }
+        }
+    }
     
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("NJsonSchema", "13.20.0.0 (NJsonSchema v10.9.0.0 (Newtonsoft.Json v13.0.0.0))")]

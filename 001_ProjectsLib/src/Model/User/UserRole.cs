@@ -8,6 +8,7 @@ namespace ProjectsLib.Model.User
     {
         CLIENT,
         DEALER,
-        ADMIN
+        ADMIN,
+        NONE
     }
 }
