@@ -964,9 +964,8 @@ namespace ProjectsLib
             double size = fileSizeInBytes;
             int index = 0;
 
-            // The check index < suffix.Length still allows index to reach 4. Values larger than
-            // 1024 GB would then read past the end of the suffix array.
-            while (size > 1024 && index < suffix.Length)
+            // GB is the largest unit, so values larger than 1024 GB stay in GB.
+            while (size > 1024 && index < suffix.Length - 1)
             {
                 size /= 1024;
                 index++;
@@ -1132,9 +1131,9 @@ namespace ProjectsLib
                 {
                     CancellationTokenSource cachedToken = reloadProjectCancellationToken;
 
-                    // The sort order is null here, while the first page is fetched by id
-                    // descending. Later pages may therefore follow a different order.
-                    Task<Controller.StcLibraryClient.PageCamProject> RequestPage = StcLibraryClientFactory.CreateClient(PublicConstants.SERVER_URL, authorizer.GetAuthorizedHttpClient()).AllPaginatedAsync(curPage.Pageable.PageNumber + 1, PublicConstants.PageSize, Filter.ToString(), null, reloadProjectCancellationToken.Token);
+                    // Later pages follow the first page's order: by id descending, or the
+                    // server's Popular order.
+                    Task<Controller.StcLibraryClient.PageCamProject> RequestPage = StcLibraryClientFactory.CreateClient(PublicConstants.SERVER_URL, authorizer.GetAuthorizedHttpClient()).AllPaginatedAsync(curPage.Pageable.PageNumber + 1, PublicConstants.PageSize, Filter.ToString(), showOnlyPopular ? null : new List<string> { "id", "desc" }, reloadProjectCancellationToken.Token);
 
                     if (!cachedToken.IsCancellationRequested)
                     {
@@ -2111,11 +2110,11 @@ namespace ProjectsLib
                     success = false;
                 }
 
-                // Once the attempts run out, the loop is left through success, so the fallback to
-                // the public server below never runs.
+                // Once the attempts run out, the loop is left without success, so the fallback to
+                // the public server below runs.
                 if (curAttempt > maxAttempts)
                 {
-                    success = true;
+                    break;
                 }
                 curAttempt += 1;
             }
