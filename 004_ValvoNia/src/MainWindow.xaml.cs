@@ -16,10 +16,10 @@ using ValvoNia.Model.Presenter;
 namespace ValvoNia
 {
     /// <summary>
-    /// Shows the files to upload and uploads them through a pool of tasks. When the pool is done
-    /// it takes the tasks that further instances have added to the shared task file; when there
-    /// are none and every file is sent, the program ends. Failed or cancelled files stay in the
-    /// list to be restarted.
+    /// Shows the files to upload and uploads them through a pool of tasks. It takes the tasks that
+    /// further instances add to the shared task file as soon as they write it, and again when the
+    /// pool is done; when there are none and every file is sent, the program ends. Failed or
+    /// cancelled files stay in the list to be restarted.
     /// </summary>
     public partial class MainWindow : Window
     {
@@ -34,11 +34,15 @@ namespace ValvoNia
         /// </summary>
         private readonly List<UploadingTask> takenTasks = new List<UploadingTask>();
 
+        private readonly FileSystemWatcher handOverWatcher = new FileSystemWatcher(Path.GetDirectoryName(App.GetTempFilePath()), Path.GetFileName(App.GetTempFilePath()));
+
         public MainWindow(List<UploadingTask> uploadingTaskList)
         {
             InitializeComponent();
             UploadingTasksGrid.ItemsSource = presenters;
             taskPool.Completed += TaskPool_Completed;
+            handOverWatcher.Changed += (s, e) => Dispatcher.BeginInvoke(new Action(() => App.ExceptError(() => TakeHandedOverTasks())));
+            handOverWatcher.EnableRaisingEvents = true;
             Show();
             AddTasks(uploadingTaskList);
         }
@@ -100,16 +104,22 @@ namespace ValvoNia
 
         private void TaskPool_Completed(object sender, EventArgs e)
         {
+            if (!TakeHandedOverTasks() && presenters.All(p => p.Status == Status.Completed))
+            {
+                App.ShutDown();
+            }
+        }
+
+        /// <returns>whether the shared task file held tasks not taken yet</returns>
+        private bool TakeHandedOverTasks()
+        {
             List<UploadingTask> added = App.GetUploadTaskList(App.GetTempFilePath())
                 .Where(t => !takenTasks.Any(taken => taken.EqualsUploading(t))).ToList();
             if (added.Count > 0)
             {
                 AddTasks(added);
             }
-            else if (presenters.All(p => p.Status == Status.Completed))
-            {
-                App.ShutDown();
-            }
+            return added.Count > 0;
         }
 
         private void BtnCancel_Click(object sender, RoutedEventArgs e)

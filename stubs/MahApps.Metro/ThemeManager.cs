@@ -1,10 +1,11 @@
 // Stand-in for MahApps.Metro's ThemeManager (the static one of MahApps.Metro 1.x): accents are
 // resource dictionaries registered by name; ChangeAppStyle puts the chosen accent and base theme
-// into the application's resources in place of the ones it put there before. The base themes
-// BaseLight and BaseDark hold no resources of their own here.
+// into the application's resources in place of the ones it put there before. BaseLight holds no
+// resources of its own here; BaseDark holds the dark brushes that plain WPF controls take.
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Media;
 
 namespace MahApps.Metro
 {
@@ -38,7 +39,13 @@ namespace MahApps.Metro
         private static readonly Dictionary<string, AppTheme> appThemes = new Dictionary<string, AppTheme>
         {
             { "BaseLight", new AppTheme("BaseLight") },
-            { "BaseDark", new AppTheme("BaseDark") }
+            { "BaseDark", new AppTheme("BaseDark") { Resources =
+            {
+                { SystemColors.WindowBrushKey, new SolidColorBrush(Color.FromRgb(0x25, 0x25, 0x25)) },
+                { SystemColors.ControlBrushKey, new SolidColorBrush(Color.FromRgb(0x45, 0x45, 0x45)) },
+                { SystemColors.WindowTextBrushKey, new SolidColorBrush(Color.FromRgb(0xF2, 0xF2, 0xF2)) },
+                { SystemColors.ControlTextBrushKey, new SolidColorBrush(Color.FromRgb(0xF2, 0xF2, 0xF2)) }
+            } } }
         };
 
         public static bool AddAccent(string name, Uri resourceAddress)

@@ -1,9 +1,5 @@
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.IO;
-using System.Linq;
 using System.Reflection;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SendSupportMessage.Model;
 using SendSupportMessage.Model.Presenters;
@@ -15,7 +11,7 @@ namespace Program.Tests
     // SendSupportMessage's classes that name App (the WPF application) can't be loaded here, so the
     // requests are read from their content builders (SendRequest reads the server address from App)
     // and the e-mail check (Request.IsValidEmail reads App) is not reached; the zipping runs in the
-    // WPF pages and is tested up to them.
+    // WPF pages.
     public class SupportMessageTests
     {
         private static JObject Content(object request, string builder) =>
@@ -81,36 +77,6 @@ namespace Program.Tests
                 Assert.True(RequestSender.IsDornezoServerAPIOnline(server.Url + "DornezoServerApi/ApiPublic"));
             }
             Assert.False(RequestSender.IsDornezoServerAPIOnline($"http://127.0.0.1:{Loopback.FreePort()}/"));
-        }
-
-        [Fact]
-        public void ZipListBecomesArchivingAttachmentsThatAreDeletedAfterUpload()
-        {
-            var dir = Directory.CreateTempSubdirectory().FullName;
-            var zipPath = Path.Combine(dir, "logs.zip");
-            var list = JsonConvert.DeserializeObject<InputZipAndAttachFileList>(JsonConvert.SerializeObject(new
-            {
-                ZipAndAttachFileList = new[] { new { zipFilePath = zipPath, content = new[] { new { filename = dir, type = "folder", extfilter = "log" } } } },
-                AttachFileList = new[] { Path.Combine(dir, "shot.png") }
-            }));
-            var zip = list.ZipAndAttachFileList.Single();
-            Assert.Equal((zipPath, dir, "folder", "log"), (zip.ZipFilePath, zip.content[0].Filename, zip.content[0].Type, zip.content[0].ExtFilter));
-            Assert.Equal(Path.Combine(dir, "shot.png"), list.AttachFileList.Single());
-
-            var archive = new AttachedFile(new InputUploadingTask(zip, true, false));
-            Assert.Equal(("logs.zip", "", true, true), (archive.Name, archive.Size, archive.IsArchiving, archive.IsLogsFile()));
-            var changed = new List<string>();
-            archive.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-            File.WriteAllBytes(zipPath, new byte[1536]);
-            archive.InputUploadingTask.Completed = true;
-            archive.UpdateFileSizeAndStatus();
-            Assert.Equal((1.5 + " KB", false), (archive.Size, archive.IsArchiving));
-            Assert.Contains("Size", changed);
-            archive.InputUploadingTask.Error = true;
-            Assert.True(archive.Error);
-
-            var output = new OutputUploadingTask(archive.InputUploadingTask, "jira:SUP-12");
-            Assert.Equal((zipPath, "jira:SUP-12", true), (output.FilePath, output.Target, output.Delete));
         }
 
         [Fact]

@@ -799,7 +799,7 @@ namespace SendSupportMessage.View.ParentPages
 
         private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
         {
-            Process.Start(new ProcessStartInfo(GetBugReportBestPracticeLink()));
+            Process.Start(new ProcessStartInfo(GetBugReportBestPracticeLink()) { UseShellExecute = true });
             e.Handled = true;
         }
 
