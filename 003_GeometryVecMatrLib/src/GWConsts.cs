@@ -29,7 +29,8 @@ namespace Geometry.VecMatrLib;
 
     /// <summary>
     /// SetFormat attribute codes under the names that STGeWatch.CoordSys uses: gsfColor is the
-    /// line colour; gsfArea, which GWConsts lacks, takes the one free code below gfLineColor.
+    /// line colour. gsfArea is not in GWConsts and this source gives no code for it: the value
+    /// 1, the one free code below gfLineColor, is assumed.
     /// </summary>
     public enum GwShowFormat { gsfArea = 1, gsfColor = GWConsts.gfLineColor }
 

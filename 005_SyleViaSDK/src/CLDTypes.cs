@@ -46,7 +46,8 @@ namespace SyleVia.SDK
         WaitSyncPoint = 2014,
         SyncAxes = 2016,
         Effector = 2019,
-        // The reader reports the start and the end of the project's data as these two codes.
+        // The start and the end of the project's data, which the translator handles. This source
+        // gives no codes for them: these two values are assumed.
         FileData = 1,
         FileFin = 2,
     }
@@ -165,7 +166,9 @@ namespace SyleVia.SDK
         Unknown,
         Polar,
         Cylindrical,
-        MultiAxis
+        MultiAxis,
+        Manual,
+        Planar
     }
 
     public enum EDMRollMode

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace SyleVia.SDK
 {
   /// <summary>
-  /// Слово в кадре УЧПУ: the base of NumericNCWord and CountingNCWord. State says whether the word
+  /// A word of an NC block: the base of NumericNCWord and CountingNCWord. State says whether the word
   /// goes out in the next formed block (Changed), stays out of it (Unchanged) or is switched off
   /// (Disabled).
   /// </summary>
@@ -25,7 +25,7 @@ namespace SyleVia.SDK
     }
 
     /// <summary>
-    /// Адрес слова (X, G, N ...)
+    /// The word's address (X, G, N ...)
     /// </summary>
     public string Address { get; set; }
 
@@ -54,7 +54,7 @@ namespace SyleVia.SDK
     public List<NCBlock> Blocks { get; private set; }
 
     /// <summary>
-    /// Принудительно вывести слово в следующем кадре
+    /// Writes the word in the next block
     /// </summary>
     public void Show()
     {
@@ -62,7 +62,7 @@ namespace SyleVia.SDK
     }
 
     /// <summary>
-    /// Не выводить слово в следующем кадре
+    /// Leaves the word out of the next block
     /// </summary>
     public void Hide()
     {

@@ -3,7 +3,7 @@ using System;
 namespace SyleVia.SDK
 {
   /// <summary>
-  /// Один файл УП: the owner that NCBlock writes its lines to. The text is kept in a text storage
+  /// One NC program file: the owner that NCBlock writes its lines to. The text is kept in a text storage
   /// of the host's storage manager and saved to OutputFileName by TNCFilesManager.SaveOuputFiles.
   /// Each string passes through the files owner's FilterString before it is stored.
   /// </summary>

@@ -4,7 +4,7 @@ using System.Text;
 namespace SyleVia.SDK
 {
   /// <summary>
-  /// Работа с файлами УП: holds the NC files of the postprocessor. The host makes one for its
+  /// The NC program files: holds the NC files of the postprocessor. The host makes one for its
   /// storage manager and sets it as Singletone; TPostprocessor.NCFiles returns it.
   /// </summary>
   public class TNCFilesManager

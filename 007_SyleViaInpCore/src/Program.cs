@@ -31,8 +31,8 @@ namespace SyleVia.InpCore
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
-            // Exit code stays 0 even when Run threw.
-            Environment.Exit(0);
+            // The exit code that Run set (0 unless it set one, also when it threw).
+            Environment.Exit(Environment.ExitCode);
         }
     }
 }

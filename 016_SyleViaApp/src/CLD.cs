@@ -843,7 +843,7 @@ namespace SyleVia.App
         public CLDCmdType GetCommandType(int Index)
         {
             // Converts the relative index to a node index. Anything outside the file's command
-            // range gives INVALID.
+            // range gives Unknown.
             int AbsIndex = Index + fInpCLDFile.StartCommandNodeIndex;
             if (
                  (AbsIndex >= fInpCLDFile.StartCommandNodeIndex) &&
@@ -942,7 +942,7 @@ namespace SyleVia.App
                     case TST_InpCLDFileType.ifSub: return CLDFileType.NCSub;
                     case TST_InpCLDFileType.ifCutterFile: return CLDFileType.TechOperation;
                 }
-                // Any file type not listed above counts as a common file.
+                // Any file type not listed above is Unknown.
                 return CLDFileType.Unknown;
             }
         }

@@ -17,15 +17,14 @@ public class CLDInterpolationCommand : CLDCommand, ICLDInterpolationCommand
     public bool IsOff => (int)CLD[1] == 72;
 
     /// <summary>
-    /// Codes 9021..9023 map to manual, planar and cylindrical; any other code is treated as not
-    /// active.
+    /// Codes 9021..9023 map to manual, planar and cylindrical; any other code is Unknown.
     /// </summary>
     public CLDInterpMode InterpMode =>
         (int)CLD[2] switch
         {
-            9021 => CLDInterpMode.Polar,
-            9022 => CLDInterpMode.Cylindrical,
-            9023 => CLDInterpMode.MultiAxis,
+            9021 => CLDInterpMode.Manual,
+            9022 => CLDInterpMode.Planar,
+            9023 => CLDInterpMode.Cylindrical,
             _ => CLDInterpMode.Unknown,
         };
     public int InterpType => (int)CLD[2];

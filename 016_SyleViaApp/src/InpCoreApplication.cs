@@ -215,6 +215,10 @@ namespace SyleVia.App
             if (fParams.CLDViewerMode)
             {
                 fCLDViewer.StartDebugSession(fParams.PostFileName);
+                if (!String.IsNullOrEmpty(fParams.CLDataFileName))
+                {
+                    fCLDViewer.OpenCLDataFile(fParams.CLDataFileName, fParams.StcxFileName);
+                }
             }
             //wait termination
             while (fTerminated == 0)

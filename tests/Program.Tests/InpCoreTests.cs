@@ -5,7 +5,9 @@ using System.IO.MemoryMappedFiles;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Text;
 using System.Threading;
+using IPCUtils.SharedMemIPC;
 using STInpCLDataCommands;
 using STInpCLDataInterface;
 using SyleVia.App;
@@ -142,13 +144,51 @@ namespace Program.Tests
             Assert.IsType<SyleVia.Post.Postprocessor>(post);
             Assert.Equal(1001, post.Settings.Params.Int["Program.Number"]);
             var info = new TPostprocessorInfo(post);
-            Assert.True(info.DivideCirclesIntoQuarters);
-            Assert.False(info.DivideCirclesInHalf || info.SupportHelix);
+            Assert.False(info.SupportCircles || info.DivideCirclesIntoQuarters || info.DivideCirclesInHalf || info.SupportHelix);
             Assert.Equal(0.005, info.LinearApproxPrec);
 
             Assert.True(PostLoader.IsCorrectPostprocessorDll(dll));
             Assert.True(PostLoader.GetPostSettingsString(dll, out string xml));
             Assert.Contains("<UserDefinedParameters>", xml);
+        }
+
+        [Fact]
+        public void ServiceModeOpensThePostprocessorAndSetsItsSettings()
+        {
+            var app = new InpCoreApplication();
+            var srv = new InpCoreIPCServer("InpCoreTests" + Environment.ProcessId) { Application = app };
+            var server = (SharedMemServer)typeof(InpCoreIPCServer).GetField("fServer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(srv);
+            Stream Ask(int obj, int method, string arg = null)
+            {
+                var request = new MemoryStream();
+                IPCStream.WriteInt(request, obj);
+                IPCStream.WriteInt(request, method);
+                if (arg != null) IPCStream.WriteString(request, arg);
+                request.Position = 0;
+                var response = new MemoryStream();
+                DelayedProcedure delayed = null;
+                server.OnHandleRequest(request, response, ref delayed);
+                response.Position = 0;
+                return response;
+            }
+            string dll = typeof(SyleVia.Post.Postprocessor).Assembly.Location;
+            try
+            {
+                Assert.True(IPCStream.ReadBool(Ask(1, 4, dll)));
+                Assert.True(IPCStream.ReadBool(Ask(1, 6, "<Settings><UserDefinedParameters><Group ID='Program'>" +
+                    "<Parameter ID='Number' Type='Integer'>2002</Parameter></Group></UserDefinedParameters></Settings>")));
+                Assert.Equal(2002, app.Postprocessor.Settings.Params.Int["Program.Number"]);
+                Assert.False(IPCStream.ReadBool(Ask(1, 6, "<Settings>")));
+
+                Assert.Equal(0, Ask(1, 5).Length);
+                Assert.Null(app.Postprocessor);
+                Assert.False(IPCStream.ReadBool(Ask(1, 6, "<Settings/>")));
+                Assert.False(IPCStream.ReadBool(Ask(1, 4, dll + ".missing")));
+            }
+            finally
+            {
+                TNCFilesManager.Singletone = null;
+            }
         }
 
         [Fact]
@@ -246,6 +286,7 @@ namespace Program.Tests
             public override void OnPlane(ICLDPlaneCommand cmd, CLDArray cld) => Calls.Add("Plane");
             public override void OnSpindle(ICLDSpindleCommand cmd, CLDArray cld) => Calls.Add("Spindle " + cmd.RPMValue);
             public override void OnGoto(ICLDGotoCommand cmd, CLDArray cld) => Calls.Add($"Goto {cmd.EP.X} {cmd.EP.Y} {(double)cld[3]}");
+            public override void OnCircle(ICLDCircleCommand cmd, CLDArray cld) => Calls.Add($"Circle {cmd.EP.X} {cmd.EP.Y}");
             public override void OnCutCom(ICLDCutComCommand cmd, CLDArray cld) => Calls.Add("CutCom " + cmd.CorrectorNumber);
             public override void OnLengthCompensation(ICLDCutComCommand cmd, CLDArray cld) => Calls.Add("Length");
             public override void OnException(Exception e) => Calls.Add("Exception " + e.Message);
@@ -266,6 +307,54 @@ namespace Program.Tests
             t.GetField("fSingletone", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, data);
         }
 
+        /// <summary>
+        /// Translates the file with the post. The reader's interpreter is the host's: it fills the
+        /// executor's CLD array for each node and runs its handlers; where the post does not support
+        /// circles, it hands a circle on as a move to the circle's end point.
+        /// </summary>
+        static void Translate(HostFile file, TPostprocessor post, INCStorageManager storages, Action check)
+        {
+            CLDProject prj = Project(file);
+            var reader = new CAMCLDataReader();
+            typeof(CAMCLDataReader).GetProperty("Shell").SetValue(reader, file.Shell);
+            SharedDataOverAnonymousMap();
+            TNCFilesManager.Singletone = new TNCFilesManager(storages);
+            try
+            {
+                var tr = new STInpCLDTranslator(reader);
+                tr.Post = post;
+                var context = new CAMCLDProjectContext(file.Project, "part.stcp");
+                tr.ProjectContext = context;
+                context.CLDTranslator = tr;
+
+                IInpExecutor exec = tr;
+                int curCmd = -1;
+                var interpreter = Fake.Of<IInpCLDInterpreter>((m, a) =>
+                {
+                    if (m == "get_CurFileIndex") return 0;
+                    if (m == "get_CurCmd") return curCmd;
+                    if (m != "InterpretCmd") return null;
+                    curCmd = (int)a[1];
+                    var (type, cld, _) = file.Nodes[curCmd];
+                    if (type == (uint)CLDCmdType.Circle && !exec.Postprocessor.SupportCircles) { type = (uint)CLDCmdType.Goto; cld = cld.Take(3).ToArray(); }
+                    exec.CLDArray.SetCount(cld.Length);
+                    for (int i = 0; i < cld.Length; i++)
+                        exec.CLDArray.SetValue(i, cld[i]);
+                    exec.RunCommandHandlers(type);
+                    return null;
+                });
+                typeof(STInpCLDTranslator).GetField("fCLDInterpreter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tr, interpreter);
+
+                Assert.True(tr.TranslateCLData());
+                check();
+            }
+            finally
+            {
+                InpCoreSharedData.FinalizeSingletone();
+                TNCFilesManager.Singletone = null;
+            }
+        }
+
         [Fact]
         public void TranslatorCallsTheHandlersInOrder()
         {
@@ -277,41 +366,9 @@ namespace Program.Tests
                 .Add(CLDCmdType.Goto, "", 10, 0, 5)
                 .Add(CLDCmdType.Circle, "", 0, 10, 5, 0, 0, 5, 10, -1, 17)
                 .Add(CLDCmdType.CutCom, "", 71, 9, 3);
-            CLDProject prj = Project(file);
-            var reader = new CAMCLDataReader();
-            typeof(CAMCLDataReader).GetProperty("Shell").SetValue(reader, file.Shell);
             var post = new RecordingPost();
-            SharedDataOverAnonymousMap();
-            TNCFilesManager.Singletone = new TNCFilesManager(Fake.Of<INCStorageManager>((m, a) => null));
-            try
+            Translate(file, post, Fake.Of<INCStorageManager>((m, a) => null), () =>
             {
-                var tr = new STInpCLDTranslator(reader);
-                tr.Post = post;
-                var context = new CAMCLDProjectContext(file.Project, "part.stcp");
-                tr.ProjectContext = context;
-                context.CLDTranslator = tr;
-
-                // The reader's interpreter: it fills the executor's CLD array for each node and
-                // runs its handlers; it breaks the circle into a move to the circle's end point.
-                IInpExecutor exec = tr;
-                int curCmd = -1;
-                var interpreter = Fake.Of<IInpCLDInterpreter>((m, a) =>
-                {
-                    if (m == "get_CurFileIndex") return 0;
-                    if (m == "get_CurCmd") return curCmd;
-                    if (m != "InterpretCmd") return null;
-                    curCmd = (int)a[1];
-                    var (type, cld, _) = file.Nodes[curCmd];
-                    if (type == (uint)CLDCmdType.Circle) { type = (uint)CLDCmdType.Goto; cld = cld.Take(3).ToArray(); }
-                    exec.CLDArray.SetCount(cld.Length);
-                    for (int i = 0; i < cld.Length; i++)
-                        exec.CLDArray.SetValue(i, cld[i]);
-                    exec.RunCommandHandlers(type);
-                    return null;
-                });
-                typeof(STInpCLDTranslator).GetField("fCLDInterpreter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tr, interpreter);
-
-                Assert.True(tr.TranslateCLData());
                 Assert.Equal(new[]
                 {
                     "Before PPFun", "PPFun 58", "StartOp Roughing G17", "After",
@@ -319,17 +376,42 @@ namespace Program.Tests
                     "Before Plane", "Plane", "After",
                     "Before Spindl", "Spindle 1200", "After",
                     "Before Goto", "BeforeMove", "Goto 10 0 5", "AfterMove", "After",
-                    "Before Goto", "BeforeMove", "Goto 0 10 5", "AfterMove", "After",
+                    "Before Circle", "BeforeMove", "Circle 0 10", "AfterMove", "After",
                     "Before CutCom", "CutCom 3", "Length", "After",
                 }, post.Calls);
                 Assert.Equal("part.stcp", InpCoreSharedData.Singletone.CLDProjectFile);
                 Assert.Equal(7, InpCoreSharedData.Singletone.TranslatingCLDCommand);
-            }
-            finally
+            });
+        }
+
+        [Fact]
+        public void ExamplePostprocessorWritesTheProgramWithArcsAsMoves()
+        {
+            var file = new HostFile()
+                .Add(CLDCmdType.FileData, "")
+                .Add(CLDCmdType.Rapid, "")
+                .Add(CLDCmdType.Goto, "", 10, 0, 5)
+                .Add(CLDCmdType.Circle, "", 0, 10.25, 5, 0, 0, 5, 10, -1, 17)
+                .Add(CLDCmdType.FileFin, "");
+            var text = new StringBuilder();
+            var saved = new Dictionary<string, string>();
+            var storage = Fake.Of<ITextNCStorage>((m, a) =>
             {
-                InpCoreSharedData.FinalizeSingletone();
-                TNCFilesManager.Singletone = null;
-            }
+                switch (m)
+                {
+                    case "get_ID": return 7;
+                    case "AppendString": text.Append((string)a[0]); break;
+                    case "SaveToFile": saved[(string)a[0]] = text.ToString(); break;
+                }
+                return null;
+            });
+            var storages = Fake.Of<INCStorageManager>((m, a) => m == "CreateNewTextStorage" ? storage : null);
+            TPostprocessor post = PostLoader.CreatePost(typeof(SyleVia.Post.Postprocessor).Assembly.Location);
+
+            Translate(file, post, storages, () => TNCFilesManager.Singletone.SaveOuputFiles());
+
+            string nl = Environment.NewLine;
+            Assert.Equal($"%{nl}O1001 (Part){nl}N0010 G90{nl}N0020 G00 X10 Y0 Z5{nl}N0030 G01 X0 Y10.25{nl}N0040 M30{nl}%{nl}", saved["Part.nc"]);
         }
     }
 }

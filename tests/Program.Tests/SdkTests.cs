@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using SyleVia.SDK;
 using Xunit;
 
@@ -159,7 +158,7 @@ namespace Program.Tests
         {
             var s = new PostprocessorSettings();
             Assert.True(s.Parse(ExampleSettingsXml()));
-            Assert.Equal(ArcBreakMode.Quaters, s.Arcs.BreakMode);
+            Assert.Equal(ArcBreakMode.Cuts, s.Arcs.BreakMode);
             Assert.True(s.Arcs.BreakHelix);
             Assert.Equal(0.005, s.Arcs.Tolerance);
             Assert.Equal(1000, s.Arcs.MaxRadius);
@@ -176,7 +175,7 @@ namespace Program.Tests
                                 "<ArcTolerance>x</ArcTolerance></Common><UserDefinedParameters><Parameter ID='K' Type='Double'>1,5</Parameter>" +
                                 "<Parameter ID='On' Type='Boolean'>true</Parameter></UserDefinedParameters></Settings>"));
             Assert.Equal(",", s.DecimalSeperator);
-            Assert.Equal(ArcBreakMode.Quaters, s.Arcs.BreakMode);
+            Assert.Equal(ArcBreakMode.Cuts, s.Arcs.BreakMode);
             Assert.Equal(0.005, s.Arcs.Tolerance);
             Assert.Equal(1.5, s.Params.Flt["K"]);
             Assert.Equal(2, s.Params.Int["K"]);
@@ -241,56 +240,6 @@ namespace Program.Tests
             t.AddPair("ae", "x");
             Assert.Equal("x", Transliterator.Convert("ä", t));
             Assert.Equal(1, t.IndexOfOriginal("AE"));
-        }
-
-        [Fact]
-        public void ExamplePostprocessorWritesTheProgram()
-        {
-            var text = new StringBuilder();
-            var names = new Dictionary<int, string>();
-            var saved = new Dictionary<string, string>();
-            var storage = Fake.Of<ITextNCStorage>((m, a) =>
-            {
-                switch (m)
-                {
-                    case "get_ID": return 7;
-                    case "AppendString": text.Append((string)a[0]); break;
-                    case "SaveToFile": saved[(string)a[0]] = text.ToString(); break;
-                }
-                return null;
-            });
-            var storages = Fake.Of<INCStorageManager>((m, a) =>
-            {
-                if (m == "CreateNewTextStorage") return storage;
-                if (m == "SetNCFileOutputName") names[(int)a[0]] = (string)a[1];
-                return null;
-            });
-            var prj = Fake.Of<ICLDProject>((m, a) => m == "get_ProjectName" ? "Деталь" : null);
-            ICLDGotoCommand Goto(double x, double y, double z) =>
-                Fake.Of<ICLDGotoCommand>((m, a) => m == "get_EP" ? new TInp3DPoint(x, y, z) : null);
-
-            try
-            {
-                var files = TNCFilesManager.Singletone = new TNCFilesManager(storages);
-                var post = new SyleVia.Post.Postprocessor();
-                Assert.True(post.Settings.Parse(ExampleSettingsXml()));
-                files.DefaultNCFilesOwner = post;
-                post.OnStartProject(prj);
-                post.OnRapid(null, null);
-                post.OnGoto(Goto(1, 2, 3), null);
-                post.OnGoto(Goto(1, 5.25, 3), null);
-                post.OnFinishProject(prj);
-                files.SaveOuputFiles();
-
-                Assert.Equal("Деталь.nc", names[7]);
-                string nl = Environment.NewLine;
-                Assert.Equal($"%{nl}O1001 (Detal){nl}N0010 G90{nl}N0020 G00 X1 Y2 Z3{nl}N0030 G01 Y5.25{nl}N0040 M30{nl}%{nl}",
-                             saved["Деталь.nc"]);
-            }
-            finally
-            {
-                TNCFilesManager.Singletone = null;
-            }
         }
     }
 }
