@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Net.Http;
@@ -39,7 +40,7 @@ namespace ProjectsLib.Presenters
             machineName = project.Machine?.Name;
             Operations = project.Operations.Select(o => StringsLocalizer.Localize(o.Type)).ToList();
             Tools = project.Tools.Select(t => StringsLocalizer.Localize(t.Type)).ToList();
-            Tags = project.Tags.Select(t => t.Label).ToList();
+            Tags = new ObservableCollection<string>(project.Tags.Select(t => t.Label));
             Axes = project.Machine?.Axes.ToList() ?? new List<string>();
         }
 
@@ -50,7 +51,7 @@ namespace ProjectsLib.Presenters
         public string Comment => Project.Comment;
         public List<string> Operations { get; }
         public List<string> Tools { get; }
-        public List<string> Tags { get; }
+        public ObservableCollection<string> Tags { get; }
         public List<string> Axes { get; }
         public bool Deletable { get; set; }
 
