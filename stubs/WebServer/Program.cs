@@ -1,6 +1,6 @@
 // Stand-in for the vendor's web services that ObvaNex, the updater, SendSupportMessage with its uploader and ProjectsLib
 // talk to: a small HTTP server on 127.0.0.1 that keeps what is posted or uploaded in its data folder and serves it back
-// from there. Usage: WebServer <port> <data folder>.
+// from there. Usage: WebServer <port> <data folder>. A path that is a folder stands for its file index.json.
 // GET/HEAD /name: the stored file (404 if none); POST or PUT /name with a JSON body: stores it and answers with it,
 // except {"function":"GetSimpleLink",...}, answered with {"value": the address of <blobContainerName>/<path> here},
 // and {"cmd":...}, stored under a new key SUP-<n> in the data folder and answered with {"success":true,"value":key};
@@ -32,6 +32,7 @@ async Task Handle(HttpListenerContext context)
     var response = context.Response;
     Console.WriteLine($"{request.HttpMethod} {request.Url!.AbsolutePath} Authorization: {request.Headers["Authorization"]}");
     string file = Path.Combine(folder, Uri.UnescapeDataString(request.Url.AbsolutePath.TrimStart('/')));
+    if (Directory.Exists(file)) file = Path.Combine(file, "index.json");
     byte[] answer = [];
     try
     {
