@@ -348,6 +348,7 @@ namespace LicenseManagerGUI
                 foreach (LocalLicense local in localLicenses)
                     FindOrAddLicense(l => l.LocalLicense == null && l.RemoteLicense.Id == local.Id).LocalLicense = local;
             }
+            InvalidateBtnRunCAM();
         }
 
         /// <summary>
@@ -400,6 +401,7 @@ namespace LicenseManagerGUI
                 if (!Licenses.Contains(license))
                     Licenses.Add(license);
             }
+            InvalidateBtnRunCAM();
             LicensesPage.InvalidateLics(Licenses);
         }
 
@@ -412,6 +414,21 @@ namespace LicenseManagerGUI
         {
             License active = GetActiveCamLicense();
             return active != null && active.LocalLicense.LocalStatus == LocalStatus.LICENSE_AVAILABLE;
+        }
+
+        /// <summary>
+        /// "Run CAM" is enabled only while an activated CAM licence exists.
+        /// </summary>
+        public void InvalidateBtnRunCAM()
+        {
+            Dispatcher.Invoke(() =>
+            {
+                var window = (MainWindow)MainWindow;
+                if (IsActivatedLicenseForCAMExists())
+                    window.EnableBtnRunCAM();
+                else
+                    window.DisableBtnRunCAM();
+            });
         }
 
         /// <summary>
@@ -442,6 +459,7 @@ namespace LicenseManagerGUI
             if (localLicense is CAMLicense)
                 Licenses.ForEach(l => { if (l.LocalLicense is CAMLicense) l.LocalLicense.IsActive = false; });
             localLicense.IsActive = true;
+            InvalidateBtnRunCAM();
             return true;
         }
 
@@ -513,6 +531,7 @@ namespace LicenseManagerGUI
                     Licenses.Remove(license);
                 }
             }
+            InvalidateBtnRunCAM();
         }
 
         /// <summary>

@@ -887,6 +887,7 @@ public partial class Licenses : Page
                     }
                 }
                 selected.IsLocked = false;
+                App.Instance.InvalidateBtnRunCAM();
                 if (PublicConstants.IsDistSupportSubscription)
                 {
                     InvalidateSubTextBlock();
@@ -978,6 +979,7 @@ public partial class Licenses : Page
                 {
                     selected.IsLocked = false;
                 }
+                App.Instance.InvalidateBtnRunCAM();
             }
         }
         catch (Exception exc)
