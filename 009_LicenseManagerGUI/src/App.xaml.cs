@@ -217,7 +217,9 @@ namespace LicenseManagerGUI
         /// </summary>
         public async Task LoadAndAuthorizeUser()
         {
-            LoadDonglesData();
+            List<PersonDTO> users = LoadDonglesData();
+            LicensesPage.SetDongleUsersToComboBox(users);
+            SignInPage.SetDongleUsersToComboBox(users);
             if (Settings.SavedLogin.Length == 0)
                 return;
             User.Login = Settings.SavedLogin;
