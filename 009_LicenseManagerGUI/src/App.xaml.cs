@@ -547,7 +547,7 @@ namespace LicenseManagerGUI
             List<RemoteLicense> remoteLicenses = await Task.Run(() => Licensor.GetRemoteLicenses(user, 30));
             foreach (RemoteLicense remote in remoteLicenses)
             {
-                if (remote.Bind && remote.KeyId.Equals(volumeSN) && !Licenses.Exists(l => l.LocalLicense != null && l.Id == remote.Id))
+                if (remote.Bind && remote.KeyId.Trim().Equals((volumeSN ?? "").Trim(), StringComparison.OrdinalIgnoreCase) && !Licenses.Exists(l => l.LocalLicense != null && l.Id == remote.Id))
                 {
                     var license = new License { RemoteLicense = remote };
                     if (await ActivateLicense(license))
