@@ -172,6 +172,11 @@ namespace LicenseManagerGUI.View
             try
             {
                 LicensePresenter = new LicensePresenter(License);
+                LicenseHeader.Content = GetLicenseHeader();
+                LicenseProducts.Content = GetLicenseProducts();
+                LicenseType.Content = GetLicenseType();
+                LicenseProtectionType.Content = GetLicenseProtectionType();
+                LicenseRemaining.Content = GetLicenseRemaining();
 
                 if (ProtectionTypeConverter.FromString(License.ProtectionType) == ProtectionType.Dongle)
                 {
