@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -12,6 +13,7 @@ using LicenseManagerGUI.Model.Comparators;
 using LicenseManagerGUI.Model.Filter;
 using LicenseManagerGUI.Model.Presenters;
 using LicenseManagerLib.Controller.AuthViaBrowserConnector;
+using LicenseManagerLib.Controller.NativeConnector;
 using LicenseManagerLib.Model.Common;
 using LicenseManagerLib.Model.Dongle;
 using LicenseManagerLib.Model.License;
@@ -129,6 +131,29 @@ namespace Program.Tests
             Assert.Equal("Months", Localization.GetLocalizedString("months"));
             Assert.Equal("Unlimited", Localization.GetLocalizedString("unlimited"));
             Assert.Equal("weeks", Localization.GetLocalizedString("weeks"));
+        }
+
+        [Fact]
+        public void WithoutTheNativeLicenceLibraryNothingIsLicensed()
+        {
+            // CAMLM.dll is not here: no licence is read, no machine code made, no file activated. The
+            // connector logs to the temp folder's LicenseManager.log, which is put back as it was.
+            string dir = Directory.CreateTempSubdirectory("LicenseManagerTests").FullName;
+            string log = Path.Combine(Path.GetTempPath(), "LicenseManager.log");
+            byte[] logBefore = File.Exists(log) ? File.ReadAllBytes(log) : null;
+            try
+            {
+                string file = Path.Combine(dir, "7.stj");
+                File.WriteAllText(file, "id=7\nprotection=Software\nactive=1\n");
+                Assert.Null(CAMLMConnector.GetCAMLicenseFromFile(file, new User { Login = "user" }));
+                Assert.Equal("", CAMLMConnector.GenerateCMcode());
+                Assert.False(CAMLMConnector.ActivateLicenseFile(file, "ABCD-1234"));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+                if (logBefore == null) File.Delete(log); else File.WriteAllBytes(log, logBefore);
+            }
         }
 
         private static TcpListener ServePort(string answer)
