@@ -217,7 +217,9 @@ namespace LicenseManagerGUI
         /// </summary>
         public async Task LoadAndAuthorizeUser()
         {
-            LoadDonglesData();
+            List<PersonDTO> users = LoadDonglesData();
+            LicensesPage.SetDongleUsersToComboBox(users);
+            SignInPage.SetDongleUsersToComboBox(users);
             if (Settings.SavedLogin.Length == 0)
                 return;
             User.Login = Settings.SavedLogin;
@@ -348,6 +350,7 @@ namespace LicenseManagerGUI
                 foreach (LocalLicense local in localLicenses)
                     FindOrAddLicense(l => l.LocalLicense == null && l.RemoteLicense.Id == local.Id).LocalLicense = local;
             }
+            InvalidateBtnRunCAM();
         }
 
         /// <summary>
@@ -400,6 +403,7 @@ namespace LicenseManagerGUI
                 if (!Licenses.Contains(license))
                     Licenses.Add(license);
             }
+            InvalidateBtnRunCAM();
             LicensesPage.InvalidateLics(Licenses);
         }
 
@@ -412,6 +416,21 @@ namespace LicenseManagerGUI
         {
             License active = GetActiveCamLicense();
             return active != null && active.LocalLicense.LocalStatus == LocalStatus.LICENSE_AVAILABLE;
+        }
+
+        /// <summary>
+        /// "Run CAM" is enabled only while an activated CAM licence exists.
+        /// </summary>
+        public void InvalidateBtnRunCAM()
+        {
+            Dispatcher.Invoke(() =>
+            {
+                var window = (MainWindow)MainWindow;
+                if (IsActivatedLicenseForCAMExists())
+                    window.EnableBtnRunCAM();
+                else
+                    window.DisableBtnRunCAM();
+            });
         }
 
         /// <summary>
@@ -442,6 +461,7 @@ namespace LicenseManagerGUI
             if (localLicense is CAMLicense)
                 Licenses.ForEach(l => { if (l.LocalLicense is CAMLicense) l.LocalLicense.IsActive = false; });
             localLicense.IsActive = true;
+            InvalidateBtnRunCAM();
             return true;
         }
 
@@ -513,6 +533,7 @@ namespace LicenseManagerGUI
                     Licenses.Remove(license);
                 }
             }
+            InvalidateBtnRunCAM();
         }
 
         /// <summary>
@@ -526,7 +547,7 @@ namespace LicenseManagerGUI
             List<RemoteLicense> remoteLicenses = await Task.Run(() => Licensor.GetRemoteLicenses(user, 30));
             foreach (RemoteLicense remote in remoteLicenses)
             {
-                if (remote.Bind && remote.KeyId.Equals(volumeSN) && !Licenses.Exists(l => l.LocalLicense != null && l.Id == remote.Id))
+                if (remote.Bind && remote.KeyId.Trim().Equals((volumeSN ?? "").Trim(), StringComparison.OrdinalIgnoreCase) && !Licenses.Exists(l => l.LocalLicense != null && l.Id == remote.Id))
                 {
                     var license = new License { RemoteLicense = remote };
                     if (await ActivateLicense(license))
