@@ -73,7 +73,7 @@ namespace LicenseManagerGUI.Model.Filter
 		public void RaiseRefreshed()
 		{
 			OnPropertyChanged(new PropertyChangedEventArgs("Description"));
-			OnPropertyChanged(new PropertyChangedEventArgs("Checked"));
+			OnPropertyChanged(new PropertyChangedEventArgs("IsChecked"));
 			OnPropertyChanged(new PropertyChangedEventArgs("Visible"));
 		}
 	}
