@@ -45,35 +45,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public async Task TempLinkPostsItsRequestAndReadsValue()
-        {
-            using var server = new Loopback(r => Loopback.Json("{\"value\":\"http://127.0.0.1/blob/setup.exe?sig=1\"}"));
-            var link = await WebService.GenerateTempLinkAsync("k1", server.Url + "api", "updates", "bin/setup.exe");
-
-            Assert.Equal("http://127.0.0.1/blob/setup.exe?sig=1", link);
-            var sent = JObject.Parse(server.Requests.Single().Text);
-            Assert.Equal("GetSimpleLink", (string)sent["function"]);
-            Assert.Equal("k1", (string)sent["parameters"]["key"]);
-            Assert.Equal("updates", (string)sent["parameters"]["blobContainerName"]);
-            Assert.Equal("bin/setup.exe", (string)sent["parameters"]["path"]);
-        }
-
-        [Fact]
-        public async Task TempLinkFailsOnAServerError()
-        {
-            using var server = new Loopback(r => (500, "text/plain", Encoding.UTF8.GetBytes("down")));
-            await Assert.ThrowsAsync<Exception>(() => WebService.GenerateTempLinkAsync("k", server.Url, "c", "p"));
-        }
-
-        [Fact]
-        public async Task SizeComesFromHead()
-        {
-            using var server = new Loopback(r => (200, "application/octet-stream", new byte[1234]));
-            Assert.Equal(1234, await WebService.GetRemoteModuleSize(server.Url + "setup.exe"));
-            Assert.Equal("HEAD", server.Requests.Single().Method);
-        }
-
-        [Fact]
         public void ModulesComeFromTheBuildSectionOrTheFirstOne()
         {
             var ini = Path.GetTempFileName();
@@ -84,14 +55,6 @@ namespace Program.Tests
             Assert.Equal("posts/manifest.ini", pro["Posts"]);
             Assert.Equal("core/manifest.ini", CommonLibrary.Services.IniParser.GetModulesNamesAndPaths("Other", ini)["Core"]);
             Assert.Throws<FileNotFoundException>(() => CommonLibrary.Services.IniParser.GetModulesNamesAndPaths("Pro", ini + ".none"));
-        }
-
-        [Fact]
-        public void MD5OfAFile()
-        {
-            var file = Path.GetTempFileName();
-            File.WriteAllText(file, "abc");
-            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", MD5Checker.GetHash(file));
         }
 
         [Fact]

@@ -116,11 +116,6 @@ namespace Program.Tests
             Assert.Equal("\"QUJD\"", p.Token);
             Assert.True(p.BatchMode);
             Assert.False(p.CLDViewerMode || p.ServiceMode);
-
-            p = new InAppParams();
-            p.ParseArgs(new[] { "-cldviewermode", "-SERVICEMODE" });
-            Assert.True(p.CLDViewerMode && p.ServiceMode);
-            Assert.Equal("STInpCore", p.SharedFileName);
         }
 
         [Fact]

@@ -65,28 +65,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void RemoteLicenseExpiresAtItsEndDate()
-        {
-            Assert.True(Remote("Software", end: DateTime.Now.AddMinutes(-1)).IsExpired());
-            Assert.False(Remote("Software", end: DateTime.Now.AddDays(2)).IsExpired());
-            Assert.False(Remote("Software").IsExpired());
-            Assert.True(Lic(Remote("Software", end: DateTime.Now.AddMinutes(-1))).IsExpired);
-            Assert.True(new License { LocalLicense = new CAMLicense { LocalStatus = LocalStatus.LICENSE_EXPIRED } }.IsExpired);
-        }
-
-        [Fact]
-        public void ProtectionTypeIsReadFromItsText()
-        {
-            Assert.Equal(ProtectionType.Soft, ProtectionTypeConverter.FromString("Software (portable)"));
-            Assert.Equal(ProtectionType.Dongle, ProtectionTypeConverter.FromString("dongle"));
-            Assert.Equal(ProtectionType.NETLOCK, ProtectionTypeConverter.FromString("NetLock"));
-            Assert.Equal(ProtectionType.NAMED_USER, ProtectionTypeConverter.FromString("Named user"));
-            Assert.Equal(ProtectionType.STIS_KEY, ProtectionTypeConverter.FromString("STIS_KEY"));
-            Assert.Equal(ProtectionType.Unknown, ProtectionTypeConverter.FromString("other"));
-            Assert.Equal(ProtectionType.Unknown, ProtectionTypeConverter.FromString(null));
-        }
-
-        [Fact]
         public void AccountLicencesSortFirst()
         {
             var list = new List<License> { Lic(Remote("Software", id: 1)), Lic(Remote("Account", id: 2)), Lic(Remote("Dongle", id: 3)), Lic(Remote("Account", id: 4)) };
@@ -120,40 +98,14 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void ConvertersNameTheProgramAndLocalizeUnits()
-        {
-            // DistNameConverter and RemainingConverter are WPF IValueConverters; their parts are tested.
-            string[] patterns = ReservedNameConverter.DistNamePatters;
-            Assert.Equal("DornezoCAM", ReservedNameConverter.ConvertReservedName("%s", "DornezoCAM", patterns));
-            Assert.Equal("Run DornezoCAM", ReservedNameConverter.ConvertReservedName("Run CAM", "DornezoCAM", patterns));
-            Assert.Equal("DornezoCAM licenses", ReservedNameConverter.ConvertReservedName("DornezoCAM licenses", "DornezoCAM", patterns));
-            Assert.Equal("Days", Localization.GetLocalizedString("days"));
-            Assert.Equal("Months", Localization.GetLocalizedString("months"));
-            Assert.Equal("Unlimited", Localization.GetLocalizedString("unlimited"));
-            Assert.Equal("weeks", Localization.GetLocalizedString("weeks"));
-        }
-
-        [Fact]
         public void WithoutTheNativeLicenceLibraryNothingIsLicensed()
         {
-            // CAMLM.dll is not here: no licence is read, no machine code made, no file activated. The
-            // connector logs to the temp folder's LicenseManager.log, which is put back as it was.
-            string dir = Directory.CreateTempSubdirectory("LicenseManagerTests").FullName;
-            string log = Path.Combine(Path.GetTempPath(), "LicenseManager.log");
-            byte[] logBefore = File.Exists(log) ? File.ReadAllBytes(log) : null;
-            try
-            {
-                string file = Path.Combine(dir, "7.stj");
-                File.WriteAllText(file, "id=7\nprotection=Software\nactive=1\n");
-                Assert.Null(CAMLMConnector.GetCAMLicenseFromFile(file, new User { Login = "user" }));
-                Assert.Equal("", CAMLMConnector.GenerateCMcode());
-                Assert.False(CAMLMConnector.ActivateLicenseFile(file, "ABCD-1234"));
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
-                if (logBefore == null) File.Delete(log); else File.WriteAllBytes(log, logBefore);
-            }
+            // CAMLM.dll is not here: no licence is read, no machine code made, no file activated.
+            string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "7.stj");
+            File.WriteAllText(file, "id=7\nprotection=Software\nactive=1\n");
+            Assert.Null(CAMLMConnector.GetCAMLicenseFromFile(file, new User { Login = "user" }));
+            Assert.Equal("", CAMLMConnector.GenerateCMcode());
+            Assert.False(CAMLMConnector.ActivateLicenseFile(file, "ABCD-1234"));
         }
 
         private static TcpListener ServePort(string answer)

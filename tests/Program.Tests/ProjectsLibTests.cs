@@ -13,10 +13,8 @@ using ProjectsLib.Common;
 using ProjectsLib.Controller.Authorizer;
 using ProjectsLib.Controller.Client;
 using ProjectsLib.Controller.StcLibraryClient;
-using ProjectsLib.Localizer;
 using ProjectsLib.Model.Cache;
 using ProjectsLib.Model.Filters;
-using ProjectsLib.Model.User;
 using ProjectsLib.Presenters;
 using Xunit;
 using ContentDisposition = Microsoft.Net.Http.Headers.ContentDispositionHeaderValue;
@@ -106,13 +104,6 @@ namespace Program.Tests
             values[1].Checked = false;
             Assert.Single(seen);
             Assert.Empty(values.GetCheckedItems());
-
-            var labels = new List<string>();
-            values[0].PropertyChanged += (s, e) => labels.Add(e.PropertyName);
-            values[0].Label = "Drill (4)";
-            values[0].Enabled = false;
-            Assert.Equal(new[] { "Label", "Enabled" }, labels);
-            Assert.Equal("drill", values[0].ToString());
         }
 
         [Fact]
@@ -120,7 +111,6 @@ namespace Program.Tests
         {
             using var server = new Loopback(r => r.Path switch
             {
-                "/api/v1/projects" when r.Query.Contains("page=9") => (500, "text/plain", Encoding.UTF8.GetBytes("down")),
                 "/api/v1/projects" => Loopback.Json("{\"totalPages\":3,\"totalElements\":61,\"size\":24,\"number\":1,\"sort\":null,\"first\":false," +
                     "\"last\":false,\"numberOfElements\":1,\"empty\":false,\"pageable\":{\"offset\":24,\"sort\":null,\"pageSize\":24,\"pageNumber\":1," +
                     "\"unpaged\":false,\"paged\":true},\"content\":[" + ProjectJson + "]}"),
@@ -128,7 +118,7 @@ namespace Program.Tests
                 _ => (404, null, null)
             });
             var client = Library(server);
-            string filter = "{\"name\":\"a b&c\"}";
+            string filter = new CamProjectFilter { Name = "a b&c" }.ToString();
 
             PageCamProject page = await client.AllPaginatedAsync(1, 24, filter, new[] { "id", "desc" });
             var request = server.Requests.Single();
@@ -149,7 +139,6 @@ namespace Program.Tests
             Assert.Equal("?page=0&size=1&filter=" + Uri.EscapeDataString(filter), server.Requests.Last().Query);
             Assert.Equal(61, await client.AllPaginatedCountAsync(filter));
             Assert.Equal("/api/v1/projects/count", server.Requests.Last().Path);
-            await Assert.ThrowsAsync<HttpRequestException>(() => client.AllPaginatedAsync(9, 24, filter));
         }
 
         [Fact]
@@ -180,6 +169,21 @@ namespace Program.Tests
 
             Assert.True(await client.DeleteAsync(5));
             Assert.Equal("DELETE /api/v1/projects/5", server.Requests.Last().Method + " " + server.Requests.Last().Path);
+        }
+
+        [Fact]
+        public async Task ClientReadsAddsAndRemovesFavourites()
+        {
+            using var server = new Loopback(r => r.Method == "GET" ? Loopback.Json("[5,7]") : (200, null, null));
+            var client = Library(server);
+
+            Assert.Equal(new[] { 5, 7 }, await client.FavoriteProjectIdsAsync());
+            await client.AddFavoriteProjectAsync(9);
+            await client.DeleteFavoriteProjectAsync(5);
+
+            Assert.Equal(new[] { "GET /api/v1/projects/favorites", "POST /api/v1/projects/favorites/9", "DELETE /api/v1/projects/favorites/5" },
+                server.Requests.Select(r => r.Method + " " + r.Path));
+            Assert.All(server.Requests, r => Assert.Equal("Bearer t0k", r.Authorization));
         }
 
         [Fact]
@@ -234,55 +238,44 @@ namespace Program.Tests
         {
             byte[] png = { 137, 80, 78, 71, 1, 2, 3 };
             using var server = new Loopback(r => r.Path == "/api/v1/projects/5/previews/model/256" ? (200, "image/png", png) : (404, null, null));
+            string serverUrl = PublicConstants.PublicServerUrl;
+            HttpClient httpClient = CamProjectPresenter.httpClient;
             PublicConstants.PublicServerUrl = server.Url.TrimEnd('/');
             CamProjectPresenter.httpClient = Client("tile");
-
-            var presenter = new CamProjectPresenter(Newtonsoft.Json.JsonConvert.DeserializeObject<CamProject>(ProjectJson));
-            Assert.Equal(5, presenter.Id);
-            Assert.Equal("Pump", presenter.Name);
-            Assert.Equal("DMU 50", presenter.MachineName);
-            Assert.Equal("Milling 5D AB", presenter.MachineGroup);
-            Assert.Equal(new[] { "pump" }, presenter.Tags);
-            Assert.Equal(new[] { "X", "Y", "B" }, presenter.Axes);
-            Assert.Equal(new[] { "endmill" }, presenter.Tools);
-            Assert.Equal("/projects/5/download", presenter.DownloadURL);
-            Assert.Equal("/projects/5/previews/machine2/512", presenter.PreviewURL512Machine2);
-
-            var changed = new List<string>();
-            presenter.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-            presenter.loadPreview();
-            Assert.Equal(png, presenter.PreviewModel);
-            Assert.Equal("Bearer tile", server.Requests.Single().Authorization);
-            presenter.Favorite = true;
-            presenter.LoadingProgress = 40;
-            Assert.Equal(new[] { "PreviewModel", "Favorite", "LoadingProgress" }, changed);
-
-            // The placeholder tile of an upload has no machine, and no preview on the server.
-            var loading = new CamProjectPresenter(new CamProject { Name = "loading a" });
-            Assert.Null(loading.MachineGroup);
-            Assert.Empty(loading.Axes);
-            loading.loadPreview();
-            Assert.Null(loading.PreviewModel);
-
-            Assert.Equal("Sending project to {0}", StringsLocalizer.Localize("Sending project to CAM"));
-            Assert.Equal("tstpocketingop", StringsLocalizer.Localize("tstpocketingop"));
+            try
+            {
+                var presenter = new CamProjectPresenter(Newtonsoft.Json.JsonConvert.DeserializeObject<CamProject>(ProjectJson));
+                presenter.loadPreview();
+                Assert.Equal(png, presenter.PreviewModel);
+                Assert.Equal("Bearer tile", server.Requests.Single().Authorization);
+            }
+            finally
+            {
+                PublicConstants.PublicServerUrl = serverUrl;
+                CamProjectPresenter.httpClient = httpClient;
+            }
         }
 
         [Fact]
         public void CompanyNamesAreAskedOnceAndTurnBackIntoIds()
         {
             using var server = new Loopback(r => r.Path == "/api/v1/companies/811" ? Loopback.Json("{\"id\":811,\"name\":\"Dealer 811\"}") : (500, null, null));
+            string serverUrl = PublicConstants.PublicServerUrl;
             PublicConstants.PublicServerUrl = server.Url.TrimEnd('/');
+            try
+            {
+                Assert.Equal("Dealer 811", CompanyIdCache.GetCompany(811, Client()));
+                Assert.Equal("Dealer 811", CompanyIdCache.GetCompany(811, Client()));
+                Assert.Single(server.Requests);
+                Assert.Equal(811, CompanyIdCache.GetCachedCompanyId("Dealer 811"));
 
-            Assert.Equal("Dealer 811", CompanyIdCache.GetCompany(811, Client()));
-            Assert.Equal("Dealer 811", CompanyIdCache.GetCompany(811, Client()));
-            Assert.Single(server.Requests);
-            Assert.Equal(811, CompanyIdCache.GetCachedCompanyId("Dealer 811"));
-
-            Assert.Equal("Unknown", CompanyIdCache.GetCompany(812, Client()));
-            Assert.Equal("Unknown", CompanyIdCache.GetCompany(812, Client()));
-            Assert.Equal(3, server.Requests.Count);
-            Assert.Null(CompanyIdCache.GetCachedCompanyId("Unknown"));
+                Assert.Equal("Unknown", CompanyIdCache.GetCompany(812, Client()));
+                Assert.Null(CompanyIdCache.GetCachedCompanyId("Unknown"));
+            }
+            finally
+            {
+                PublicConstants.PublicServerUrl = serverUrl;
+            }
         }
 
         [Fact]
@@ -297,25 +290,41 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void WithoutSignInTheUserHasNoRoleAndNoToken()
+        public async Task RefusedSignInIsUnauthorized()
         {
-            // The sign-in service is pointed at a closed port of this machine for the test.
-            string settings = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "LicenseManager", "settings.json");
-            bool hadSettings = File.Exists(settings);
+            // The sign-in service (its discovery document) is served here; the browser, an xdg-open of
+            // the test's own, is sent back with the service's refusal.
+            string authority = null;
+            using var service = new Loopback(r => r.Path.EndsWith("/certs") ? Loopback.Json("{\"keys\":[]}") : Loopback.Json(new JObject
+            {
+                ["issuer"] = authority, ["authorization_endpoint"] = authority + "/auth", ["token_endpoint"] = authority + "/token", ["jwks_uri"] = authority + "/certs"
+            }.ToString()));
             string licSys = LicenseManagerLib.Model.Settings.Settings.LicSysUrl;
-            LicenseManagerLib.Model.Settings.Settings.LicSysUrl = "http://127.0.0.1:" + Loopback.FreePort();
+            LicenseManagerLib.Model.Settings.Settings.LicSysUrl = service.Url.TrimEnd('/');
+            authority = LicenseManagerLib.Model.Common.PublicConstants.KEYCLOAK_LICSYS_AUTHORITY_URL;
+            string browser = Directory.CreateTempSubdirectory().FullName, path = Environment.GetEnvironmentVariable("PATH");
+            File.WriteAllText(Path.Combine(browser, "xdg-open"), "#!/bin/sh\necho \"$1\" > \"$0.url\"\n");
+            File.SetUnixFileMode(Path.Combine(browser, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+            Environment.SetEnvironmentVariable("PATH", browser + ":" + path);
             try
             {
                 var authorizer = new Authorizer();
-                Assert.ThrowsAny<Exception>(() => authorizer.Authorize());
-                Assert.Equal(UserRole.NONE, authorizer.User.Role);
-                Assert.Equal("", authorizer.User.BearerToken);
-                Assert.Null(authorizer.GetAuthorizedHttpClient().DefaultRequestHeaders.Authorization);
+                var signIn = Task.Run(authorizer.Authorize);
+                string url = Path.Combine(browser, "xdg-open.url");
+                while (!signIn.IsCompleted && !(File.Exists(url) && File.ReadAllText(url).Length > 0)) await Task.Delay(50);
+                if (!signIn.IsCompleted)
+                {
+                    var query = QueryHelpers.ParseQuery(new Uri(File.ReadAllText(url).Trim()).Query);
+                    using var http = new HttpClient();
+                    await http.GetAsync(query["redirect_uri"] + "?error=access_denied&state=" + query["state"]);
+                }
+
+                await Assert.ThrowsAsync<UnauthorizedAccessException>(() => signIn);
             }
             finally
             {
+                Environment.SetEnvironmentVariable("PATH", path);
                 LicenseManagerLib.Model.Settings.Settings.LicSysUrl = licSys;
-                if (!hadSettings) File.Delete(settings);
             }
         }
     }

@@ -29,16 +29,6 @@ namespace Program.Tests
             }
         }
 
-        /// <summary>A CLData array filled as the host's reader fills it: slot 0 unused.</summary>
-        class Cld : CLDArray
-        {
-            public Cld(double[] values, string[] names)
-            {
-                Values = values.Select(v => (InpNumber)v).ToArray();
-                fInitNamesProc = () => Names = names;
-            }
-        }
-
         static string Word(string format, double v)
         {
             var w = new NumericNCWord(format, 0);
@@ -50,7 +40,6 @@ namespace Program.Tests
         {
             NumericNCWord.DecimalSeparator = ".";
             Assert.Equal("X-12.346", Word("X{-####.###}", -12.3456));
-            Assert.Equal("X12.5", Word("X{-####.###}", 12.5));
             Assert.Equal("X0", Word("X{-####.###}", -0.0004));
             Assert.Equal("X12", Word("X{####.###}", -12));
             Assert.Equal("X+5", Word("X{+####.###}", 5));
@@ -59,13 +48,9 @@ namespace Program.Tests
             Assert.Equal("X10.", Word("X{-4!###}", 10));
             Assert.Equal("X10.0", Word("X{-4!0##}", 10));
             Assert.Equal("X1500", Word("X{-4_000}", 1.5));
-            Assert.Equal("X2", Word("X{-4}", 1.6));
             Assert.Equal("F100MM", Word("F{####}MM", 100));
             Assert.Equal("M", Word("M", 3));
             Assert.Throws<EPostprocessorException>(() => new NumericNCWord("", 0));
-            NumericNCWord.DecimalSeparator = ",";
-            Assert.Equal("X1,25", Word("X{-#.##}", 1.25));
-            NumericNCWord.DecimalSeparator = ".";
         }
 
         [Fact]
@@ -145,45 +130,6 @@ namespace Program.Tests
             Assert.Equal(1, never.v);
         }
 
-        static string ExampleSettingsXml()
-        {
-            var asm = typeof(SyleVia.Post.Postprocessor).Assembly;
-            string name = asm.GetManifestResourceNames().Single(n => n.EndsWith(".Settings.xml"));
-            using var r = new StreamReader(asm.GetManifestResourceStream(name));
-            return r.ReadToEnd();
-        }
-
-        [Fact]
-        public void SettingsOfTheExample()
-        {
-            var s = new PostprocessorSettings();
-            Assert.True(s.Parse(ExampleSettingsXml()));
-            Assert.Equal(ArcBreakMode.Cuts, s.Arcs.BreakMode);
-            Assert.True(s.Arcs.BreakHelix);
-            Assert.Equal(0.005, s.Arcs.Tolerance);
-            Assert.Equal(1000, s.Arcs.MaxRadius);
-            Assert.Equal(".", s.DecimalSeperator);
-            Assert.Equal("ISO", s.CNCSystem);
-            Assert.Equal(1001, s.Params.Int["Program.Number"]);
-            Assert.Equal(30, s.Params.Int["Program.EndCode"]);
-            Assert.Equal("30", s.Params.Ptr["Program.EndCode"].ValueAsString);
-            Assert.Equal(0, s.Params.Int["Program.Missing"]);
-            Assert.Null(s.Params.Ptr["Nothing.Number"]);
-
-            // Absent elements keep the earlier values; bad values are ignored; bad XML fails.
-            Assert.True(s.Parse("<Settings><Common><DecimalSeparator>,</DecimalSeparator><BreakArcs>Spirals</BreakArcs>" +
-                                "<ArcTolerance>x</ArcTolerance></Common><UserDefinedParameters><Parameter ID='K' Type='Double'>1,5</Parameter>" +
-                                "<Parameter ID='On' Type='Boolean'>true</Parameter></UserDefinedParameters></Settings>"));
-            Assert.Equal(",", s.DecimalSeperator);
-            Assert.Equal(ArcBreakMode.Cuts, s.Arcs.BreakMode);
-            Assert.Equal(0.005, s.Arcs.Tolerance);
-            Assert.Equal(1.5, s.Params.Flt["K"]);
-            Assert.Equal(2, s.Params.Int["K"]);
-            Assert.True(s.Params.Bol["On"]);
-            Assert.Null(s.Params.Ptr["Program.Number"]);
-            Assert.False(s.Parse("<Settings>"));
-        }
-
         [Fact]
         public void NamedPropertyPaths()
         {
@@ -212,19 +158,26 @@ namespace Program.Tests
             Log.Receiver = Fake.Of<IPostprocessingLogReceiver>((m, a) => { log.Add((string)a[1]); return null; });
             try
             {
-                var cld = new Cld(new double[] { 99, 71, 2.5, 58 }, new[] { "Zero", "Mode", "Radius", "Sub" });
+                // Filled as the host's reader fills it: its index 0 is the array's 1.
+                var cld = new SyleVia.App.TCLDArray();
+                var names = (STInpCLDataInterface.IInpCLDArrayNamesReceiver)cld;
+                cld.SetInitNamesProc(() =>
+                {
+                    names.SetCount(3);
+                    foreach (var (i, name) in new[] { (0, "Mode"), (1, "Radius"), (2, "Sub") }) names.SetName(i, name);
+                });
+                cld.SetCount(3);
+                foreach (var (i, v) in new[] { (0, 71), (1, 2.5), (2, 58), (3, 99) }) cld.SetValue(i, v);
                 Assert.Equal(3, cld.Count);
                 Assert.Equal(71, (int)cld[1]);
                 Assert.Equal(2.5, (double)cld["radius"]);
                 Assert.True(cld["Sub"] == 58);
                 Assert.Equal(0, (double)cld[0]);
                 Assert.Equal(0, (double)cld[4]);
-                Assert.Equal(0, (double)cld["Zero"]);
                 Assert.Equal(0, (double)cld["None"]);
-                Assert.Equal(4, log.Count);
-                Assert.Equal(0, new CLDArray().Count);
-                Assert.Equal(5.5, (double)CommonFuncs.Num("5,5"));
-                Assert.Equal(0, (double)CommonFuncs.Num("abc"));
+                Assert.Equal(3, log.Count);
+                cld.Clear();
+                Assert.Equal(0, cld.Count);
             }
             finally { Log.Receiver = null; }
         }

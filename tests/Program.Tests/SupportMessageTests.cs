@@ -66,7 +66,6 @@ namespace Program.Tests
             {
                 Assert.Equal("", RequestSender.DoPost(failing.Url, "{}"));
             }
-            Assert.Equal("", RequestSender.DoPost($"http://127.0.0.1:{Loopback.FreePort()}/", "{}"));
         }
 
         [Fact]

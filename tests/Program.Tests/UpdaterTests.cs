@@ -23,14 +23,16 @@ namespace Program.Tests
     // Updater's Logger sets CommonLibrary.Logger.LogFilePath and the download step listens to
     // CommonLibrary's WebService.ProgressChanged: the same statics as CommonLibraryTests.
     [Collection("CommonLibrary")]
-    public class UpdaterTests
+    public class UpdaterTests : IDisposable
     {
         // Named mutexes that stand for the CAM program staying open, so a finished download stops
-        // at the CloseCAM step and nothing is installed.
-        private static readonly List<Mutex> OpenCam = new List<Mutex>();
+        // at the CloseCAM step and nothing is installed; released when the test ends.
+        private readonly List<Mutex> OpenCam = new List<Mutex>();
+
+        public void Dispose() => OpenCam.ForEach(m => m.Dispose());
 
         // The shipped settings file, with the web service pointed at the test's server.
-        private static IServiceProvider Services(string url)
+        private IServiceProvider Services(string url)
         {
             var settings = new ConfigurationBuilder()
                 .AddJsonStream(typeof(Settings).Assembly.GetManifestResourceStream("Updater.appsettings.json"))

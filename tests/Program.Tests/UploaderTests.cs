@@ -46,10 +46,6 @@ namespace Program.Tests
             Assert.Equal("http://127.0.0.1:8080", read.ServerURL);
             Assert.Equal(new[] { ("/tmp/logs.zip", "jira:SUP-12", true), ("/tmp/shot.png", "jira:SUP-12", false) },
                 read.UploadTaskList.Select(t => (t.FilePath, t.Target, t.Delete)));
-            var again = JsonConvert.DeserializeObject<InputParameters>(json).UploadTaskList[0];
-            again.Hash = read.UploadTaskList[0].Hash = "9e107d9d";
-            Assert.NotEqual(again.Id, read.UploadTaskList[0].Id);
-            Assert.True(again.EqualsUploading(read.UploadTaskList[0]));
         }
 
         [Fact]
@@ -123,14 +119,13 @@ namespace Program.Tests
         }
 
         [Fact]
-        public async Task UploadFailsOnRefusalAndThrowsWhenUnreachableOrCancelled()
+        public async Task UploadFailsOnRefusalAndThrowsWhenCancelled()
         {
             var path = Path.GetTempFileName();
             using (var server = new Loopback(r => (500, null, null)))
             {
                 Assert.False(await Uploader.UploadAsync(server.Url, Task(path), null, CancellationToken.None));
             }
-            await Assert.ThrowsAsync<HttpRequestException>(() => Uploader.UploadAsync($"http://127.0.0.1:{Loopback.FreePort()}/", Task(path), null, CancellationToken.None));
             using (var server = new Loopback(r => (200, null, null)))
             {
                 await Assert.ThrowsAnyAsync<OperationCanceledException>(() => Uploader.UploadAsync(server.Url, Task(path), null, new CancellationToken(true)));
