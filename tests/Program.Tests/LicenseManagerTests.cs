@@ -18,7 +18,6 @@ using LicenseManagerLib.Model.Common;
 using LicenseManagerLib.Model.Dongle;
 using LicenseManagerLib.Model.License;
 using LicenseManagerLib.Model.User;
-using LicenseManagerLocalizer;
 using Microsoft.AspNetCore.Http;
 using Xunit;
 using License = LicenseManagerLib.Model.License.License;
