@@ -15,41 +15,25 @@ namespace Program.Tests
     /// <summary>The built ObvaNex.exe under xvfb-run and mono, against stubs/WebServer on a free loopback port.</summary>
     public sealed class ObvaNexTests : IDisposable
     {
-        private static readonly DirectoryInfo Bin = new DirectoryInfo(AppContext.BaseDirectory).Parent; // tests/Program.Tests/bin/<configuration>
-        private static readonly string Root = Path.GetFullPath(Path.Combine(Bin.FullName, "../../../.."));
+        private static readonly DirectoryInfo Bin = StandInServer.Bin;
+        private static readonly string Root = StandInServer.Root;
         private readonly string dir = Directory.CreateTempSubdirectory("obvanex").FullName;
         private readonly string data;
         private readonly string url;
-        private readonly Process server;
-        private readonly List<string> log = new List<string>();
-        private readonly Thread reader;
+        private readonly StandInServer server;
 
         public ObvaNexTests()
         {
             data = Path.Combine(dir, "data");
-            int port = Loopback.FreePort();
-            url = $"http://127.0.0.1:{port}/";
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-            start.ArgumentList.Add(Path.Combine(Root, "stubs/WebServer/bin", Bin.Name, "net10.0/WebServer.dll"));
-            start.ArgumentList.Add(port.ToString());
-            start.ArgumentList.Add(data);
-            server = Process.Start(start);
-            server.StandardOutput.ReadLine(); // "Listening on ..."
-            reader = new Thread(() => { string line; while ((line = server.StandardOutput.ReadLine()) != null) log.Add(line); });
-            reader.Start();
+            server = new StandInServer(data);
+            url = server.Url;
         }
 
-        /// <summary>Stops the server and gives the request lines it logged.</summary>
-        private List<string> Log()
-        {
-            if (!server.HasExited) server.Kill();
-            reader.Join();
-            return log;
-        }
+        private List<string> Log() => server.Log();
 
         public void Dispose()
         {
-            Log();
+            server.Dispose();
             Directory.Delete(dir, true);
         }
 

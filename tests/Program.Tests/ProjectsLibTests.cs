@@ -289,19 +289,14 @@ namespace Program.Tests
             Assert.True(Directory.Exists(PublicConstants.CacheFolder));
         }
 
-        [Fact]
-        public async Task RefusedSignInIsUnauthorized()
+        /// <summary>
+        /// Signs in through Authorizer against the sign-in service at <paramref name="licSys"/>; the browser is an
+        /// xdg-open of the test's own, and <paramref name="browse"/> does what the user does there with the address it opens.
+        /// </summary>
+        private static async Task<Authorizer> SignIn(string licSys, Func<string, HttpClient, Task> browse)
         {
-            // The sign-in service (its discovery document) is served here; the browser, an xdg-open of
-            // the test's own, is sent back with the service's refusal.
-            string authority = null;
-            using var service = new Loopback(r => r.Path.EndsWith("/certs") ? Loopback.Json("{\"keys\":[]}") : Loopback.Json(new JObject
-            {
-                ["issuer"] = authority, ["authorization_endpoint"] = authority + "/auth", ["token_endpoint"] = authority + "/token", ["jwks_uri"] = authority + "/certs"
-            }.ToString()));
-            string licSys = LicenseManagerLib.Model.Settings.Settings.LicSysUrl;
-            LicenseManagerLib.Model.Settings.Settings.LicSysUrl = service.Url.TrimEnd('/');
-            authority = LicenseManagerLib.Model.Common.PublicConstants.KEYCLOAK_LICSYS_AUTHORITY_URL;
+            string saved = LicenseManagerLib.Model.Settings.Settings.LicSysUrl;
+            LicenseManagerLib.Model.Settings.Settings.LicSysUrl = licSys;
             string browser = Directory.CreateTempSubdirectory().FullName, path = Environment.GetEnvironmentVariable("PATH");
             File.WriteAllText(Path.Combine(browser, "xdg-open"), "#!/bin/sh\necho \"$1\" > \"$0.url\"\n");
             File.SetUnixFileMode(Path.Combine(browser, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
@@ -314,18 +309,56 @@ namespace Program.Tests
                 while (!signIn.IsCompleted && !(File.Exists(url) && File.ReadAllText(url).Length > 0)) await Task.Delay(50);
                 if (!signIn.IsCompleted)
                 {
-                    var query = QueryHelpers.ParseQuery(new Uri(File.ReadAllText(url).Trim()).Query);
                     using var http = new HttpClient();
-                    await http.GetAsync(query["redirect_uri"] + "?error=access_denied&state=" + query["state"]);
+                    await browse(File.ReadAllText(url).Trim(), http);
                 }
-
-                await Assert.ThrowsAsync<UnauthorizedAccessException>(() => signIn);
+                await signIn;
+                return authorizer;
             }
             finally
             {
                 Environment.SetEnvironmentVariable("PATH", path);
-                LicenseManagerLib.Model.Settings.Settings.LicSysUrl = licSys;
+                LicenseManagerLib.Model.Settings.Settings.LicSysUrl = saved;
             }
+        }
+
+        [Fact]
+        public async Task RefusedSignInIsUnauthorized()
+        {
+            // The sign-in service (its discovery document) is served here; the browser is sent back with its refusal.
+            string authority = null;
+            using var service = new Loopback(r => r.Path.EndsWith("/certs") ? Loopback.Json("{\"keys\":[]}") : Loopback.Json(new JObject
+            {
+                ["issuer"] = authority, ["authorization_endpoint"] = authority + "/auth", ["token_endpoint"] = authority + "/token", ["jwks_uri"] = authority + "/certs"
+            }.ToString()));
+            authority = service.Url + "keycloak/realms/licsys";
+
+            await Assert.ThrowsAsync<UnauthorizedAccessException>(() => SignIn(service.Url.TrimEnd('/'), async (url, http) =>
+            {
+                var query = QueryHelpers.ParseQuery(new Uri(url).Query);
+                await http.GetAsync(query["redirect_uri"] + "?error=access_denied&state=" + query["state"]);
+            }));
+        }
+
+        [Fact]
+        public async Task SignInGivesTheUserOfTheFormsEmailWithRoleAndCompany()
+        {
+            string data = Directory.CreateTempSubdirectory().FullName;
+            Directory.CreateDirectory(Path.Combine(data, "users"));
+            File.WriteAllText(Path.Combine(data, "users", "dealer@example.com.json"), "{\"name\":\"Dealer\",\"roles\":\"dealer\",\"group\":811}");
+            using var server = new StandInServer(data);
+
+            var authorizer = await SignIn(server.Url.TrimEnd('/'), async (url, http) =>
+            {
+                Assert.Contains("name=\"login_hint\"", await http.GetStringAsync(url));
+                // The form sent: its redirect back to the program's own address carries the code.
+                (await http.GetAsync(url + "&login_hint=" + Uri.EscapeDataString("dealer@example.com"))).EnsureSuccessStatusCode();
+                await http.GetAsync(QueryHelpers.ParseQuery(new Uri(url).Query)["redirect_uri"] + "/?auth-desktop-lm");
+            });
+
+            Assert.Equal("dealer@example.com", authorizer.User.Login);
+            Assert.Equal(ProjectsLib.Model.User.UserRole.DEALER, authorizer.User.Role);
+            Assert.Equal(811, authorizer.User.CompanyId);
         }
     }
 }
