@@ -326,12 +326,14 @@ namespace Program.Tests
         public async Task RefusedSignInIsUnauthorized()
         {
             // The sign-in service (its discovery document) is served here; the browser is sent back with its refusal.
-            string authority = null;
-            using var service = new Loopback(r => r.Path.EndsWith("/certs") ? Loopback.Json("{\"keys\":[]}") : Loopback.Json(new JObject
+            using var service = new Loopback(r =>
             {
-                ["issuer"] = authority, ["authorization_endpoint"] = authority + "/auth", ["token_endpoint"] = authority + "/token", ["jwks_uri"] = authority + "/certs"
-            }.ToString()));
-            authority = service.Url + "keycloak/realms/licsys";
+                string authority = LicenseManagerLib.Model.Common.PublicConstants.KEYCLOAK_LICSYS_AUTHORITY_URL;
+                return r.Path.EndsWith("/certs") ? Loopback.Json("{\"keys\":[]}") : Loopback.Json(new JObject
+                {
+                    ["issuer"] = authority, ["authorization_endpoint"] = authority + "/auth", ["token_endpoint"] = authority + "/token", ["jwks_uri"] = authority + "/certs"
+                }.ToString());
+            });
 
             await Assert.ThrowsAsync<UnauthorizedAccessException>(() => SignIn(service.Url.TrimEnd('/'), async (url, http) =>
             {
