@@ -184,7 +184,7 @@ namespace SendSupportMessage
         {
             if (applicationMode == AppMode.CrashReport)
             {
-                ReportCrashPage.StopCurrentArchiving();
+                ReportCrashPage?.StopCurrentArchiving();
             }
             else
             {
