@@ -31,10 +31,14 @@ namespace SendSupportMessage.View.ParentPages
         /// </summary>
         private bool sendClicked = false;
         /// <summary>
-        /// False while attachments are being zipped; only the background zipping path sets it to
-        /// true.
+        /// False while attachments are being zipped; set to true when there is no list file, when
+        /// it never appears, or when zipping ends.
         /// </summary>
         private bool readyToSend = false;
+        /// <summary>
+        /// Send-project checkbox value captured on the send click, for a send made later.
+        /// </summary>
+        private bool sendProject = false;
         /// <summary>
         /// Shared by all archives and used to throttle progress refreshes to about one every 500
         /// ms.
@@ -76,6 +80,10 @@ namespace SendSupportMessage.View.ParentPages
                         GetZipAndAttachFileList(inputParameters.ZipAndAttachFileListFileName);
                     });
                 });
+            }
+            else
+            {
+                readyToSend = true;
             }
         }
 
@@ -149,7 +157,7 @@ namespace SendSupportMessage.View.ParentPages
 
         /// <summary>
         /// Same polling as GetUserEmail: 5 tries, 1 second apart. If the list file never appears,
-        /// readyToSend keeps its initial false and a pending send never goes out.
+        /// readyToSend is set and a pending send goes out without attachments from the list.
         /// </summary>
         private void GetZipAndAttachFileList(String zipAndAttachFileListFileName)
         {
@@ -159,13 +167,26 @@ namespace SendSupportMessage.View.ParentPages
             for (var i = 0; i < tryCount; i++)
             {
                 Logger.Log("Try to read attachment file list from file " + zipAndAttachFileListFileName, LogMessageLevel.Info);
-                var attachmentFileListJson = ReadTempFileContent(zipAndAttachFileListFileName);
+                string attachmentFileListJson = null;
+                try
+                {
+                    attachmentFileListJson = ReadTempFileContent(zipAndAttachFileListFileName);
+                }
+                catch (Exception e)
+                {
+                    Logger.Error(e);
+                }
                 if (attachmentFileListJson != null)
                 {
                     ReadZipAndAttachFileList(attachmentFileListJson);
-                    break;
+                    return;
                 }
                 Thread.Sleep(TimeSpan.FromSeconds(delaySec));
+            }
+            readyToSend = true;
+            if (sendClicked)
+            {
+                SupportRequestPresener.SupportRequest.SendRequest(sendProject);
             }
         }
 
@@ -261,7 +282,7 @@ namespace SendSupportMessage.View.ParentPages
             // background thread.
             if (sendClicked)
             {
-                SupportRequestPresener.SupportRequest.SendRequest();
+                SupportRequestPresener.SupportRequest.SendRequest(sendProject);
             }
         }
 
@@ -429,12 +450,13 @@ namespace SendSupportMessage.View.ParentPages
         private async void SendSupportMessage_Click(object sender, RoutedEventArgs e)
         {
             Logger.Log("SendSupportMessage_Click", LogMessageLevel.Info);
+            sendProject = cbSendProject.IsChecked.Value;
             sendClicked = true;
             mainWindow.Visibility = Visibility.Hidden;
             mainWindow.ShowInTaskbar = false;
             // When zipping is still running, the request is sent later from
-            // ReadZipAndAttachFileList, which calls SendRequest without the send-project checkbox
-            // value.
+            // ReadZipAndAttachFileList, which calls SendRequest with the send-project checkbox
+            // value captured here.
             if (readyToSend)
             {
                 SupportRequestPresener.SupportRequest.SendRequest(cbSendProject.IsChecked.Value);
