@@ -264,6 +264,8 @@ public struct T3DMatrix {
     // and i come out perpendicular to n.
     T3DPoint v = new(n.Z, n.X, n.Y);
     T3DPoint k = T3DPoint.VxV(n, v);
+    if (IsZeroD(k.Length, 1e-12))
+      k = T3DPoint.VxV(n, T3DPoint.UnitX);
 
     k = T3DPoint.Norm(k);
     T3DPoint i = T3DPoint.VxV(n, k);
@@ -567,7 +569,7 @@ public struct T3DMatrix {
     vT = this.vT;
     // The trace of a rotation is 1 + 2·cos(angle), so the angle comes out in [0, π]. The axis sign
     // below carries the direction of the turn.
-    Angle = Math.Abs(Math.Acos(0.5 * (this[1, 1] + this[2, 2] + this[3, 3] - 1)));
+    Angle = Math.Abs(Math.Acos(Math.Clamp(0.5 * (this[1, 1] + this[2, 2] + this[3, 3] - 1), -1.0, 1.0)));
 
     if (IsZeroD(Angle, 1E-12)) {
       Axis = this.vZ;
