@@ -637,7 +637,7 @@ namespace Geometry.VecMatrLib
             // if you see this line of the code then there are two possible cases:
             // 1. the vector vZ paralled to the Z-axis, then any angle around the Y-axis is fit it
             // 2. the vector vZ anti-paralled to the Z-axis, then any angle around the Y-axis is fit it
-            ang1 = T3DPoint.VmV(vZ, T3DPoint.UnitZ) < 0.0 ? Math.PI / 2.0 : 0.0;
+            ang1 = T3DPoint.VmV(vZ, T3DPoint.UnitZ) < 0.0 ? Math.PI : 0.0;
             ang2 = 0.0; // SPECIAL CASE: we must directly assign Pi/2 or -Pi/2 to be an answer
           }
           else
@@ -742,11 +742,10 @@ namespace Geometry.VecMatrLib
       T3DPoint dP = P2 - P1;
       double h = T3DPoint.VmV(dP, Nc);
 
-      // For a straight segment Nc is taken as the segment direction, so only |h| is returned; a
-      // non-unit or unrelated Nc gives a different value.
+      // For a straight segment the distance from P1 to P2 is returned and Nc is not used.
       if (Rc == 0.0)
       {   // linear cut special case
-        S1 = Math.Abs(h);
+        S1 = dP.Length;
         return S1;
       }
       
