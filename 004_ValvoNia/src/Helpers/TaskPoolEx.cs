@@ -25,8 +25,15 @@ namespace ValvoNia.Helpers
 
             public async Task Execute()
             {
-                await Task();
-                Waiter.SetResult(null);
+                try
+                {
+                    await Task();
+                    Waiter.SetResult(null);
+                }
+                catch (Exception e)
+                {
+                    Waiter.SetException(e);
+                }
             }
         }
 
