@@ -439,6 +439,13 @@ public class SharedMemClient : SharedMemObject, IDisposable
                     FSrvMutex.ReleaseMutex();
                 } catch { }
             } else if(idx!=WaitHandle.WaitTimeout) Result=true;
+        } catch(AbandonedMutexException e) {
+            if(e.MutexIndex==wait_list.Length) {
+                try {
+                    FSrvMutex.ReleaseMutex();
+                } catch { }
+            }
+            Result=false;
         } catch {
             Result=false;
         }
@@ -473,6 +480,9 @@ public class SharedMemClient : SharedMemObject, IDisposable
         // process dies mid-exchange the abandoned mutex frees the server.
         var evClaimMemory = SharememUtils.ClientMutex(true, fName);
         try {
+            // Reset before the request is signalled so the server keeps waiting until this client
+            // has read the response.
+            fRequestFinishedEvent.Reset();
             Lock(fRequestMutex);
             try {
                 fRequestStream.Position=0;
@@ -485,11 +495,8 @@ public class SharedMemClient : SharedMemObject, IDisposable
                 fRequestReadyEvent.Set();
             }
 
-            // Reset before waiting for the reply so the server keeps waiting until this client has
-            // read the response.
-            fRequestFinishedEvent.Reset();
-            WaitFor(fResponseReadyEvent, ConnectionTimeout);
-            if(ReadResponse!=null) {
+            Result=WaitFor(fResponseReadyEvent, ConnectionTimeout);
+            if(Result && ReadResponse!=null) {
                 Lock(fResponseMutex);
                 try {
                     fResponseStream.Position=0;
@@ -511,9 +518,7 @@ public class SharedMemClient : SharedMemObject, IDisposable
             } catch { }
             evClaimMemory.Dispose(); evClaimMemory=null;
         }
-        // True once the exchange has run, even if the response wait timed out and no reply was
-        // read.
-        Result=true;
+        // True only when the response was signalled within the timeout.
         return Result;
     }
 }
