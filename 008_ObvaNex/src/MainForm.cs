@@ -256,6 +256,7 @@ namespace ObvaNex
                     }
                     httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
                     var response = await httpClient.GetAsync(url);
+                    response.EnsureSuccessStatusCode();
                     var data = await response.Content.ReadAsStringAsync();
                     Console.Write("Output : " + data+" ");
                     var outdata = Protector.Encrypt(System.Text.Encoding.UTF8.GetBytes(data), Path.GetFileNameWithoutExtension(outputFile));
@@ -321,6 +322,7 @@ namespace ObvaNex
                     httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
                     var stringContent = new StringContent(stringData, System.Text.Encoding.UTF8, "application/json");
                     var response = await httpClient.PostAsync(url, stringContent);
+                    response.EnsureSuccessStatusCode();
                     var data = await response.Content.ReadAsStringAsync();
                     Console.Write("Output : " + data + " ");
                     tempBytes = System.Text.Encoding.UTF8.GetBytes(data);
@@ -339,25 +341,33 @@ namespace ObvaNex
         }
         public async Task startUploadNew(string url, string token, string file, string outputFile)
         {
-            using (var httpClient = new HttpClient())
+            try
             {
-                if (token != null && token.Length > 0)
+                using (var httpClient = new HttpClient())
                 {
-                    httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(
-                    "Bearer", token);
-                }
-                using (var content = new MultipartFormDataContent())
-                {
-                    var files = new StreamContent(File.OpenRead(file));
-                    content.Add(files, "file", Path.GetFileName(file));
-                    using (var response = await httpClient.PostAsync(url, content))
+                    if (token != null && token.Length > 0)
                     {
-                        var data = await response.Content.ReadAsStringAsync();
-                        var outdata = Protector.Encrypt(System.Text.Encoding.UTF8.GetBytes(data), Path.GetFileNameWithoutExtension(outputFile));
-                        File.WriteAllBytes(outputFile, outdata);
-                        Success = true;
+                        httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(
+                        "Bearer", token);
+                    }
+                    using (var content = new MultipartFormDataContent())
+                    {
+                        var files = new StreamContent(File.OpenRead(file));
+                        content.Add(files, "file", Path.GetFileName(file));
+                        using (var response = await httpClient.PostAsync(url, content))
+                        {
+                            response.EnsureSuccessStatusCode();
+                            var data = await response.Content.ReadAsStringAsync();
+                            var outdata = Protector.Encrypt(System.Text.Encoding.UTF8.GetBytes(data), Path.GetFileNameWithoutExtension(outputFile));
+                            File.WriteAllBytes(outputFile, outdata);
+                            Success = true;
+                        }
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                Success = false;
             }
 
             Completed = true;
