@@ -463,6 +463,9 @@ namespace LicenseManagerLib.Controller.AuthViaBrowserConnector
             var handler = new JwtSecurityTokenHandler();
             var jwtSecurityToken = handler.ReadJwtToken(tokenString);
             var claims = jwtSecurityToken.Claims;
+            user.Role = default;
+            user.IsDealer = false;
+            user.CompanyId = 0;
             foreach (var claim in claims)
             {
                 if (claim.Type.ToLower().Equals("roles"))
