@@ -16,7 +16,7 @@ namespace LicenseManagerGUI.View {
         private void Page_Loaded(object sender, RoutedEventArgs e) {
             App.HideMessage();
             if (App.Instance.User.IsAuthorized) {
-                if (App.Instance.User.Name.Length > 0 || App.Instance.User.Email.Length > 0) {
+                if (App.Instance.User.Name.Length > 0 || !string.IsNullOrEmpty(App.Instance.User.Email)) {
                     // An empty separator array splits on whitespace. For example, "Ann Lee Smith"
                     // gives first name "Ann" and last name "Lee", and "Smith" is not shown.
                     string[] nameParts = App.Instance.User.Name.Split(new char[0], StringSplitOptions.RemoveEmptyEntries);
