@@ -170,7 +170,9 @@ namespace Geometry.GeWatchDNClient {
 					fBuffer.Position = 0;
 					// The position must be reset to zero before the copy, because the buffer is
 					// still positioned at its end after writing.
-					fBuffer.CopyTo(stream, (int)size);
+					byte[] data = new byte[size];
+					fBuffer.Read(data, 0, (int)size);
+					stream.Write(data, 0, (int)size);
 				}, null, WaitTimeout);
 				fSecondBuffer.Position = 0;
 				fBuffer.Position = size;
