@@ -25,6 +25,7 @@ public class StartupInitializer
     private readonly MainWindow _mainWindow;
     private readonly NavigationService<UpdateViewModel> _navigationService;
     private readonly UpdateViewModel _updateViewModel;
+    private bool _shutdownRequested;
 
     public StartupInitializer(
         ILogger logger,
@@ -51,9 +52,12 @@ public class StartupInitializer
     {
         _logger.Log("Start app, folder - " + AppContext.BaseDirectory);
         _logger.Log("Args: " + string.Join(", ", args));
-        // Only shutdown is requested for a duplicate instance; execution continues into argument
-        // handling below.
+        // A duplicate instance requests shutdown and skips the argument handling below.
         CheckExistingInstances();
+        if (_shutdownRequested)
+        {
+            return;
+        }
 
         if (args.Any())
         {
@@ -139,6 +143,7 @@ public class StartupInitializer
         }
 
         // Reached for a duplicate instance and also when the check itself fails.
+        _shutdownRequested = true;
         Application.Current.Shutdown();
     }
 
