@@ -53,7 +53,9 @@ public partial class DownloadViewModel : ObservableObject
 
                 try
                 {
-                    moduleToUpdate.FullPath = Path.Combine(_settings.ModulesFolder, _settings.InstallFileName);
+                    var moduleFolder = Path.Combine(_settings.ModulesFolder, moduleToUpdate.Name);
+                    Directory.CreateDirectory(moduleFolder);
+                    moduleToUpdate.FullPath = Path.Combine(moduleFolder, _settings.InstallFileName);
 
                     var currentAttempt = 1;
                     _logger.Log(
