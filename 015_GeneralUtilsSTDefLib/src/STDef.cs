@@ -210,7 +210,7 @@ namespace GeneralUtils.STDefLib
 
 			// Clamps count so that the substring never runs past the end. For example,
 			// Copy("abcdef", 4, 10) returns "ef".
-			if (start + count > s.Length)
+			if (count > s.Length - start)
 				count = s.Length - start;
 			// This check comes after the clamp because a start at or beyond the end makes count
 			// zero or negative. Returning an empty string here keeps Substring from throwing.
