@@ -106,7 +106,9 @@ namespace SyleVia.App
 
         private bool CheckSign(string fileName)
         {
-            return true;
+            bool Result = CertVerify(fileName, out string certSubject);
+            InpLog.Info($"Certificate check for {fileName}: {Result} {certSubject}");
+            return Result;
         }
 
         private bool CertVerify(string fileName, out string certSubject) 
