@@ -457,7 +457,7 @@ namespace SyleVia.App
         {
             // The range is taken relative to this command: offset 1 with count 5 searches indexes
             // Index+1 through Index+6.
-            return CLDFile.FindCommand(commandType, Index + offset, Index + offset+commandCount);
+            return CLDFile.FindCommand(commandType, Index + offset, Math.Min(Index + offset+commandCount, CLDFile.CmdCount - 1));
         }
 
         public ICLDCommand FindNextCommand(CLDCmdType commandType, int offset)
@@ -497,7 +497,7 @@ namespace SyleVia.App
             for (int fi = fIdx; fi < theProject.FileCount; fi++)
             {
                 CLDFile theCLDFile = (CLDFile)(theProject.CLDFiles[fi]);
-                for (int cmdIdx = cmdOffset; cmdIdx < (theCLDFile.CmdCount - 1); cmdIdx++)
+                for (int cmdIdx = cmdOffset; cmdIdx < theCLDFile.CmdCount; cmdIdx++)
                 {
                     int idx = theCLDFile.InpCLDFile.StartCommandNodeIndex + cmdIdx;
                     if (theCLDFile.InpCLDFile.get_NodeRec(idx).NodeType == typeCode)
