@@ -76,7 +76,8 @@ namespace SyleVia.App
                 CLDSub Sub = fSubs[i];
                 if (!Sub.Translated)
                 {
-                    Translate(Sub.SubCode);
+                    fCLDTranslator.TranslateCLDFile(Sub.CLDFile.Index);
+                    Sub.Translated = true;
                 }
             }
         }
