@@ -453,6 +453,8 @@ namespace SyleVia.App
             // Fails if a translator already exists, so a new init needs a finalize first.
             if (fCLDTranslator != null || fProjectContext == null || fPost == null)
             {
+                InpCoreSharedData.Singletone.IsTranslationSuccess = false;
+                InpCoreSharedData.Singletone.State = InpCoreState.IntermediateIdle;
                 return ret;
             }
 
@@ -480,6 +482,8 @@ namespace SyleVia.App
             bool ret = false;
             if (fCLDTranslator == null || fProjectContext == null || fPost == null)
             {
+                InpCoreSharedData.Singletone.IsTranslationSuccess = false;
+                InpCoreSharedData.Singletone.State = InpCoreState.IntermediateIdle;
                 return ret;
             }
             InpCoreSharedData.Singletone.State = InpCoreState.Running;
@@ -502,6 +506,8 @@ namespace SyleVia.App
             bool ret = false;
             if (fCLDTranslator == null || fProjectContext == null || fPost == null)
             {
+                InpCoreSharedData.Singletone.IsTranslationSuccess = false;
+                InpCoreSharedData.Singletone.State = InpCoreState.IntermediateIdle;
                 return ret;
             }
             InpCoreSharedData.Singletone.State = InpCoreState.Running;
@@ -575,8 +581,8 @@ namespace SyleVia.App
                 ul = InitCLDProjectTranslation();
                 if (ul)
                     ul = RunCLDProjectTranslation();
-                if (ul)
-                    ul = FinalizeCLDProjectTranslation();
+                if (fCLDTranslator != null)
+                    ul = FinalizeCLDProjectTranslation() && ul;
             }
             finally
             {
@@ -619,7 +625,7 @@ namespace SyleVia.App
                     ul = RunCLDProjectTranslationAsync();
                     WaitForAsyncTranslation(ref ul);
                 }
-                if (ul)
+                if (fCLDTranslator != null)
                 {
                     ul = FinalizeCLDProjectTranslationAsync();
                     WaitForAsyncTranslation(ref ul);
