@@ -12,7 +12,7 @@ namespace SyleVia.App {
     public static extern void FinalizeInpCoreUIApplication(nint AppPtr);
 
     [DllImport("user32", CallingConvention = CallingConvention.StdCall)]
-    public static extern bool SetProcessDpiAwarenessContext(int value);
+    public static extern bool SetProcessDpiAwarenessContext(nint value);
 
     /// <summary>
     /// This is the documented Windows value for per-monitor DPI awareness v2, passed to
