@@ -291,7 +291,7 @@ namespace SyleVia.App
             using (MemoryStream stream = LoadFile(fileName))
                 {
                 if (stream != null)
-                    res = stream.GetBuffer();
+                    res = stream.ToArray();
                 }
 
             return res;
