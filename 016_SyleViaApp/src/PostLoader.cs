@@ -110,7 +110,7 @@ public static class PostLoader
 		var assembly = LoadAssemblyFromFile(PostFileName);
 		if (assembly != null)
 		{
-			var obj = assembly.CreateInstance("SyleVia.Post.Postprocessor");
+			var obj = assembly.CreateInstance(postClassName);
 			if (obj != null)
 			{
 				if (obj is TPostprocessor post)
