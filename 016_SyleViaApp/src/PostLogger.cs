@@ -31,9 +31,11 @@ internal class PostLogger : IPostprocessingLogReceiver, IDisposable
 
 	public void Dispose()
 	{
-		// The receiver is cleared before the writer is closed so no message arrives for a closed
-		// writer. Dispose can run again safely because the writer is set to null.
-		Log.Receiver = null;
+		// The receiver, if it is still this logger, is cleared before the writer is closed so no
+		// message arrives for a closed writer. Dispose can run again safely because the writer is
+		// set to null.
+		if (ReferenceEquals(Log.Receiver, this))
+			Log.Receiver = null;
 		fWriter?.Dispose();
 		fWriter = null;
 	}
