@@ -137,10 +137,12 @@ internal class InputBox : IInputBox {
           break;
       }
     }
-    if (it.MoveToChild())
+    if (it.MoveToChild()) {
       do {
         EmulateShow(it);
       } while (it.MoveToSibling());
+      it.MoveToParent();
+    }
   }
 
   public void Show() {
