@@ -306,6 +306,7 @@ namespace SyleVia.App
                 // The right part keeps the same data tag and points into the same stream bytes,
                 // starting offset bytes later, so no data is copied.
                 uint newFragment = CreateNewFragment(fragment, pFragment.NextFragment, pFragment.StartPos + offset, pFragment.Length - offset, pFragment.Data, true);
+                pFragment = ref GetFragmentRef(fragment);
                 pFragment.NextFragment = newFragment;
                 pFragment.Length = (ushort)offset;
                 // Labels on the split fragment move to the new right part.
@@ -350,9 +351,9 @@ namespace SyleVia.App
                     if (0 == prev)
                         result = fragment;
                     else
-                        prevFragment.NextFragment = fragment;
+                        GetFragmentRef(prev).NextFragment = fragment;
                     prev = fragment;
-                    prevFragment = pCurrFragment;
+                    prevFragment = ref pCurrFragment;
                     size = 0;
                 }
                 else
@@ -370,25 +371,31 @@ namespace SyleVia.App
                         result = fragment;
                     else
                         prevFragment.NextFragment = fragment;
+                    GetFragmentRef(fragment).PrevFragment = prev;
                     prev = fragment;
-                    // This copy is a local, not the mapped record, so the NextFragment link
-                    // written through it later never reaches the map.
-                    prevFragment = oldFragment;
+                    // This refers to the mapped record, so the NextFragment link written through
+                    // it later reaches the map.
+                    prevFragment = ref GetFragmentRef(fragment);
                     prevFragment.NextFragment = 0;
                     size -= oldFragment.Length;
                 }
                 FirstFreeFragment = index;
             }
 
-            if (size > 0)
+            long streamPos = fStreamLength;
+            while (size > 0)
             {
                 // New stream space starts at the cached stream end; it is not marked here because
                 // MarkFragments below marks the whole chain.
-                uint newFragment = CreateNewFragment(prev, 0, fStreamLength, size, default(TNCFileFragmentData), false);
+                int length = Math.Min(size, ushort.MaxValue);
+                uint newFragment = CreateNewFragment(prev, 0, streamPos, length, default(TNCFileFragmentData), false);
                 if (0 == prev)
                     result = newFragment;
                 else
-                    prevFragment.NextFragment = newFragment;
+                    GetFragmentRef(prev).NextFragment = newFragment;
+                prev = newFragment;
+                streamPos += length;
+                size -= length;
             }
 
             MarkFragments(result);
@@ -807,18 +814,18 @@ namespace SyleVia.App
                 uint newFragment = AllocFragmentsChain(byteCount);
                 if (0 == FirstFragment)
                     FirstFragment = newFragment;
+                // Seeking by the full length from the chain start finds the chain's last fragment.
+                TNCStoragePos newLastPos = SeekBytes(new TNCStoragePos(newFragment, 0), ref byteCount);
                 if (0 != LastFragment)
                 {
                     uint lastFragment = LastFragment;
                     ref TNCFileFragment pLastFragment = ref GetFragmentRef(lastFragment);
                     // Labels must be moved before the link is made, while the old end position
                     // still identifies them.
-                    RefreshLabelsOnAppend(new TNCStoragePos(lastFragment, pLastFragment.Length), newFragment);
+                    RefreshLabelsOnAppend(new TNCStoragePos(lastFragment, pLastFragment.Length), newLastPos.Fragment);
                     pLastFragment.NextFragment = newFragment;
                     GetFragmentRef(newFragment).PrevFragment = lastFragment;
                 }
-                // Seeking by the full length from the chain start finds the chain's last fragment.
-                TNCStoragePos newLastPos = SeekBytes(new TNCStoragePos(newFragment, 0), ref byteCount);
                 LastFragment = newLastPos.Fragment;
 
                 WriteBytes(new TNCStoragePos(newFragment, 0), b);
@@ -929,7 +936,10 @@ namespace SyleVia.App
 
             ref TNCFileFragment fragment = ref GetFragmentRef(fragIndex);
             if (offset > fragment.Length)
-                fragIndex = SeekBytes(pos, ref offset).Fragment;
+            {
+                TNCStoragePos seekPos = SeekBytes(new TNCStoragePos(fragIndex, 0), ref offset);
+                fragIndex = seekPos.Fragment; offset = (int)seekPos.Offset;
+            }
 
             int bufOffset = 0;
             while (byteCount > 0)
@@ -1071,6 +1081,8 @@ namespace SyleVia.App
                 // the original offset.
                 TNCStoragePos endPos = SeekBytes(pos, ref bCount);
                 DivideFragment(endPos.Fragment, (int)endPos.Offset);
+                if (0 == endPos.Offset)
+                    endPos.Fragment = GetFragmentRef(endPos.Fragment).PrevFragment;
                 FreeFragmentsChain(startPos.Fragment, endPos.Fragment);
             }
             finally
@@ -1131,10 +1143,13 @@ namespace SyleVia.App
                 }
                 else
                 {
-                    result += s;
-                    flag = s.Length < 80;
-                    int charCount = s.Length;
+                    int readCount = s.Length;
+                    if (Environment.NewLine.Length > 1 && s.EndsWith(Environment.NewLine[0]))
+                        readCount--;
+                    int charCount = readCount;
                     pos = SeekChars(pos, ref charCount);
+                    result += s.Substring(0, readCount - charCount);
+                    flag = charCount > 0;
                 }
 
             } while (!flag);
