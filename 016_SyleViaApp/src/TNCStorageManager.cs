@@ -22,12 +22,12 @@ namespace SyleVia.App
             TNCFilesManager.Singletone = new TNCFilesManager(this);
         }
         /// <summary>
-        /// The finalizer clears the shared singleton even if a newer manager has already replaced
-        /// it.
+        /// The finalizer clears the shared singleton only if it still belongs to this manager.
         /// </summary>
         ~TNCStorageManager()
         {
-            TNCFilesManager.Singletone = null;
+            if (TNCFilesManager.Singletone?.StorageManager == this)
+                TNCFilesManager.Singletone = null;
             fStorages.Clear();
         }
 
