@@ -80,6 +80,9 @@ namespace Program.Tests
             Assert.Equal(0, T3DPoint.VmV(f.vX, f.vZ), 9);
             Assert.Equal(1, f.vX.Length, 9);
 
+            // A turn of a third about the space diagonal takes X to Y.
+            Same(T3DPoint.UnitY, T3DMatrix.MakeRotMatrix(2 * Math.PI / 3, new T3DPoint(1, 1, 1), T3DPoint.Zero).TransformPoint(T3DPoint.UnitX));
+
             STTypes.TST3DMatrix st = m;
             Same(m, st);
         }
@@ -93,6 +96,8 @@ namespace Program.Tests
             Same(new T3DPoint(1.5, 2, 2), cut.GetPoint(0.25));
             Same(new T3DPoint(5, 2, -5), T3DCut.GetPoint(cut.P1, cut.P2, 2));
             Same(new T3DPoint(2, 2, 1), new T3DArc(cut.P1, cut.P2, 0, P, T3DPoint.UnitZ).GetPoint(0.5));
+            // Points on one line give a straight arc as long as the segment.
+            Assert.Equal(5, T3DArc.Create(T3DPoint.Zero, new T3DPoint(1.5, 2, 0), new T3DPoint(3, 4, 0), 1e-6).GetLength(), 9);
         }
 
         [Fact]
@@ -147,6 +152,11 @@ namespace Program.Tests
             loc = TRotationsConverter.MatrixToLocation(m, quat);
             Assert.Equal(1, loc.N.A * loc.N.A + loc.N.B * loc.N.B + loc.N.C * loc.N.C + loc.N.D * loc.N.D, 9);
             Same(m, TRotationsConverter.LocationToMatrix(loc, quat));
+
+            // A tool turned upside down comes back from its two AC angles.
+            var ac = Deg(TRotationConvention.AC, false);
+            var upsideDown = T3DMatrix.MakeRotMatrix(Math.PI, 1, P);
+            Same(upsideDown.vZ, TRotationsConverter.LocationToMatrix(TRotationsConverter.MatrixToLocation(upsideDown, ac), ac).vZ);
 
             var normal = Deg(TRotationConvention.NormalVector, false);
             loc = TRotationsConverter.MatrixToLocation(m, normal);

@@ -266,6 +266,9 @@ namespace Program.Tests
             Assert.Equal(CLDCmdType.Unknown, f.GetCommandType(8));
             Assert.Equal(2, f.IndexOfCmd(CLDCmdType.Circle, 0, 7));
             Assert.Equal(5, ((ICLDCommand)f[0]).FindNextCommand(CLDCmdType.MultiGoto).Index);
+            // Searches stop at the file's last command and look at it.
+            Assert.Null(((ICLDCommand)f[5]).FindNextCommand(CLDCmdType.Goto, 1, 5));
+            Assert.Equal(7, ((ICLDCommand)f[0]).FindNextCommandOfProject(CLDCmdType.Coolnt, 1).Index);
         }
 
         /// <summary>Records the handlers the translator calls, with what each command reads.</summary>
@@ -377,6 +380,62 @@ namespace Program.Tests
                 Assert.Equal("part.stcp", InpCoreSharedData.Singletone.CLDProjectFile);
                 Assert.Equal(7, InpCoreSharedData.Singletone.TranslatingCLDCommand);
             });
+        }
+
+        /// <summary>
+        /// A storage as the storage manager makes it, with its fragment map laid over a map without
+        /// a name, as only Windows has named maps.
+        /// </summary>
+        static TNCStorage Storage(string dir)
+        {
+            var storage = (TNCStorage)RuntimeHelpers.GetUninitializedObject(typeof(TNCStorage));
+            void Set(string field, object value) => typeof(TNCStorage).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(storage, value);
+            var map = MemoryMappedFile.CreateFromFile(Path.Combine(dir, "s.mmf"), FileMode.CreateNew, null, 28 + 25 * 100000);
+            var view = map.CreateViewAccessor();
+            bool added = false;
+            view.SafeMemoryMappedViewHandle.DangerousAddRef(ref added);
+            Set("fDataFileName", Path.Combine(dir, "s.ncs"));
+            Set("fStream", new FileStream(Path.Combine(dir, "s.ncs"), FileMode.CreateNew, FileAccess.ReadWrite));
+            Set("fMapFileName", Path.Combine(dir, "s.mmf"));
+            Set("fMMF", map);
+            Set("fAccessor", view);
+            Set("fPointer", (ulong)view.SafeMemoryMappedViewHandle.DangerousGetHandle());
+            Set("fLabels", new List<TFloatingNCLabel>());
+            typeof(TNCStorage).GetMethod("Init", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(storage, null);
+            return storage;
+        }
+
+        [Fact]
+        public void TextStorageKeepsLongTextsCutsAndLastLines()
+        {
+            SharedDataOverAnonymousMap();
+            string dir = Directory.CreateTempSubdirectory("ncs").FullName, nl = Environment.NewLine;
+            var storage = Storage(dir);
+            try
+            {
+                // One fragment holds at most 65535 bytes, two bytes a char.
+                string big = new string('x', 40000);
+                storage.AppendString("N1" + nl);
+                storage.AppendString(big);
+                storage.AppendString(nl + "N3");
+                // The cut ends where the long text begins; what follows it stays.
+                Assert.Equal("N1" + nl, storage.CutString(storage.StorageStartPos, 2 + nl.Length));
+                // The cut fragment is taken again, and the rest of the text goes after it.
+                storage.AppendString("N4" + nl + "N5");
+                string text = big + nl + "N3N4" + nl + "N5";
+                Assert.Equal(text, storage.ReadString(storage.StorageStartPos, text.Length + 1).TrimEnd('\0'));
+
+                int skip = text.Length - 2;
+                var last = System.Threading.Tasks.Task.Run(() => storage.ReadLine(storage.SeekChars(storage.StorageStartPos, ref skip)));
+                Assert.True(last.Wait(10_000));
+                Assert.Equal("N5", last.Result);
+            }
+            finally
+            {
+                storage.Dispose();
+                InpCoreSharedData.FinalizeSingletone();
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]

@@ -102,9 +102,12 @@ namespace Program.Tests
             Assert.Equal(0, Run("get", $"mode=get\nurl={url}item.json\noutputFile={In("g1.json")}"));
             Assert.Equal(0, Run("getnew", $"mode=getnew\nurl={url}item.json\ntoken=t3\noutputFile={In("g2.json")}"));
 
+            Assert.Equal(10, Run("refused", $"mode=getnew\nurl={url}none.json\noutputFile={In("g3.json")}"));
+
             Assert.Equal(stored, Decrypted("g1"));
             Assert.Equal(stored, Decrypted("g2"));
-            Assert.Equal(new[] { "GET /item.json Authorization: ", "GET /item.json Authorization: Bearer t3" }, Log());
+            Assert.False(File.Exists(In("g3.json")));
+            Assert.Equal(new[] { "GET /item.json Authorization: ", "GET /item.json Authorization: Bearer t3", "GET /none.json Authorization: " }, Log());
         }
 
         [Fact]

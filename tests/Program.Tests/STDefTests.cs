@@ -10,6 +10,7 @@ namespace Program.Tests
         {
             Assert.Equal("cde", STDef.Copy("abcdef", 2, 3));
             Assert.Equal("ef", STDef.Copy("abcdef", 4, 10));
+            Assert.Equal("cdef", STDef.Copy("abcdef", 2, int.MaxValue));
             Assert.Equal("ab", STDef.Copy("abcdef", -3, 2));
             Assert.Equal("", STDef.Copy("abcdef", 6, 1));
             Assert.Equal("", STDef.Copy("abcdef", 1, 0));

@@ -75,6 +75,16 @@ namespace Program.Tests
             await System.Threading.Tasks.Task.WhenAll(done);
             Assert.Equal(new[] { 0, 1, 2, 3, 4 }, started);
             Assert.Equal((2, 1), (most, completed));
+
+            // A failing job fails its own task and frees its place for the next one.
+            var one = new TaskPoolEx(1);
+            var fail = new TaskCompletionSource<bool>();
+            var failing = one.Add(async () => { await fail.Task; throw new InvalidOperationException(); }, "bad");
+            var next = one.Add(() => System.Threading.Tasks.Task.CompletedTask, "next");
+            fail.SetResult(true);
+            Assert.Same(failing, await System.Threading.Tasks.Task.WhenAny(failing, System.Threading.Tasks.Task.Delay(10_000)));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => failing);
+            await next;
         }
 
         [Fact]
