@@ -1305,7 +1305,7 @@ namespace ProjectsLib
                 {
                     await toStream.WriteAsync(buffer, 0, bytesRead, cancellationToken.Token);
                     totalBytesWritten += bytesRead;
-                    progressCallback((long)Math.Max(0, totalBytesWritten), (long)Math.Max(0, length));
+                    progressCallback(Math.Max(0, totalBytesWritten), Math.Max(0, length));
                 }
                 return;
             }
@@ -1561,7 +1561,7 @@ namespace ProjectsLib
             {
                 try
                 {
-                    int current = (int)Math.Round(100 * ((double)streamToTrack.Position / (double)streamToTrack.Length));
+                    int current = (int)Math.Round(100 * ((double)streamToTrack.Position / streamToTrack.Length));
                     if (current != lastProgress)
                     {
                         presenter.LoadingProgress = current;

@@ -401,7 +401,7 @@ namespace Geometry.VecMatrLib
       double cosapt0 = Math.Cos(phi * t);
       // b is a with a quarter turn in the direction of travel, so cos*a + sin*b rotates the start
       // radius by phi*t, while the height rises linearly from h0 to h0 + h.
-      b = (double)STDef.Sgn(Rc) * T3DPoint.VxV(Nc, a);
+      b = STDef.Sgn(Rc) * T3DPoint.VxV(Nc, a);
 
       return Pc + cosapt0 * a + sinapt0 * b + (h0 + t * h) * Nc;
     }

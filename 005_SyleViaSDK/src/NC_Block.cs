@@ -47,7 +47,7 @@ namespace SyleVia.SDK
       get
       {
         if ( fWords.Count > 0 )
-          return fWords[0] as NCWord;
+          return fWords[0];
         return null;
       }
     }
@@ -57,7 +57,7 @@ namespace SyleVia.SDK
       get
       {
         if ( fWords.Count > 0 )
-          return fWords[fWords.Count - 1] as NCWord;
+          return fWords[fWords.Count - 1];
         return null;
       }
     }

@@ -363,10 +363,10 @@ public class SharedMemClient : SharedMemObject, IDisposable
         fName=Name;
         fMemSize=MemSize;
         fRequestMem = MemoryMappedFile.CreateOrOpen(SharememUtils.RequestFileName(fName), fMemSize);
-        fRequestStream = (MemoryMappedViewStream)fRequestMem.CreateViewStream();
+        fRequestStream = fRequestMem.CreateViewStream();
 
         fResponseMem = MemoryMappedFile.CreateOrOpen(SharememUtils.ResponseFileName(fName), fMemSize);
-        fResponseStream = (MemoryMappedViewStream)fResponseMem.CreateViewStream();
+        fResponseStream = fResponseMem.CreateViewStream();
 
         fRequestMutex = new Mutex(false, SharememUtils.RequestMemLockName(fName));
         fResponseMutex = new Mutex(false, SharememUtils.ResponseMemLockName(fName));
@@ -589,10 +589,10 @@ public class SharedMemServer : SharedMemObject
         if(fRequestMem!=null) return;   // already started
 
         fRequestMem = MemoryMappedFile.CreateOrOpen(SharememUtils.RequestFileName(fName), fMemSize);
-        fRequestStream = (MemoryMappedViewStream)fRequestMem.CreateViewStream();
+        fRequestStream = fRequestMem.CreateViewStream();
 
         fResponseMem = MemoryMappedFile.CreateOrOpen(SharememUtils.ResponseFileName(fName), fMemSize);
-        fResponseStream = (MemoryMappedViewStream)fResponseMem.CreateViewStream();
+        fResponseStream = fResponseMem.CreateViewStream();
 
         fRequestMutex = new Mutex(false, SharememUtils.RequestMemLockName(fName));
         fResponseMutex = new Mutex(false, SharememUtils.ResponseMemLockName(fName));

@@ -423,7 +423,7 @@ namespace ObvaNex
 
                             if (totalBytes != -1)
                             {
-                                double val = (double)totalRead / (double)totalBytes * 100.0;
+                                double val = (double)totalRead / totalBytes * 100.0;
                                 if(percentage != null)
                                 {
                                     if(!((val - (percentage ?? 0))>1))
@@ -460,7 +460,7 @@ namespace ObvaNex
                 PostMessage(new System.IntPtr(Convert.ToInt32(ProgressMessageHandle)),
                     (uint)ProgressMessageId,
                     ProgressMessageParamId,
-                    (int)progressPercentage);
+                    progressPercentage);
             }
         }
 
@@ -493,7 +493,7 @@ namespace ObvaNex
                     PostMessage(new System.IntPtr(Convert.ToInt32(ProgressMessageHandle)),
                         (uint)SuccessMessageId,
                         ProgressMessageParamId,
-                        (int)200);
+                        200);
                 }
             }
             Completed = true;

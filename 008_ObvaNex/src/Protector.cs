@@ -22,7 +22,7 @@ namespace ObvaNex
             int keySum = 0;
 
             foreach (byte keyVal in keyBytes)
-                keySum += (int)keyVal;
+                keySum += keyVal;
 
             string keySumString = keySum.ToString();
 
@@ -43,13 +43,13 @@ namespace ObvaNex
                 outputData = Input;
                 foreach(byte value in outputData)
                 {
-                    finalData.Add((byte)value);
+                    finalData.Add(value);
                 }
                 string md5 = GetMD5Hash(Input);
                 outputData = Encoding.UTF8.GetBytes(md5);
                 foreach (byte value in outputData)
                 {
-                    finalData.Add((byte)value);
+                    finalData.Add(value);
                 }
                 List<byte> outdata = new List<byte>();
                 int shift = GetKeyShift(Key);

@@ -187,7 +187,7 @@ namespace ProjectLibsUserControls
 
         public object Data
         {
-            get { return (object)GetValue(DataProperty); }
+            get { return GetValue(DataProperty); }
             set { SetValue(DataProperty, value); }
         }
         public static readonly DependencyProperty DataProperty = DependencyProperty.Register("Data", typeof(object), typeof(ProjectTile));

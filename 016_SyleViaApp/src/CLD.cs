@@ -640,13 +640,13 @@ namespace SyleVia.App
         /// </summary>
         INamedProperty INamedPropertyIndexer.this[string PName] 
         { 
-            get{ return NamedPropIterator.FindNode(PName, this as INamedProperty);}
+            get{ return NamedPropIterator.FindNode(PName, this);}
         }
 
         INamedPropertiesCollection IArrayNamedPropertyIndexer.this[string PName] 
         { 
             get {
-                var R = NamedPropIterator.FindNode(PName, this as INamedProperty);
+                var R = NamedPropIterator.FindNode(PName, this);
                 // Returns null when the path is missing or does not name a collection.
                 if (R is INamedPropertiesCollection theCollection)
                 {
@@ -667,7 +667,7 @@ namespace SyleVia.App
         string IStringNamedPropertyIndexer.this[string PName]
         {
             get { 
-                var R = NamedPropIterator.FindNode(PName, this as INamedProperty);
+                var R = NamedPropIterator.FindNode(PName, this);
                 if (R != null)
                 {
                     return R.ValueAsString;
@@ -680,7 +680,7 @@ namespace SyleVia.App
         int IIntegerNamedPropertyIndexer.this[string PName]
         {
             get {
-                var R = NamedPropIterator.FindNode(PName, this as INamedProperty);
+                var R = NamedPropIterator.FindNode(PName, this);
                 if (R != null)
                 {
                     return R.ValueAsInteger;
@@ -693,7 +693,7 @@ namespace SyleVia.App
         {
             get
             {
-                var R = NamedPropIterator.FindNode(PName, this as INamedProperty);
+                var R = NamedPropIterator.FindNode(PName, this);
                 if (R != null)
                 {
                     return R.ValueAsDouble;
@@ -707,7 +707,7 @@ namespace SyleVia.App
         {
             get
             {
-                var R = NamedPropIterator.FindNode(PName, this as INamedProperty);
+                var R = NamedPropIterator.FindNode(PName, this);
                 if (R != null)
                 {
                     return R.ValueAsBoolean;

@@ -26,7 +26,7 @@ public class CLDMachiningTool : ICLDMachiningTool
             {
                 // Read from the operation's PPFun command parameters; gives "" when there is no
                 // such command or no such path.
-                id = ((INamedProperty)ppFunCmd).Str["PPFun(TechInfo).Tool.ID"];
+                id = ppFunCmd.Str["PPFun(TechInfo).Tool.ID"];
             }
 
             return id;

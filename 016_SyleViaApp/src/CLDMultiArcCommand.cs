@@ -202,7 +202,7 @@ public class CLDMultiArcPoint : ICLDMultiArcPoint, ICLDMultiMotionAxesIndexer, I
     #region IEnumerable Members
     public IEnumerator GetEnumerator()
     {
-        return new MultiMotionAxesEnumerator((ICLDMultiAxisArray)this);
+        return new MultiMotionAxesEnumerator(this);
     }
     #endregion
 }

@@ -56,7 +56,7 @@ public class CLDNodeProperty : INamedProperty, INamedPropertyIndexer, IArrayName
             {
                 if (nodeEntity is STInpCLDataInterface.IInpCLDParameterEntity entity)
                 {
-                    paramEntity = (entity as STInpCLDataInterface.IInpCLDParameterEntity);
+                    paramEntity = entity;
                 }
             }
         }
@@ -257,7 +257,7 @@ public class CLDNodeProperty : INamedProperty, INamedPropertyIndexer, IArrayName
                 case NamedParamType.ptInteger:
                 case NamedParamType.ptUnsigned:
                     {
-                        return (double)fPP.Entity.GetValueAsInteger(fPP);
+                        return fPP.Entity.GetValueAsInteger(fPP);
                     }
                 case NamedParamType.ptBoolean:
                     {

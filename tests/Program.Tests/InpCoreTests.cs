@@ -265,10 +265,10 @@ namespace Program.Tests
             Assert.Null(f[8]);
             Assert.Equal(CLDCmdType.Unknown, f.GetCommandType(8));
             Assert.Equal(2, f.IndexOfCmd(CLDCmdType.Circle, 0, 7));
-            Assert.Equal(5, ((ICLDCommand)f[0]).FindNextCommand(CLDCmdType.MultiGoto).Index);
+            Assert.Equal(5, f[0].FindNextCommand(CLDCmdType.MultiGoto).Index);
             // Searches stop at the file's last command and look at it.
-            Assert.Null(((ICLDCommand)f[5]).FindNextCommand(CLDCmdType.Goto, 1, 5));
-            Assert.Equal(7, ((ICLDCommand)f[0]).FindNextCommandOfProject(CLDCmdType.Coolnt, 1).Index);
+            Assert.Null(f[5].FindNextCommand(CLDCmdType.Goto, 1, 5));
+            Assert.Equal(7, f[0].FindNextCommandOfProject(CLDCmdType.Coolnt, 1).Index);
         }
 
         /// <summary>Records the handlers the translator calls, with what each command reads.</summary>

@@ -28,7 +28,7 @@ namespace ValvoNia.Helpers
             if (!(int.TryParse(lcidString, out lcidLong)))
                 return null;
             // buffer.Capacity is 256, so longer text cannot be returned.
-            int ret = GetLocaleInfo(lcidLong, (int)0x00000004, buffer, buffer.Capacity);
+            int ret = GetLocaleInfo(lcidLong, 0x00000004, buffer, buffer.Capacity);
             if (ret == 0)
                 return null;
             var targetCulture = cultures.FirstOrDefault(c => c.NativeName == buffer.ToString());            
