@@ -450,17 +450,14 @@ namespace SyleVia.App
         public bool InitCLDProjectTranslation()
         {
             bool ret = false;
-            // Fails if a translator already exists, so a new init needs a finalize first.
-            if (fCLDTranslator != null || fProjectContext == null || fPost == null)
-            {
-                InpCoreSharedData.Singletone.IsTranslationSuccess = false;
-                InpCoreSharedData.Singletone.State = InpCoreState.IntermediateIdle;
-                return ret;
-            }
-
             InpCoreSharedData.Singletone.State = InpCoreState.Running;
             try
             {
+                // Fails if a translator already exists, so a new init needs a finalize first.
+                if (fCLDTranslator != null || fProjectContext == null || fPost == null)
+                {
+                    return ret;
+                }
                 InpLog.Info($"CLDProject translation initialization");
                 InpCoreSharedData.Singletone.IsTranslationSuccess = false;
                 fCLDTranslator = new STInpCLDTranslator(CLDataReader);
@@ -480,15 +477,13 @@ namespace SyleVia.App
         public bool RunCLDProjectTranslation()
         {
             bool ret = false;
-            if (fCLDTranslator == null || fProjectContext == null || fPost == null)
-            {
-                InpCoreSharedData.Singletone.IsTranslationSuccess = false;
-                InpCoreSharedData.Singletone.State = InpCoreState.IntermediateIdle;
-                return ret;
-            }
             InpCoreSharedData.Singletone.State = InpCoreState.Running;
             try
             {
+                if (fCLDTranslator == null || fProjectContext == null || fPost == null)
+                {
+                    return ret;
+                }
                 InpCoreSharedData.Singletone.IsTranslationSuccess = false;
                 InpLog.Info($"CLDProject translation");
                 ret = fCLDTranslator.TranslateCLData();
@@ -504,15 +499,13 @@ namespace SyleVia.App
         public bool FinalizeCLDProjectTranslation()
         {
             bool ret = false;
-            if (fCLDTranslator == null || fProjectContext == null || fPost == null)
-            {
-                InpCoreSharedData.Singletone.IsTranslationSuccess = false;
-                InpCoreSharedData.Singletone.State = InpCoreState.IntermediateIdle;
-                return ret;
-            }
             InpCoreSharedData.Singletone.State = InpCoreState.Running;
             try
             {
+                if (fCLDTranslator == null || fProjectContext == null || fPost == null)
+                {
+                    return ret;
+                }
                 InpLog.Info($"CLDProject translation finalization");
                 InpCoreSharedData.Singletone.IsTranslationSuccess = false;
                 ret = fCLDTranslator.EndTranslateCLData();
