@@ -183,11 +183,7 @@ namespace SendSupportMessage.View.ParentPages
                 }
                 Thread.Sleep(TimeSpan.FromSeconds(delaySec));
             }
-            readyToSend = true;
-            if (sendClicked)
-            {
-                SupportRequestPresener.SupportRequest.SendRequest(sendProject);
-            }
+            AllowSending();
         }
 
         private void ReadZipAndAttachFileList(String fileContent)
@@ -276,10 +272,16 @@ namespace SendSupportMessage.View.ParentPages
                 }
             }
             // Reached even when parsing failed, so a broken list never blocks sending.
-            readyToSend = true;
+            AllowSending();
+        }
 
-            // The user already clicked send while zipping ran, so the send happens here on the
-            // background thread.
+        /// <summary>
+        /// Sets readyToSend. If the user already clicked send while the list was awaited or zipping
+        /// ran, the send happens here on the background thread.
+        /// </summary>
+        private void AllowSending()
+        {
+            readyToSend = true;
             if (sendClicked)
             {
                 SupportRequestPresener.SupportRequest.SendRequest(sendProject);
@@ -454,9 +456,8 @@ namespace SendSupportMessage.View.ParentPages
             sendClicked = true;
             mainWindow.Visibility = Visibility.Hidden;
             mainWindow.ShowInTaskbar = false;
-            // When zipping is still running, the request is sent later from
-            // ReadZipAndAttachFileList, which calls SendRequest with the send-project checkbox
-            // value captured here.
+            // When the list is still awaited or zipping is still running, the request is sent later
+            // by AllowSending, with the send-project checkbox value captured here.
             if (readyToSend)
             {
                 SupportRequestPresener.SupportRequest.SendRequest(cbSendProject.IsChecked.Value);
