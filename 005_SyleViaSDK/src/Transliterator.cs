@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using GeneralUtils.STDefLib;
 
 namespace SyleVia.SDK
@@ -165,8 +166,8 @@ namespace SyleVia.SDK
                 var pOriginal = table[i];
                 // Each pair is applied in three casings: all lower, all upper, and capitalised.
                 // For example, ("щ","shh") covers "щ"→"shh", "Щ"→"SHH", and also "Щ"→"Shh".
-                // Because the upper-case pass runs first, a single capital letter becomes "SHH",
-                // and the capitalised pass never fires for it.
+                // A capital followed by a lower-case letter takes the capitalised form ("Щука"
+                // gives "Shhuka"), other capitals the upper-case one ("ЩУКА" gives "SHHUKA").
                 var pLower = new TranslitPair(pOriginal.Original.ToLower(), pOriginal.Replacing.ToLower());
                 var pUpper = new TranslitPair(pOriginal.Original.ToUpper(), pOriginal.Replacing.ToUpper());
                 var pFirstUpper = new TranslitPair("", "");
@@ -184,6 +185,7 @@ namespace SyleVia.SDK
                 // String.Replace is ordinal and case-sensitive, which is why the three casings are
                 // spelled out.
                 result = result.Replace(pLower.Original, pLower.Replacing);
+                result = Regex.Replace(result, Regex.Escape(pFirstUpper.Original) + @"(?=\p{Ll})", m => pFirstUpper.Replacing);
                 result = result.Replace(pUpper.Original, pUpper.Replacing);
                 result = result.Replace(pFirstUpper.Original, pFirstUpper.Replacing);
             }

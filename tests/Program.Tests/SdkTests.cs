@@ -187,6 +187,7 @@ namespace Program.Tests
         {
             Assert.Equal("Privet, mir", Transliterator.Convert("Привет, мир"));
             Assert.Equal("obyom SHHI", Transliterator.Convert("объём ЩИ"));
+            Assert.Equal("Shhuka, SHHUKA", Transliterator.Convert("Щука, ЩУКА"));
             Assert.Equal("Привет", Transliterator.Convert("Привет", null));
             var t = new TransliterationTable();
             t.AddPair("ä", "ae");
