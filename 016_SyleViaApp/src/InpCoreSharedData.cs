@@ -120,9 +120,9 @@ namespace SyleVia.App
                     File.Delete(fSharedFileName);
                 Directory.CreateDirectory(TempDir);
                 FileStream lFile = new FileStream(fSharedFileName, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.ReadWrite);
-                // The last argument, leaveOpen = true, means disposing the map does not close
-                // lFile. The FileStream is never kept or disposed here.
-                fSharedFile = MemoryMappedFile.CreateFromFile(lFile, lPipeName, fSharedFileSize, MemoryMappedFileAccess.ReadWrite, HandleInheritability.None, true);
+                // The last argument, leaveOpen = false, means disposing the map also closes
+                // lFile, which is not kept elsewhere.
+                fSharedFile = MemoryMappedFile.CreateFromFile(lFile, lPipeName, fSharedFileSize, MemoryMappedFileAccess.ReadWrite, HandleInheritability.None, false);
                 fAccessor = fSharedFile.CreateViewAccessor(0, fSharedFileSize, MemoryMappedFileAccess.ReadWrite);
             }
             finally {
