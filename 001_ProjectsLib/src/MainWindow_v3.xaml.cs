@@ -421,6 +421,8 @@ namespace ProjectsLib
             Projects.Clear();
             WriteFoundCount(0, true);
             curPage = null;
+            // Held until the first page is in, so that no next page is asked for meanwhile.
+            nextPageLoadingInProgress = true;
             reloadProjectCancellationToken.Token.ThrowIfCancellationRequested();
             // The old source is cancelled before it is replaced. Work still running from the
             // previous load sees the cancellation and stops adding tiles.
@@ -1122,6 +1124,9 @@ namespace ProjectsLib
 
             reloadProjectCancellationToken.Cancel();
             reloadProjectCancellationToken = new CancellationTokenSource();
+            // Captures the source that belongs to this load; a reload that starts meanwhile
+            // cancels it, and this load then adds no more tiles.
+            CancellationTokenSource cachedToken = reloadProjectCancellationToken;
 
             bool cancelled = false;
             try
@@ -1129,11 +1134,9 @@ namespace ProjectsLib
                 progressRing.Visibility = Visibility.Visible;
                 await RunLongTask(delegate (CancellationToken Token)
                 {
-                    CancellationTokenSource cachedToken = reloadProjectCancellationToken;
-
                     // Later pages follow the first page's order: by id descending, or the
                     // server's Popular order.
-                    Task<Controller.StcLibraryClient.PageCamProject> RequestPage = StcLibraryClientFactory.CreateClient(PublicConstants.SERVER_URL, authorizer.GetAuthorizedHttpClient()).AllPaginatedAsync(curPage.Pageable.PageNumber + 1, PublicConstants.PageSize, Filter.ToString(), showOnlyPopular ? null : new List<string> { "id", "desc" }, reloadProjectCancellationToken.Token);
+                    Task<Controller.StcLibraryClient.PageCamProject> RequestPage = StcLibraryClientFactory.CreateClient(PublicConstants.SERVER_URL, authorizer.GetAuthorizedHttpClient()).AllPaginatedAsync(curPage.Pageable.PageNumber + 1, PublicConstants.PageSize, Filter.ToString(), showOnlyPopular ? null : new List<string> { "id", "desc" }, cachedToken.Token);
 
                     if (!cachedToken.IsCancellationRequested)
                     {
@@ -1157,6 +1160,10 @@ namespace ProjectsLib
                 {
                     foreach (CamProject cur in curPage.Content)
                     {
+                        if (cachedToken.IsCancellationRequested)
+                        {
+                            break;
+                        }
                         await Task.Run(delegate ()
                         {
                             Presenters.CamProjectPresenter presenter = new Presenters.CamProjectPresenter(cur)
@@ -1169,15 +1176,23 @@ namespace ProjectsLib
                             presenter.loadPreview();
                             Dispatcher.BeginInvoke(delegate ()
                             {
-                                Projects.Add(presenter);
+                                if (!cachedToken.IsCancellationRequested)
+                                {
+                                    Projects.Add(presenter);
+                                }
                             });
 
-                        }, reloadProjectCancellationToken.Token);
+                        }, cachedToken.Token);
                     }
                 }
                 Logger.Log("Projects loaded: " + Projects.Count.ToString());
             }
             progressRing.Visibility = Visibility.Hidden;
+            // A reload that cancelled this load holds the flag until its own page is in.
+            if (cachedToken.IsCancellationRequested)
+            {
+                return;
+            }
             nextPageLoadingInProgress = false;
             // When the list still ends at the bottom of the view, for example because tiles do not
             // fill it, the next page is loaded at once.
@@ -2252,9 +2267,13 @@ namespace ProjectsLib
                 ShowMaxRestoreButton = false;
                 WindowState = WindowState.Normal;
 
-                // The narrower layout may leave the view unfilled, so another page is asked for.
-                nextPageLoadingInProgress = true;
-                LoadNextPage();
+                // The narrower layout may leave the view unfilled, so another page is asked for,
+                // unless one is still loading.
+                if (!nextPageLoadingInProgress)
+                {
+                    nextPageLoadingInProgress = true;
+                    LoadNextPage();
+                }
             }
         }
         double savedMinWidth = 0;
@@ -2264,8 +2283,8 @@ namespace ProjectsLib
         private void MetroWindow_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // Without a vertical scrollbar, scrolling can never trigger paging, so the next page
-            // is loaded directly.
-            if (!ProjectTilesScroll.ComputedVerticalScrollBarVisibility.ToBoolean())
+            // is loaded directly, unless a page is still loading.
+            if (!nextPageLoadingInProgress && !ProjectTilesScroll.ComputedVerticalScrollBarVisibility.ToBoolean())
             {
                 nextPageLoadingInProgress = true;
                 LoadNextPage();
