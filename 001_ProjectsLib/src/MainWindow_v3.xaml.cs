@@ -1377,15 +1377,26 @@ namespace ProjectsLib
             CancellationTokenSource token = new CancellationTokenSource();
             using (FileStream fileStream = File.Create(TempSTCPath))
             {
-                await DownloadFileAsync(new Uri(FullURL), fileStream, authorizer.GetAuthorizedHttpClient(), token, delegate (long curBytes, long allBytes)
+                try
                 {
-                    // Progress is given as a percentage. For example, 512 of 2048 bytes gives 25.
-                    controller.SetProgress((100 * curBytes) / allBytes);
-                    if(controller.IsCanceled)
+                    await DownloadFileAsync(new Uri(FullURL), fileStream, authorizer.GetAuthorizedHttpClient(), token, delegate (long curBytes, long allBytes)
                     {
-                        token.Cancel();
-                    }
-                });
+                        // Progress is given as a percentage. For example, 512 of 2048 bytes gives
+                        // 25. Without a Content-Length (total -1) it is not shown.
+                        if (allBytes > 0)
+                        {
+                            controller.SetProgress((100 * curBytes) / allBytes);
+                        }
+                        if(controller.IsCanceled)
+                        {
+                            token.Cancel();
+                        }
+                    });
+                }
+                catch (OperationCanceledException) when (controller.IsCanceled)
+                {
+                    // Cancelled in the dialog: closed below.
+                }
             }
             if(controller.IsCanceled)
             {
@@ -2613,17 +2624,27 @@ namespace ProjectsLib
             CancellationTokenSource token = new CancellationTokenSource();
             using (FileStream fileStream = File.Create(TempSTCPath))
             {
-                await DownloadFileAsync(new Uri(FullURL), fileStream, authorizer.GetAuthorizedHttpClient(),
-                    token,
-                    delegate (long curBytes, long allBytes)
-                    {
-                        controller.SetProgress((100 * curBytes) / allBytes);
-                        if (controller.IsCanceled)
+                try
+                {
+                    await DownloadFileAsync(new Uri(FullURL), fileStream, authorizer.GetAuthorizedHttpClient(),
+                        token,
+                        delegate (long curBytes, long allBytes)
                         {
-                            token.Cancel();
+                            if (allBytes > 0)
+                            {
+                                controller.SetProgress((100 * curBytes) / allBytes);
+                            }
+                            if (controller.IsCanceled)
+                            {
+                                token.Cancel();
+                            }
                         }
-                    }
-                );
+                    );
+                }
+                catch (OperationCanceledException) when (controller.IsCanceled)
+                {
+                    // Cancelled in the dialog: closed below.
+                }
             }
             if(controller.IsCanceled)
             {
