@@ -1449,8 +1449,12 @@ namespace ProjectsLib
                 added.Checked = true;
                 Filter.MachineTypes.Add(added);
             }
+            // Reloading the filters empties the list, and leaves nothing selected.
             BoolString SelectedItem = (BoolString)FilterMachineType.SelectedValue;
-            SelectedItem.Label = SelectedItem.Value;
+            if (SelectedItem != null)
+            {
+                SelectedItem.Label = SelectedItem.Value;
+            }
             await ReloadAllProjects();
         }
 
@@ -1468,7 +1472,10 @@ namespace ProjectsLib
                 Filter.OwnerCompanyId = CompanyIdCache.GetCachedCompanyId(name);
             }
             BoolString SelectedItem = (BoolString)FilterOwner.SelectedValue;
-            SelectedItem.Label = SelectedItem.Value;
+            if (SelectedItem != null)
+            {
+                SelectedItem.Label = SelectedItem.Value;
+            }
             await ReloadAllProjects();
         }
         /// <summary>
