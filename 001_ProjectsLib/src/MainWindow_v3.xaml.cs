@@ -1635,28 +1635,34 @@ namespace ProjectsLib
                 // request.
                 using (var Client = authorizer.GetAuthorizedHttpClient(true, 216000))
                 {
-                    FileStream fileToUpload = File.OpenRead(fileName);
+                    using FileStream fileToUpload = File.OpenRead(fileName);
                     FileParameter fileParameter = new FileParameter(fileToUpload, fileName);
                     bool keepTracking = true;
                     // The tracker loop runs on its own task and stops once keepTracking is set to
-                    // false below.
+                    // false below, whether the upload succeeded or failed.
                     new Task(() =>
                     {
                         UploadProgressTracker(presenter, fileToUpload, ref keepTracking);
                     }).Start();
-                    if (presenter.Project.Id == 0)
+                    try
                     {
-                        res = StcLibraryClientFactory
-                            .CreateClient(PublicConstants.SERVER_URL, Client)
-                            .AddAsync(fileParameter, Path.GetFileNameWithoutExtension(fileName)).Result;
+                        if (presenter.Project.Id == 0)
+                        {
+                            res = StcLibraryClientFactory
+                                .CreateClient(PublicConstants.SERVER_URL, Client)
+                                .AddAsync(fileParameter, Path.GetFileNameWithoutExtension(fileName)).Result;
+                        }
+                        else
+                        {
+                            res = StcLibraryClientFactory
+                                .CreateClient(PublicConstants.SERVER_URL, Client)
+                                .ReuploadFileAsync(presenter.Id, fileParameter).Result;
+                        }
                     }
-                    else
+                    finally
                     {
-                        res = StcLibraryClientFactory
-                            .CreateClient(PublicConstants.SERVER_URL, Client)
-                            .ReuploadFileAsync(presenter.Id, fileParameter).Result;
+                        keepTracking = false;
                     }
-                    keepTracking = false;
                 }
             }, default, true);
 
