@@ -1792,6 +1792,7 @@ namespace ProjectsLib
             int projectId = 0;
             if (int.TryParse(SearchText, out projectId))
             {
+                Filter.Name = null;
                 Filter.ProjectIds.Clear();
                 Filter.ProjectIds.Add(projectId);
                 await ReloadAllProjects(true);
